@@ -1,0 +1,54 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Utilities
+{
+    public static class ThreadHelper
+    {
+        static ThreadHelper()
+        {
+            IsInitialized = false;
+        }
+
+        /// <summary>
+        /// Null until SetUIContext has been called.
+        /// </summary>
+        private static TaskScheduler UIScheduler { get; set; }
+
+        public static bool IsInitialized { get; private set; }
+
+        /// <summary>
+        /// Must be called on the UI thread. TaskScheduler.FromCurrentSynchronizationContext throws
+        /// if the thread has no synchronization context.
+        /// </summary>
+        public static void SetUIContext()
+        {
+            UIScheduler = TaskScheduler.FromCurrentSynchronizationContext();
+            IsInitialized = true;
+        }
+
+        public static Task ExecuteInUIContext(Action action)
+        {
+            var currentScheduler = TaskScheduler.Current;
+            // Compares task schedulers, not threads, so plain UI-thread code outside a task still
+            // has its action queued.
+            if (currentScheduler != UIScheduler)
+            {
+                var task = new Task(action);
+                task.Start(UIScheduler);
+                return task;
+            }
+            action();
+            // Returns null when the action has already run inline.
+            return null;
+        }
+
+        public static void ExecuteInUIContextAndWait(Action action)
+        {
+            var task = ExecuteInUIContext(action);
+            // Waiting from the UI thread on queued UI work deadlocks.
+            if (task != null)
+                task.Wait();
+        }
+    }
+}

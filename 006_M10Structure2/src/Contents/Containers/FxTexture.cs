@@ -1,0 +1,22 @@
+using Utilities;
+
+#if WINDOWS
+#endif
+
+#if ANDROID
+using Android.Graphics;
+#endif
+
+using LogFramework;
+using M10Structure2.Contents.Properties;
+
+namespace M10Structure2.Contents.Containers
+{
+    public class FxTexture : FxContainer
+    {
+        public FxTexture()
+        {
+            Name = "Texture";
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using Utilities;
+using DALSAFEN.Windows.Editors.M10Editor;
+using Application = System.Windows.Application;
+
+namespace DALSAFEN.Windows.GlobalSettings.SettingsPanes.Editor
+{
+    /// <summary>
+    /// Interaction logic for XmlEditorSettingsPane.xaml
+    /// </summary>
+    public partial class XmlEditorSettingsPane : UserControl
+    {
+
+        /// <summary>
+        /// Only loads the XAML, whose layout is an empty Grid.
+        /// </summary>
+        public XmlEditorSettingsPane()
+        {
+            InitializeComponent();
+        }
+    }
+}

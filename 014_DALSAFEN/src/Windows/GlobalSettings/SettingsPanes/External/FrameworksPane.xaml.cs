@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+
+namespace DALSAFEN.Windows.GlobalSettings.SettingsPanes.External
+{
+    /// <summary>
+    /// Interaction logic for FrameworksPane.xaml
+    /// </summary>
+    public partial class FrameworksPane : UserControl
+    {
+        /// <summary>
+        /// Only loads the XAML. frameworkList starts with no items.
+        /// </summary>
+        public FrameworksPane()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace DALSAFEN.Windows.ImportBinaryFile
+{
+    public enum ImportFileType
+    {
+        Apk,
+        Jar,
+        Boot,
+        Any
+    }
+}

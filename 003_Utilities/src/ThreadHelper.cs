@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Utilities
@@ -41,6 +42,16 @@ namespace Utilities
             action();
             // Returns null when the action has already run inline.
             return null;
+        }
+
+        /// <summary>
+        /// Runs asynchronous work in the UI context; the returned task ends when the work has ended.
+        /// </summary>
+        public static Task ExecuteInUIContext(Func<Task> action)
+        {
+            if (TaskScheduler.Current != UIScheduler)
+                return Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, UIScheduler).Unwrap();
+            return action();
         }
 
         public static void ExecuteInUIContextAndWait(Action action)

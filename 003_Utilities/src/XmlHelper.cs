@@ -13,7 +13,7 @@ namespace Utilities
         /// </summary>
         /// <param name="xObject">XObject to fetch line number from</param>
         /// <returns>-1 if not found</returns>
-        public static int GetLineNumber(XObject xObject)
+        public static int GetLineNumber(this XObject xObject)
         {
             try
             {

@@ -134,7 +134,7 @@ namespace TaskFramework {
 		/// </summary>
 		/// <param name="name">The name of the task</param>
 		/// <param name="action">The lambda to run</param>
-		public static AsyncTask StartTask(String name, Action<AsyncTask> action) {
+		public static AsyncTask StartTask(String name, Action<AsyncTask> action = null) {
 			//Register the task
 			var task = RegisterTask(name, action);
 			//Start the task

@@ -92,18 +92,18 @@ namespace DALSAFEN.Logic.Misc
 				// whose name differs only in letter case is still checked.
 				if (fileName != null && !BlackList.Contains(fileName))
 				{
-					TamperingState tamperingState = TamperingState.NoTampering;
+					TamperingState tamperingState = TamperingState.NotTampered;
 					// A file with no stored entry counts as Created, so before UpdateFileInfo has
 					// saved anything every file found is reported.
 					if (!dictionary.ContainsKey(fileName))
 					{
-						tamperingState = TamperingState.Created;
+						tamperingState = TamperingState.Unknown;
 					}
 					else if (mD5FileHash != dictionary[fileName])
 					{
-						tamperingState = TamperingState.Modified;
+						tamperingState = TamperingState.Tampered;
 					}
-					if (tamperingState != TamperingState.NoTampering)
+					if (tamperingState != TamperingState.NotTampered)
 					{
 						SatisfactionLogger.TrackTamperingState(fileName, tamperingState, mD5FileHash);
 					}

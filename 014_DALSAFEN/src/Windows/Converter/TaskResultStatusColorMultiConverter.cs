@@ -35,23 +35,23 @@ namespace DALSAFEN.Windows.Converter
 
             switch (status)
             {
-                case TaskStatus.TaskCompleted:
+                case TaskStatus.Finished:
                     switch (result)
                     {
                         case TaskResult.Success:
                             return GreenBrush;
 
-                        case TaskResult.Fail:
+                        case TaskResult.Failed:
                             return RedBrush;
                     }
                     // A completed task whose result is neither success nor fail leaves the switch
                     // and ends up green.
                     break;
 
-                case TaskStatus.TaskActive:
+                case TaskStatus.RunningProgress:
                     return BlueBrush;
 
-                case TaskStatus.TaskInactive:
+                case TaskStatus.RunningIndeterminate:
                     return BlueBrush;
 
             }

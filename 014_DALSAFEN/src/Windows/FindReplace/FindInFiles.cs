@@ -27,7 +27,7 @@ namespace DALSAFEN.Windows.FindReplace
       TaskManager.StartTask("Find in files",
         new Action<AsyncTask>(t =>
           {
-            t.Status = TaskStatus.Ongoing;
+            t.Status = TaskStatus.RunningProgress;
             t.Message = string.Format("Searching for '{0}'", searchTerm);
 
             var id = Logger.StartPerformanceLogger();
@@ -49,7 +49,7 @@ namespace DALSAFEN.Windows.FindReplace
               // The performance token is discarded so a failed search leaves no open measurement
               // behind.
               Logger.DeletePerformanceToken(id);
-              t.FinishTask("Searching failed!", TaskResult.Error);
+              t.FinishTask("Searching failed!", TaskResult.Failed);
               return;
             }
 

@@ -35,7 +35,7 @@ namespace DALSAFEN.Logic.Commands.ADB
             LogUsage();
             TaskManager.StartTask("Kill ADB server", t =>
             {
-                t.Status = TaskFramework.TaskStatus.Calculating;
+                t.Status = TaskFramework.TaskStatus.RunningIndeterminate;
                 t.Message = "Killing ADB server";
                 bool result = ADBTool.Execute("kill-server");
                 if (result)

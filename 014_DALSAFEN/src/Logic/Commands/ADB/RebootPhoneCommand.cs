@@ -40,7 +40,7 @@ namespace DALSAFEN.Logic.Commands.ADB
                 {
                     // A false result ends the task as failed with a message, so the failure is
                     // shown and nothing is thrown.
-                    t.FinishTask("Rebooting failed", TaskResult.Fail);
+                    t.FinishTask("Rebooting failed", TaskResult.Failed);
                 }
             });
         }

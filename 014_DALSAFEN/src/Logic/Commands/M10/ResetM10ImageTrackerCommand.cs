@@ -70,7 +70,7 @@ namespace DALSAFEN.Logic.Commands.M10
                 // The list is built before the loop so the count can be logged first. An empty
                 // list still finishes the task as a success.
                 var dataFiles = Directory.EnumerateFiles(dataPath, "ImageTracker", SearchOption.AllDirectories).ToList();
-                Logger.Log(string.Format("Resetting {0} image tracker files", dataFiles.Count()), LogState.Trivial);
+                Logger.Log(string.Format("Resetting {0} image tracker files", dataFiles.Count()), LogState.Debug);
 
                 foreach (string dataFile in dataFiles)
                 {

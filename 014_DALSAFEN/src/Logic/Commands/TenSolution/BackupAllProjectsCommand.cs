@@ -47,7 +47,7 @@ namespace DALSAFEN.Logic.Commands.TenSolution
 
             TaskManager.StartTask("Backup all projects", t =>
             {
-                t.Status = TaskStatus.INDETERMINATE;
+                t.Status = TaskStatus.RunningProgress;
                 float current = 0;
                 // max is at least 1 while CanExecute holds, so current / max does not divide by
                 // zero. Example: with 4 projects, progress goes 0.25, 0.5, 0.75, 1.0.
@@ -61,7 +61,7 @@ namespace DALSAFEN.Logic.Commands.TenSolution
                     current++;
                     t.Progress = current / max;
                 }
-                t.FinishTask("", TaskResult.SILENT);
+                t.FinishTask("", TaskResult.Success);
             });
         }
 

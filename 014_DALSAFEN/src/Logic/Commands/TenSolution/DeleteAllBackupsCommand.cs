@@ -41,11 +41,11 @@ namespace DALSAFEN.Logic.Commands.TenSolution
                 "Are you sure?", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No) != MessageBoxResult.Yes)
                 return;
 
-            Logger.Log("Deleting all backups of all projects", LogFramework.LogState.NORMAL, "", "d:\\Android\\Ten Studio\\M10Editor\\Logic\\Commands\\TenSolution\\DeleteAllBackupsCommand.cs", "Execute");
+            Logger.Log("Deleting all backups of all projects", LogFramework.LogState.Normal, "", "d:\\Android\\Ten Studio\\M10Editor\\Logic\\Commands\\TenSolution\\DeleteAllBackupsCommand.cs", "Execute");
 
             TaskManager.StartTask("Delete all backups", t =>
             {
-                t.Status = TaskStatus.INDETERMINATE;
+                t.Status = TaskStatus.RunningProgress;
                 float current = 0;
                 // CanExecute requires at least one project, so max is not zero and current / max
                 // is defined. Example: with 2 projects, progress goes 0.5 then 1.0.
@@ -57,7 +57,7 @@ namespace DALSAFEN.Logic.Commands.TenSolution
                     current++;
                     t.Progress = current / max;
                 }
-                t.FinishTask("", TaskResult.SILENT);
+                t.FinishTask("", TaskResult.Success);
             });
         }
 

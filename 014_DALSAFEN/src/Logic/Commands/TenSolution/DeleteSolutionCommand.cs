@@ -66,12 +66,12 @@ namespace DALSAFEN.Logic.Commands.TenSolution
                     // Deletes recursively. A failure is logged and reported as an error task, not
                     // thrown to the caller.
                     Directory.Delete(slnDir, true);
-                    t.FinishTask("", TaskResult.SILENT);
+                    t.FinishTask("", TaskResult.Success);
                 }
                 catch (System.Exception ex)
                 {
                     Logger.LogError("Can't delete solution, exception: " + ex.Message, "", "d:\\Android\\Ten Studio\\M10Editor\\Logic\\Commands\\TenSolution\\DeleteSolutionCommand.cs", "Execute");
-                    t.FinishTask("Deleting solution failed!", TaskResult.SHOWERROR);
+                    t.FinishTask("Deleting solution failed!", TaskResult.Failed);
                 }
             });
         }

@@ -23,7 +23,7 @@ namespace DALSAFEN.Logic.Commands.TenSolution
             // Everything runs inside a single task, and progress is updated after each project.
             TaskManager.StartTask("Transfer all", t =>
             {
-                t.Status = TaskStatus.Busy;
+                t.Status = TaskStatus.RunningProgress;
                 t.Message = "Transfering all files to target device";
                 int succesCount = 0;
                 // The count is taken before the loop and is used as the divisor for progress.

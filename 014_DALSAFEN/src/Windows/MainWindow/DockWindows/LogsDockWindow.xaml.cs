@@ -35,8 +35,8 @@ namespace DALSAFEN.Windows.MainWindow.DockWindows
 
                     LogMessage logMessage = lastItem as LogMessage;
                     if (logMessage == null) return;
-                    // Finished messages bring the log window forward too, not only errors.
-                    if (logMessage.LogState == LogState.Error || logMessage.LogState == LogState.Critical || logMessage.LogState == LogState.Finished)
+                    // Success messages bring the log window forward too, not only errors.
+                    if (logMessage.LogState == LogState.Error || logMessage.LogState == LogState.FatalError || logMessage.LogState == LogState.Success)
                     {
                         if (MainViewModel.Instance.Parent == null) return;
                         MainViewModel.Instance.Parent.BringWindowToFront(DockWindowNames.Log);

@@ -315,7 +315,7 @@ namespace DALSAFEN.Windows.MainWindow.ViewModel
             // The current solution and its documents are torn down before the new one is built,
             // even if the new one then fails to load. After a failure, no solution is loaded.
             UnloadCurrentProject();
-            Logger.Log("Loading solution, path: " + slnPath, LogState.Verbose);
+            Logger.Log("Loading solution, path: " + slnPath, LogState.Debug);
             TenSolutionViewModel newSlnVm = new TenSolutionViewModel(MainViewModel, slnPath);
             newSlnVm.Initialize();
             if (!newSlnVm.IsSolutionLoaded)

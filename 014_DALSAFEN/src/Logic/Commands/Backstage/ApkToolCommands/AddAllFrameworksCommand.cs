@@ -101,7 +101,7 @@ namespace DALSAFEN.Logic.Commands.Backstage.ApkToolCommands
                 string path = result.Path;
                 TaskManager.StartTask("Install frameworks", t =>
                    {
-                       t.Status = TaskFramework.TaskStatus.OperationRunning;
+                       t.Status = TaskFramework.TaskStatus.RunningProgress;
                        // Only the top folder is searched, not subfolders. The list is built up
                        // front so its count can drive the progress bar.
                        List<string> fileList = Directory.EnumerateFiles(path, "*.apk").ToList();
@@ -146,7 +146,7 @@ namespace DALSAFEN.Logic.Commands.Backstage.ApkToolCommands
                                           }
                                           int frameworkCount = list.Count;
                                           int frameworksInstalled = 0;
-                                          t.Status = TaskFramework.TaskStatus.OperationRunning;
+                                          t.Status = TaskFramework.TaskStatus.RunningProgress;
                                           foreach (DeviceAppViewModel framework in list)
                                           {
                                               string fileName = Path.GetFileName(framework.Path);

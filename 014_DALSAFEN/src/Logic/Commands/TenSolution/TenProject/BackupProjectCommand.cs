@@ -37,7 +37,7 @@ namespace DALSAFEN.Logic.Commands.TenSolution.TenProject
             // reloads only after the copy ends.
             TaskFramework.TaskManager.StartTask("Creating Backup", (t) => 
                 {
-                    t.Status = TaskFramework.TaskStatus.InProgress;
+                    t.Status = TaskFramework.TaskStatus.RunningIndeterminate;
                     t.Message = "Creating backup for: " + project.ProjectName;
 
                     BackupManager.CreateNewBackup(project, itemname);

@@ -90,7 +90,7 @@ namespace DALSAFEN.Logic.Commands.TenSolution.TenProject
                 {
                     Logger.LogError("Can't delete project, exception: " + e.Message);
 
-                    t.FinishTask("Deleting project failed!", TaskResult.Error);
+                    t.FinishTask("Deleting project failed!", TaskResult.Failed);
                 }
             });
         }

@@ -432,13 +432,13 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                 string perfToken = Logger.StartPerformanceLogger();
                 AsyncTask task = TaskFramework.TaskManager.StartTask("Decompiling binary");
                 task.Message = "Decompiling resource files";
-                task.Status = TaskFramework.TaskStatus.Waiting;
+                task.Status = TaskFramework.TaskStatus.RunningIndeterminate;
                 Logger.LogDebug(this.ProjectName + ": Decompiling resource files");
                 ApkToolResult buildResult = ApkTool.DecompileApk(binaryPath, this.DataPath, (this.ApkToolType == ApkToolType.UseCustom), this.CustomApkToolVersion, this.FrameworkTag, this.DecompileResources, this.AdditionalApkToolDecompileArgs);
                 if (!buildResult.Succeeded)
                 {
                     this.MainViewModel.Workspace.RegisterBuildErrors(BuildErrorParser.ParseBuildErrors(BuildErrorSource.ApkTool, this.ProjectName, buildResult.Messages));
-                    task.FinishTask("Decompiling resource files failed!", TaskResult.Error);
+                    task.FinishTask("Decompiling resource files failed!", TaskResult.Failed);
                     Logger.LogError(this.ProjectName + ": Decompiling resource files failed!");
                     Logger.DeletePerformanceToken(perfToken);
                     return false;
@@ -451,13 +451,13 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                 if (File.Exists(dexPath))
                 {
                     task.Message = "Decompiling classes.dex";
-                    task.Status = TaskFramework.TaskStatus.Waiting;
+                    task.Status = TaskFramework.TaskStatus.RunningIndeterminate;
                     Logger.LogDebug(this.ProjectName + ": Decompiling classes.dex");
                     string outSmali = Path.Combine(this.DataPath, "smali");
                     bool result = ToolWrapper.SmaliTool.BakSmali(dexPath, (int)this.APILevel, outSmali, this.AdditionalBakSmaliArgs, !this.UseSmaliDebugOutput, true);
                     if (!result)
                     {
-                        task.FinishTask("Decompiling classes.dex failed", TaskResult.Error);
+                        task.FinishTask("Decompiling classes.dex failed", TaskResult.Failed);
                         Logger.LogError(this.ProjectName + ": Decompiling classes.dex failed!");
                         Logger.DeletePerformanceToken(perfToken);
                         return false;
@@ -481,14 +481,14 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                     if (File.Exists(odex))
                     {
                         task.Message = "Deodexing binary";
-                        task.Status = TaskFramework.TaskStatus.Waiting;
+                        task.Status = TaskFramework.TaskStatus.RunningIndeterminate;
                         Logger.LogDebug(this.ProjectName + ": Deodexing binary");
                         string outSmali = Path.Combine(this.DataPath, "smali");
                         MessageBox.Show("You have selected an odexed binary file.\r\nIn order to deodex it DALSAFEN needs to know where the matching framework folder is.\r\nPlease browse to that folder in the next dialog.", "Framework folder required", MessageBoxButton.OK, MessageBoxImage.Information);
                         ShowDialogResult FrameworkResult = Utilities.FileSystem.ShowFolderBrowserDialog("Please select the framework folder for the odexed binary file!", "");
                         if (!FrameworkResult.Result)
                         {
-                            task.FinishTask("Deodexing binary failed! User didn't specify the framework folder!", TaskResult.Error);
+                            task.FinishTask("Deodexing binary failed! User didn't specify the framework folder!", TaskResult.Failed);
                             Logger.LogError(this.ProjectName + ": Deodexing binary failed! User didn't specify the framework folder!");
                             Logger.DeletePerformanceToken(perfToken);
                             return false;
@@ -496,7 +496,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                         bool result = ToolWrapper.SmaliTool.Deodex(odex, FrameworkResult.Path, (int)this.APILevel, outSmali);
                         if (!result)
                         {
-                            task.FinishTask("Deodexing binary failed", TaskResult.Error);
+                            task.FinishTask("Deodexing binary failed", TaskResult.Failed);
                             Logger.LogError(this.ProjectName + ": Deodexing binary failed");
                             Logger.DeletePerformanceToken(perfToken);
                             return false;
@@ -510,7 +510,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                 if (this.UseM10Tools)
                 {
                     task.Message = "Decompiling M10 files";
-                    task.Status = TaskFramework.TaskStatus.Determinate;
+                    task.Status = TaskFramework.TaskStatus.RunningProgress;
                     // EnumerateFiles with "*.m10" can also match longer extensions, so the loop
                     // below checks the extension exactly. Only files that decode successfully are
                     // deleted.
@@ -536,7 +536,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                             task.Progress = (float)x / (float)total;
                         }
                     }
-                    task.Status = TaskFramework.TaskStatus.Waiting;
+                    task.Status = TaskFramework.TaskStatus.RunningIndeterminate;
                     task.Message = "Decompiling M10 images";
                     Logger.LogDebug(this.ProjectName + ": Decompiling M10 images");
                     IEnumerable<string> M10FilePaths = Directory.EnumerateFiles(this.DataPath, "*.x10", SearchOption.AllDirectories);
@@ -549,7 +549,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                 // registered for each one, and those events are run on the temporary copy during
                 // the build.
                 task.Message = "Fixing Sense jpg images";
-                task.Status = TaskFramework.TaskStatus.Waiting;
+                task.Status = TaskFramework.TaskStatus.RunningIndeterminate;
                 BuildEventManager preBuildManager = new BuildEventManager(this.DataPath);
                 List<string> jpegs = Directory.EnumerateFiles(this.DataPath, "*.jpg", SearchOption.AllDirectories).ToList<string>();
                 Logger.LogDebug(string.Format("Found {0} jpg images", jpegs.Count<string>()));
@@ -625,7 +625,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
             if (!this.IsProjectLoaded)
             {
                 Logger.LogError(this.ProjectName + ": Can't build binary as project is not loaded!");
-                task.FinishTask("Building binary failed, project is not loaded!", TaskResult.Error);
+                task.FinishTask("Building binary failed, project is not loaded!", TaskResult.Failed);
                 return false;
             }
             if (!this.HasSuccessfulImport)
@@ -682,7 +682,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
             catch (Exception ex)
             {
                 Logger.LogError(this.ProjectName + ": Error while preparing build process. Exception: " + ex.Message);
-                task.FinishTask("Preparing build process failed!", TaskResult.Error);
+                task.FinishTask("Preparing build process failed!", TaskResult.Failed);
                 return false;
             }
             #endregion
@@ -692,7 +692,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
             if (this.UseM10Tools)
             {
                 task.Message = "Compiling M10 files";
-                task.Status = TaskFramework.TaskStatus.Determinate;
+                task.Status = TaskFramework.TaskStatus.RunningProgress;
 
                 List<string> m10Paths = Directory.EnumerateFiles(tmpFolder, "*.x10", SearchOption.AllDirectories).ToList<string>();
                 // total is at least 1 whenever the loop body runs, so the progress division never
@@ -706,7 +706,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                     if (!success)
                     {
                         Logger.LogError(this.ProjectName + ": Compiling M10 files failed!");
-                        task.FinishTask("Compiling M10 files failed", TaskResult.Error);
+                        task.FinishTask("Compiling M10 files failed", TaskResult.Failed);
                         return false;
                     }
 
@@ -744,7 +744,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
             {
                 Logger.LogDebug("Executing pre build events");
                 task.Message = "Executing pre build events";
-                task.Status = TaskFramework.TaskStatus.Waiting;
+                task.Status = TaskFramework.TaskStatus.RunningIndeterminate;
                 preBuildManager.ExecuteAllEvents();
                 preBuildManager.DeleteEventsFile();
             }
@@ -757,7 +757,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
             {
                 Logger.LogDebug("Optimizing pngs");
                 task.Message = "Optimizing png files";
-                task.Status = TaskFramework.TaskStatus.Waiting;
+                task.Status = TaskFramework.TaskStatus.RunningIndeterminate;
                 string resDir = Path.Combine(tmpFolder, "res");
                 if (Directory.Exists(resDir))
                 {
@@ -777,7 +777,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
             #region Smali
 
             task.Message = "Compiling sourcecode";
-            task.Status = TaskFramework.TaskStatus.Waiting;
+            task.Status = TaskFramework.TaskStatus.RunningIndeterminate;
 
             // The smali folder is assembled into classes.dex inside the temporary copy and then
             // deleted. If the delete fails, the smali files can end up inside the apk built from
@@ -793,7 +793,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                 {
                     this.MainViewModel.Workspace.RegisterBuildErrors(BuildErrorParser.ParseBuildErrors(BuildErrorSource.Smali, this.ProjectName, smaliResult.Messages));
                     Logger.LogError(this.ProjectName + ": Compiling sourcecode failed!");
-                    task.FinishTask("Compiling sourcecode failed!", TaskResult.Error);
+                    task.FinishTask("Compiling sourcecode failed!", TaskResult.Failed);
                     return false;
                 }
 
@@ -820,7 +820,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
             {
                 this.MainViewModel.Workspace.RegisterBuildErrors(BuildErrorParser.ParseBuildErrors(BuildErrorSource.ApkTool, this.ProjectName, result.Messages));
                 Logger.LogError(this.ProjectName + ": Compiling resource files failed!");
-                task.FinishTask("Compiling resource files failed!", TaskResult.Error);
+                task.FinishTask("Compiling resource files failed!", TaskResult.Failed);
                 return false;
             }
 
@@ -864,7 +864,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                         if (string.IsNullOrEmpty(this.CustomSignCert) || string.IsNullOrEmpty(this.CustomSignKey))
                         {
                             Logger.LogError(this.ProjectName + ": Signing binary failed, please select a custom key and certificate!");
-                            task.FinishTask("Signing binary failed!", TaskResult.Error);
+                            task.FinishTask("Signing binary failed!", TaskResult.Failed);
                             return false;
                         }
 
@@ -881,14 +881,14 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                         if (!Directory.Exists(checkPath))
                         {
                             Logger.LogError(this.ProjectName + ": Can't find old signature, please re-import the binary or select a different sign option!");
-                            task.FinishTask("Signing binary failed!", TaskResult.Error);
+                            task.FinishTask("Signing binary failed!", TaskResult.Failed);
                             return false;
                         }
                         string originalManifestPath = Path.Combine(this.MiscPath, "Original files", "AndroidManifest.xml");
                         if (!File.Exists(originalManifestPath))
                         {
                             Logger.LogError("Can't find old 'AndroidManifest.xml', please re-import the binary or select a different sign option!");
-                            task.FinishTask("Signing binary failed!", TaskResult.Error);
+                            task.FinishTask("Signing binary failed!", TaskResult.Failed);
                             return false;
                         }
 
@@ -911,7 +911,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                 if (!success)
                 {
                     Logger.LogError(this.ProjectName + ": Signing binary failed!");
-                    task.FinishTask("Signing binary failed!", TaskResult.Error);
+                    task.FinishTask("Signing binary failed!", TaskResult.Failed);
                     return false;
                 }
             }
@@ -928,7 +928,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                 if (!ZipalignTool.Zipalign(binaryPath))
                 {
                     Logger.LogError(this.ProjectName + ": Zipaligning binary failed!");
-                    task.FinishTask("Zipaligning binary failed!", TaskResult.Error);
+                    task.FinishTask("Zipaligning binary failed!", TaskResult.Failed);
                     return false;
                 }
             }
@@ -1003,7 +1003,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                     {
                         this.MainViewModel.Workspace.RegisterBuildErrors(BuildErrorParser.ParseBuildErrors(BuildErrorSource.Smali, this.ProjectName, smaliResult.Messages));
                         Logger.LogError(this.ProjectName + ": Compiling sourcecode failed!");
-                        t.FinishTask("Generating dex file failed!", TaskResult.Error);
+                        t.FinishTask("Generating dex file failed!", TaskResult.Failed);
                         return;
                     }
 
@@ -1016,7 +1016,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                 catch (Exception ex)
                 {
                     Logger.LogError(this.ProjectName + ": Generating java sources failed! Exception: " + ex.Message);
-                    t.FinishTask("Generating java sources failed!", TaskResult.Error);
+                    t.FinishTask("Generating java sources failed!", TaskResult.Failed);
                 }
             });
         }
@@ -1047,7 +1047,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
             if (!File.Exists(fileToTransfer))
             {
                 Logger.LogError("File to transfer does not exist! Please build the project before transfering.");
-                task.FinishTask("File to transfer does not exist!", TaskResult.Error);
+                task.FinishTask("File to transfer does not exist!", TaskResult.Failed);
                 return false;
             }
 
@@ -1068,7 +1068,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
             bool result = this.UseAdbInstall ? ADBTool.Install(fileToTransfer) : ADBTool.Push(fileToTransfer, this.PushPath);
             if (!result)
             {
-                task.FinishTask("Transfering file failed!", TaskResult.Error);
+                task.FinishTask("Transfering file failed!", TaskResult.Failed);
                 return false;
             }
             task.FinishTask("", TaskResult.Success);

@@ -132,7 +132,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.BootProject
 
                 AsyncTask task = TaskManager.StartTask( "Decompiling binary" );
                 task.Message = "Unpacking boot image";
-                task.Status = TaskStatus.Indefinite;
+                task.Status = TaskStatus.RunningIndeterminate;
                 bool success = BootImgTools.UnpackBootImg( binaryPath, DataPath );
                 if (!success)
                 {
@@ -196,7 +196,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.BootProject
             }
 
             task.Message = "Repacking boot image";
-            task.Status = TaskStatus.Indefinite;
+            task.Status = TaskStatus.RunningIndeterminate;
             Logger.LogDebug( ProjectName + ": Repacking boot image" );
             bool success = BootImgTools.RePackBootImg( DataPath, binaryPath );
             if (!success)

@@ -143,14 +143,14 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                 if (File.Exists(dexPath))
                 {
                     task.Message = "Decompiling classes.dex";
-                    task.Status = TaskFramework.TaskStatus.Indefinite;
+                    task.Status = TaskFramework.TaskStatus.RunningIndeterminate;
 
                     // The debug-output flag is inverted before it is passed to BakSmali.
                     succeeded = ToolWrapper.SmaliTool.BakSmali(dexPath, (int)APILevel, smaliDataPath,
                         AdditionalBakSmaliArgs, !UseSmaliDebugOutput, true);
                     if (!succeeded)
                     {
-                        task.FinishTask("Decompiling classes.dex failed", TaskResult.Failure);
+                        task.FinishTask("Decompiling classes.dex failed", TaskResult.Failed);
                         Logger.LogError(ProjectName + ": Decompiling classes.dex failed! Project: " + ProjectName, "");
                         Logger.DeletePerformanceToken(performanceToken);
                         return false;
@@ -177,7 +177,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                     {
                         //Deodex the binary
                         task.Message = "Deodexing binary";
-                        task.Status = TaskFramework.TaskStatus.Indefinite;
+                        task.Status = TaskFramework.TaskStatus.RunningIndeterminate;
 
                         Logger.LogDebug(ProjectName + ": Deodexing binary");
 
@@ -194,7 +194,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                         if (!result.Result)
                         {
                             task.FinishTask("Deodexing binary failed! User didn't specify the framework folder!",
-                                            TaskResult.Failure);
+                                            TaskResult.Failed);
                             Logger.LogError(ProjectName + ": Deodexing binary failed! User didn't specify the framework folder!", "");
                             Logger.DeletePerformanceToken(performanceToken);
                             return false;
@@ -203,7 +203,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                         succeeded = ToolWrapper.SmaliTool.Deodex(odexPath, result.Path, (int)APILevel, smaliDataPath);
                         if (!succeeded)
                         {
-                            task.FinishTask("Deodexing binary failed", TaskResult.Failure);
+                            task.FinishTask("Deodexing binary failed", TaskResult.Failed);
                             Logger.LogError(ProjectName + ": Deodexing binary failed", "");
                             Logger.DeletePerformanceToken(performanceToken);
                             return false;
@@ -212,7 +212,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                     else
                     {
                         Logger.LogError(ProjectName + ": Can't find extracted classes.dex! Path: " + dexPath, "");
-                        task.FinishTask("Decompiling binary failed, can't find extracted classes.dex!", TaskResult.Failure);
+                        task.FinishTask("Decompiling binary failed, can't find extracted classes.dex!", TaskResult.Failed);
                         Logger.DeletePerformanceToken(performanceToken);
                         return false;
                     }
@@ -285,7 +285,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
             if (!IsProjectLoaded)
             {
                 Logger.LogError(ProjectName + ": Can't build binary as project is not loaded!", "");
-                buildTask.FinishTask("Building binary failed, project is not loaded!", TaskResult.Failure);
+                buildTask.FinishTask("Building binary failed, project is not loaded!", TaskResult.Failed);
                 return false;
             }
 
@@ -327,7 +327,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
             catch (Exception ex)
             {
                 Logger.LogError(ProjectName + ": Error while preparing build process. Exception: " + ex.Message, "");
-                buildTask.FinishTask("Preparing build process failed!", TaskResult.Failure);
+                buildTask.FinishTask("Preparing build process failed!", TaskResult.Failed);
                 return false;
             }
 
@@ -345,7 +345,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
             {
                 MainViewModel.Workspace.RegisterBuildErrors(BuildErrorParser.ParseBuildErrors(BuildErrorSource.Smali, ProjectName, smaliResult.Messages));
                 Logger.LogError(ProjectName + ": Compiling sourcecode failed!", "");
-                buildTask.FinishTask("Compiling sourcecode failed!", TaskResult.Failure);
+                buildTask.FinishTask("Compiling sourcecode failed!", TaskResult.Failed);
                 return false;
             }
 
@@ -391,7 +391,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                         if (string.IsNullOrEmpty(CustomSignCert) || string.IsNullOrEmpty(CustomSignKey))
                         {
                             Logger.LogError(ProjectName + ": Please select a custom key and certificate!", "");
-                            buildTask.FinishTask("Signing binary failed!", TaskResult.Failure);
+                            buildTask.FinishTask("Signing binary failed!", TaskResult.Failed);
                             return false;
                         }
                         Logger.LogDebug("Custom cert: " + CustomSignCert);
@@ -409,7 +409,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                                 ProjectName +
                                 ": Can't find old signature, please re-import the binary or select a different sign option!",
                                 "");
-                            buildTask.FinishTask("Signing binary failed!", TaskResult.Failure);
+                            buildTask.FinishTask("Signing binary failed!", TaskResult.Failed);
                             return false;
                         }
 
@@ -432,7 +432,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                 if (!signSucceeded)
                 {
                     Logger.LogError(ProjectName + ": Signing binary failed!", "");
-                    buildTask.FinishTask("Signing binary failed!", TaskResult.Failure);
+                    buildTask.FinishTask("Signing binary failed!", TaskResult.Failed);
                     return false;
                 }
             }
@@ -445,7 +445,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                 if (!ToolWrapper.ZipalignTool.Zipalign(binaryPath))
                 {
                     Logger.LogError(ProjectName + ": Zipaligning binary failed!", "");
-                    buildTask.FinishTask("Zipaligning binary failed!", TaskResult.Failure);
+                    buildTask.FinishTask("Zipaligning binary failed!", TaskResult.Failed);
                     return false;
                 }
             }
@@ -546,7 +546,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                             {
                                 MainViewModel.Workspace.RegisterBuildErrors(BuildErrorParser.ParseBuildErrors(BuildErrorSource.Smali, ProjectName, smaliResult.Messages));
                                 Logger.LogError(ProjectName + ": Compiling sourcecode failed!", "");
-                                task.FinishTask("Generating dex file failed!", TaskResult.Failure);
+                                task.FinishTask("Generating dex file failed!", TaskResult.Failed);
                                 return;
                             }
 
@@ -561,7 +561,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                         catch (Exception ex)
                         {
                             Logger.LogError(ProjectName + ": Generating java sources failed! Exception: " + ex.Message, "");
-                            task.FinishTask("Generating java sources failed!", TaskResult.Failure);
+                            task.FinishTask("Generating java sources failed!", TaskResult.Failed);
                         }
                     });
         }

@@ -102,7 +102,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.M10Project
 
                     // Decompile the M10 files
                     importTask.Message = "Decompiling M10 files";
-                    importTask.Status = TaskStatus.IsActive;
+                    importTask.Status = TaskStatus.RunningProgress;
 
                     List<string> files = Directory.EnumerateFiles(DataPath, "*.m10", SearchOption.AllDirectories)
                                                   .ToList();
@@ -140,7 +140,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.M10Project
                         importTask.Progress = iterations/(float) fileCount;
                     }
 
-                    importTask.Status = TaskStatus.IsPending;
+                    importTask.Status = TaskStatus.RunningIndeterminate;
                     importTask.Message = "Decompiling M10 images";
 
                     Logger.LogDebug(ProjectName + ": Decompiling M10 images");
@@ -268,7 +268,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.M10Project
             }
 
             buildTask.Message = "Compiling M10 files";
-            buildTask.Status = TaskStatus.IsActive;
+            buildTask.Status = TaskStatus.RunningProgress;
 
             // Compile M10 files
             List<string> m10EncodeFiles = Directory.EnumerateFiles(packPath, "*.x10", SearchOption.AllDirectories).ToList();
@@ -304,7 +304,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.M10Project
             }
 
             buildTask.Message = "Creating binary file";
-            buildTask.Status = TaskStatus.IsPending;
+            buildTask.Status = TaskStatus.RunningIndeterminate;
             // Zip everything
             ZipTool.RezipAPK(packPath, binaryPath);
 

@@ -11,6 +11,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FileFolderBase
         Png,
         Java,
         GenericText,
+        Html,
         Unsupported,
         Undefined
     }

@@ -214,7 +214,7 @@ namespace DALSAFEN.Windows.MainWindow
                         case ".rc":
                         case ".prop":
                         case ".sh":
-                            FileViewModel tmpFileViewModel = FolderViewModel.HandleFileByExtension(path, MainView);
+                            FileViewModel tmpFileViewModel = FolderViewModel.HandleFileByExtension(path, MainView, null);
 
                             if (tmpFileViewModel == null)
                             {

@@ -380,8 +380,11 @@ namespace DALSAFEN.Windows.MainWindow.ViewModel
                 {
                     switch (selectedFile.FileType)
                     {
-                        // An Undefined file type leaves newDoc null, so nothing is opened and the
-                        // method returns null.
+                        // Unsupported and Undefined file types leave newDoc null, so nothing is
+                        // opened and the method returns null.
+                        case TenFileType.Unsupported:
+                            Logger.LogWarning("Can't open file, unsupported file type: " + selectedFile.Path);
+                            break;
                         case TenFileType.Undefined:
                             break;
                         case TenFileType.M10:

@@ -54,8 +54,10 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FileFolderBase
 
         public override void Initialize()
         {
-            // The extension is removed from folder names too, so "values.en" is shown as "values".
-            Name = DisplayText = System.IO.Path.GetFileNameWithoutExtension(Path);
+            // The extension is removed from the shown folder name too, so "values.en" is shown as
+            // "values"; Name keeps the whole name that GetFileViewModelFromPath matches.
+            Name = System.IO.Path.GetFileName(Path);
+            DisplayText = System.IO.Path.GetFileNameWithoutExtension(Path);
 
             if (!Directory.Exists(Path))
             {

@@ -81,15 +81,15 @@ namespace DALSAFEN.Windows.Documents.GenericText
             switch (extension)
             {
                 case ".rc":
-                    resource = Resources.RcSyntax;
+                    resource = Properties.Resources.RcSyntax;
                     break;
 
                 case ".prop":
-                    resource = Resources.PropSyntax;
+                    resource = Properties.Resources.PropSyntax;
                     break;
 
                 case ".sh":
-                    resource = Resources.ShSyntax;
+                    resource = Properties.Resources.ShSyntax;
                     break;
             }
 

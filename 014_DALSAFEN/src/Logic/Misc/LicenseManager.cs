@@ -346,15 +346,24 @@ namespace DALSAFEN.Logic.Misc
 
     private static void ShowDonationDialog(bool waitForClose = false)
     {
-      var t = ThreadHelper.ExecuteInUIContext(
-        () =>
+      Action showDialog = () =>
         {
           Windows.StartUp.DonationPopUpWindow donationPopupWindow = new Windows.StartUp.DonationPopUpWindow();
           donationPopupWindow.ShowDialog();
-        });
+        };
+
+      // On the UI thread the modal dialog itself returns only when it is closed; queuing it to
+      // that thread and waiting there would block the thread the dialog needs.
+      if (waitForClose && System.Windows.Application.Current.Dispatcher.CheckAccess())
+      {
+        showDialog();
+        return;
+      }
+
+      var t = ThreadHelper.ExecuteInUIContext(showDialog);
 
       // With waitForClose, the caller blocks until the popup task completes.
-      if (waitForClose && !t.IsCompleted)
+      if (waitForClose && t != null && !t.IsCompleted)
         t.Wait();
     }
   }

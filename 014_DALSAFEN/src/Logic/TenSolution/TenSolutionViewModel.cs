@@ -239,7 +239,7 @@ namespace DALSAFEN.Logic.TenSolution
                 var ext = Path.GetExtension(SolutionPath);
                 // Keeps the old extension and folder, e.g. "C:\ws\Old.tsln" renamed to "New"
                 // becomes "C:\ws\New.tsln".
-                var newSolutionFile = Path.Combine(Path.GetDirectoryName(SolutionPath), Path.ChangeExtension(newName, ext));
+                var newSolutionFile = Path.Combine(Path.GetDirectoryName(SolutionPath), newName + ext);
 
                 var oldSolutionFile = SolutionPath;
 

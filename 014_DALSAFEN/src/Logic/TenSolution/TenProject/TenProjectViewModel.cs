@@ -11,7 +11,6 @@ using AppSettings;
 using Ionic.Zip;
 using DALSAFEN.Logic.Base;
 using DALSAFEN.Logic.Misc;
-using DALSAFEN.Logic.TenSolution.TenProject.Components;
 using DALSAFEN.Logic.TenSolution.TenProject.FileFolderBase;
 using DALSAFEN.Windows.Backup;
 using DALSAFEN.Windows.Documents.Base;
@@ -777,7 +776,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject
                 string newProjectFolderPath = Path.Combine(path, newName);
                 // The new file name takes the old project file's extension, so renaming keeps the
                 // file type.
-                string newProjectFilePath = Path.Combine(path, newName, Path.ChangeExtension(newName, projectExtension));
+                string newProjectFilePath = Path.Combine(path, newName, newName + projectExtension);
 
                 //Check whether directory exists already or not
                 if (Directory.Exists(newProjectFolderPath))

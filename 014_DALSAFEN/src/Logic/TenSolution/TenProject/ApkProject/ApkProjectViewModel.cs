@@ -18,15 +18,10 @@ using Utilities;
 using DALSAFEN.Logic.Misc;
 using DALSAFEN.Logic.TenSolution.TenProject.ApkProject.Manifest;
 using DALSAFEN.Logic.TenSolution.TenProject.ApkProject.Resources;
-using DALSAFEN.Logic.TenSolution.TenProject.ApkProject.Resources.Values;
 using DALSAFEN.Logic.TenSolution.TenProject.BuildErrors;
 using DALSAFEN.Logic.TenSolution.TenProject.BuildEvents;
-using DALSAFEN.Logic.TenSolution.TenProject.Source;
 using DALSAFEN.Windows.Documents.Base;
-using DALSAFEN.Windows.Documents.Images;
 using DALSAFEN.Windows.Documents.Java;
-using DALSAFEN.Windows.Documents.Resources;
-using DALSAFEN.Windows.Documents.Source;
 using DALSAFEN.Windows.MainWindow.ViewModel;
 
 namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
@@ -1038,7 +1033,11 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject
                 return false;
             }
 
-            CheckForPendingChanges();
+            // A failed or cancelled rebuild aborts the push instead of pushing the old binary.
+            if (!CheckForPendingChanges())
+            {
+                return false;
+            }
 
             Logger.Log(string.Format("Transferring '{0} to location: '{1}''", this.BinaryName, this.PushPath));
             AsyncTask task = TaskFramework.TaskManager.StartTask("Transfer " + this.BinaryName);

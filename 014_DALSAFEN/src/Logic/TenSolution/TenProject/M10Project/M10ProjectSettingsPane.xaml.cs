@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Utilities;
-using DALSAFEN.Logic.Database;
-using DALSAFEN.Logic.TenSolution.TenProject.SmaliProject;
 using DALSAFEN.Windows.GlobalSettings.Advanced;
 using DALSAFEN.Windows.MainWindow;
 using DALSAFEN.Windows.MainWindow.ViewModel;

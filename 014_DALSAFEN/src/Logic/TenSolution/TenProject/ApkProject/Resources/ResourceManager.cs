@@ -916,17 +916,19 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject.Resources
                     var lastID = sameTypeResources.Max(id => id.ID);
 
                     newID = lastID + 1;
-                    //Test for collisions - counting not diffing IDs!
-                    if (this.PublicIDs.FirstOrDefault(id => id.ID == newID) != null)
-                    {
-                        //If something was added later then..
-                        newID = this.PublicIDs.Max(id => id.ID) + 1; //use the maximum value + 1
-                    }
                 }
                 else
                 {
-                    //Find new id, by getting the last ID and using it plus one..
-                    newID = this.PublicIDs.Max(id => id.ID) + 1;
+                    // IDs are 0xPPTTEEEE: a type without public IDs starts the block after the
+                    // highest type, or 0x7f010000 when there are no public IDs at all.
+                    var maxID = this.PublicIDs.Count > 0 ? this.PublicIDs.Max(id => id.ID) : 0x7f000000;
+                    newID = (maxID & 0x7fff0000) + 0x10000;
+                }
+
+                //Test for collisions - the next free ID stays in the type's block
+                while (this.PublicIDs.Any(id => id.ID == newID))
+                {
+                    newID++;
                 }
 
                 //Create & add..

@@ -13,7 +13,7 @@ namespace SmaliStructure2.SmaliHelp
         private readonly string Syntax;
         private readonly string Description;
 
-        public SmaliHelpResource(string name, string format, string syntax, string description)
+        internal SmaliHelpResource(string name, string format, string syntax, string description)
         {
             Name = name;
             Format = format;

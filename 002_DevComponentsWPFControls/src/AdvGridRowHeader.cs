@@ -108,7 +108,7 @@ namespace DevComponents.WPF.Controls
 				this.Row.Focus();
 				// Capture is skipped when the table is a drag source, so drag-select does not
 				// compete with drag and drop.
-				if (this.Row.ParentTable.SelectionMode != GridSelectionMode.None && DragDrop.GetIsDragSource(this.Row.ParentTable) == false)
+				if (this.Row.ParentTable.SelectionMode != SelectionMode.None && DragDrop.GetIsDragSource(this.Row.ParentTable) == false)
 					this.CaptureMouse();
 			}
 
@@ -124,7 +124,7 @@ namespace DevComponents.WPF.Controls
 
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
-			if (this.Row.ParentTable.SelectionMode != GridSelectionMode.None && this.IsMouseCaptured && e.LeftButton == MouseButtonState.Pressed)
+			if (this.Row.ParentTable.SelectionMode != SelectionMode.None && this.IsMouseCaptured && e.LeftButton == MouseButtonState.Pressed)
 			{
 				Point ptCurrent = e.GetPosition(this.Row.ParentTable);
 				// X is pinned to a fixed column so only the pointer's vertical position picks the

@@ -550,7 +550,7 @@ namespace DevComponents.WPF.Controls
         protected internal virtual double BringIntoView(ColumnDefinition column)
         {
             // column is pinned, it is visible in ScrollOwner viewport
-            if (column.Pin != ColumnPin.None) return 0.0;
+            if (column.Pin != ColumnPin.NotPinned) return 0.0;
 
             var viewer = ((AdvTabularControl) Host).ScrollViewer;
 
@@ -576,7 +576,7 @@ namespace DevComponents.WPF.Controls
 
             foreach (ColumnDefinition col in column.ParentCollection)
             {
-                if (col.Pin != ColumnPin.None) continue;
+                if (col.Pin != ColumnPin.NotPinned) continue;
                 if (col == column) break;
                 colRightOffset += col.PixelWidth;
             }
@@ -773,7 +773,7 @@ namespace DevComponents.WPF.Controls
             {
                 hasStarredColumns |= column.Width.IsStar;
 
-                if (column.Pin == ColumnPin.None)
+                if (column.Pin == ColumnPin.NotPinned)
                     extentWidth += column.PixelWidth;
                 else
                 {
@@ -835,7 +835,7 @@ namespace DevComponents.WPF.Controls
 
             foreach (ColumnDefinition column in table.ColumnDefinitions.InternalColumns)
             {
-                if (!IsVirtualizing || column.Pin != ColumnPin.None)
+                if (!IsVirtualizing || column.Pin != ColumnPin.NotPinned)
                 {
                     column.IsColumnVirtualized = false;
                     continue;

@@ -120,7 +120,7 @@ namespace DALSAFEN.Windows.Tools
         /// </summary>
         private async void Start_Click(object sender, RoutedEventArgs e)
         {
-            if (TestLevel == M10TestLevel.XML)
+            if (TestLevel == M10TestLevel.Xml)
             {
                 MessageBox.Show("Due to float encoding the the encoded xml will NEVER be the same as the original m10 file.\r\n" +
                     "(This does not apply to 'Raw' and 'High' level tests)\r\n" +

@@ -9,7 +9,6 @@ using Android.Graphics;
 
 using LogFramework;
 using M10Structure2.Contents.Properties;
-using M10Structure2.Resources;
 
 namespace M10Structure2.Contents.Containers.Scenes
 {

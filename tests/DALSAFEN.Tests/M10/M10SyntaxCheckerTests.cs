@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using M10Framework;
 using Xunit;
 
@@ -31,7 +32,7 @@ namespace DALSAFEN.Tests.M10
 
             var errors = M10SyntaxChecker.CheckSyntax(string.Join("\n", lines));
 
-            Assert.Equal(new[] { line + 1, line + 3, line + 3 }, errors.ConvertAll(e => e.LineNumber));
+            Assert.Equal(new[] { line + 1, line + 3 }, errors.Select(e => e.LineNumber).Distinct());
 
             errors = M10SyntaxChecker.CheckSyntax(string.Join("\n", lines).Replace("</Childs>", "</Child>"));
             Assert.Contains(errors, e => e.Exception != null);

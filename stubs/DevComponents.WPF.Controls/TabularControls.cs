@@ -119,16 +119,14 @@ namespace DevComponents.WPF.Controls
         IEnumerable source;
         object editItem, addItem;
 
-        public ItemsCollection(object owner) : this(new ObservableCollection<object>())
+        // The base view gets an empty array; this view reads the source itself and raises one
+        // reset for every change of it.
+        public ItemsCollection(object owner) : base(new object[0])
         {
             Owner = owner;
-        }
-
-        ItemsCollection(ObservableCollection<object> list) : base(list)
-        {
-            internalList = list;
-            source = list;
-            list.CollectionChanged += Source_CollectionChanged;
+            internalList = new ObservableCollection<object>();
+            source = internalList;
+            internalList.CollectionChanged += Source_CollectionChanged;
         }
 
         public object Owner { get; private set; }

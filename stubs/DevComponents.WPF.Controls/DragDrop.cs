@@ -28,6 +28,7 @@ namespace DevComponents.WPF.Controls
 
         static Point? dragStart;
         static DragHandler activeDragHandler;
+        static UIElement dropTarget;
 
         public static bool GetIsDragSource(DependencyObject d) { return (bool)d.GetValue(IsDragSourceProperty); }
         public static void SetIsDragSource(DependencyObject d, bool value) { d.SetValue(IsDragSourceProperty, value); }
@@ -84,14 +85,17 @@ namespace DevComponents.WPF.Controls
             var data = handler.Data;
             if (data == null) return;
             activeDragHandler = handler;
+            dropTarget = null;
             try
             {
-                var effect = System.Windows.DragDrop.DoDragDrop(source, new DataObject(typeof(object), data), DragDropEffects.Move | DragDropEffects.Copy);
-                if (effect == DragDropEffects.Move && handler.RemovesDataOnMove) handler.RemoveDataFromSource();
+                // A drop on the source itself moves the data there; a drop elsewhere takes it out of the source.
+                var effect = System.Windows.DragDrop.DoDragDrop(source, new DataObject(typeof(object), data), DragDropEffects.Move);
+                if (effect == DragDropEffects.Move && dropTarget != null && dropTarget != source) handler.RemoveDataFromSource();
             }
             finally
             {
                 activeDragHandler = null;
+                dropTarget = null;
                 handler.OnDragCompleteInternal();
             }
         }
@@ -130,16 +134,21 @@ namespace DevComponents.WPF.Controls
             var handler = TargetHandler(sender, e);
             if (handler == null) return;
             var position = e.GetPosition((IInputElement)sender);
+            e.Effects = DragDropEffects.None;
             try
             {
-                if (handler.CanDrop(position)) handler.DoDropInternal(position);
+                if (handler.CanDrop(position))
+                {
+                    handler.DoDropInternal(position);
+                    dropTarget = (UIElement)sender;
+                    e.Effects = DragDropEffects.Move;
+                }
             }
             finally
             {
                 handler.RemoveAdornerInternal();
                 handler.OnDragCompleteInternal();
             }
-            e.Effects = DragDropEffects.None;
             e.Handled = true;
         }
     }
@@ -150,8 +159,6 @@ namespace DevComponents.WPF.Controls
         public UIElement DragSource { get; set; }
         public DependencyObject OriginalDragSource { get; set; }
         public virtual object Data { get { return null; } }
-        /// <summary>The drop handler moves the data itself, so the source keeps it after the drop.</summary>
-        internal virtual bool RemovesDataOnMove { get { return false; } }
         internal void OnDragCompleteInternal() { OnDragComplete(); }
         protected virtual void OnDragComplete() { }
         protected internal virtual void RemoveDataFromSource() { }

@@ -113,11 +113,11 @@ namespace DevComponents.WPF.Controls
     #region Items and containers
 
     /// <summary>The items of a tabular control: a view over an internal list or over ItemsSource.</summary>
-    public class ItemsCollection : CollectionView, IEditableCollectionView
+    public class ItemsCollection : CollectionView
     {
         readonly ObservableCollection<object> internalList;
         IEnumerable source;
-        object editItem, addItem;
+        object editItem;
 
         // The base view gets an empty array; this view reads the source itself and raises one
         // reset for every change of it.
@@ -178,11 +178,8 @@ namespace DevComponents.WPF.Controls
         IList List { get { return source as IList; } }
         public bool CanRemove { get { return List != null && !List.IsFixedSize && !List.IsReadOnly; } }
 
-        public void Add(object item) { List.Add(item); }
         public void Insert(int index, object item) { List.Insert(index, item); }
         public void Remove(object item) { List.Remove(item); }
-        public void RemoveAt(int index) { List.Remove(GetItemAt(index)); }
-        public void Clear() { List.Clear(); }
 
         public void Move(object item, int newIndex)
         {
@@ -193,37 +190,14 @@ namespace DevComponents.WPF.Controls
             list.Insert(Math.Min(newIndex, list.Count), item);
         }
 
-        #region IEditableCollectionView
+        #region Editing
 
-        public NewItemPlaceholderPosition NewItemPlaceholderPosition { get; set; }
-        public bool CanAddNew { get { return CanRemove && ItemType != null && ItemType.GetConstructor(Type.EmptyTypes) != null; } }
-        public bool IsAddingNew { get { return addItem != null; } }
-        public object CurrentAddItem { get { return addItem; } }
+        /// <summary>No new item is added through this view, so there is none to commit.</summary>
+        public object CurrentAddItem { get { return null; } }
         public bool CanCancelEdit { get { return editItem is IEditableObject; } }
         public bool IsEditingItem { get { return editItem != null; } }
-        public object CurrentEditItem { get { return editItem; } }
 
-        public object AddNew()
-        {
-            addItem = Activator.CreateInstance(ItemType);
-            List.Add(addItem);
-            var e = addItem as IEditableObject;
-            if (e != null) e.BeginEdit();
-            return addItem;
-        }
-
-        public void CommitNew()
-        {
-            var e = addItem as IEditableObject;
-            if (e != null) e.EndEdit();
-            addItem = null;
-        }
-
-        public void CancelNew()
-        {
-            if (addItem != null) List.Remove(addItem);
-            addItem = null;
-        }
+        public void CommitNew() { }
 
         public void EditItem(object item)
         {

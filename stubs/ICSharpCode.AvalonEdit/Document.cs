@@ -113,7 +113,6 @@ namespace ICSharpCode.AvalonEdit.Document
         public UndoStack UndoStack { get; } = new UndoStack();
         public event EventHandler<DocumentChangeEventArgs> Changed;
         public event EventHandler TextChanged;
-        public event EventHandler UpdateFinished;
 
         public string Text
         {
@@ -124,7 +123,6 @@ namespace ICSharpCode.AvalonEdit.Document
         public int TextLength { get { return text.Length; } }
         public int LineCount { get { return lines.Count; } }
         public IList<DocumentLine> Lines { get { return lines.AsReadOnly(); } }
-        public bool IsInUpdate { get { return updateLevel > 0; } }
 
         public char GetCharAt(int offset) { return text[offset]; }
         public string GetText(int offset, int length) { return text.ToString(offset, length); }
@@ -194,11 +192,7 @@ namespace ICSharpCode.AvalonEdit.Document
         public void EndUpdate()
         {
             if (updateLevel == 0) return;
-            if (--updateLevel == 0)
-            {
-                UndoStack.EndGroup();
-                UpdateFinished?.Invoke(this, EventArgs.Empty);
-            }
+            if (--updateLevel == 0) UndoStack.EndGroup();
         }
 
         sealed class Update : IDisposable

@@ -43,13 +43,7 @@ namespace ICSharpCode.AvalonEdit.Folding
         public int Length { get { return EndOffset - StartOffset; } }
         public string Title { get; set; }
         public bool IsFolded { get; set; }
-        public object Tag { get; set; }
         int ISegment.Offset { get { return StartOffset; } }
-
-        public string TextContent
-        {
-            get { return Manager.Document.GetText(StartOffset, Length); }
-        }
     }
 
     public class FoldingManager
@@ -68,33 +62,6 @@ namespace ICSharpCode.AvalonEdit.Folding
         public static FoldingManager Install(TextArea textArea)
         {
             return new FoldingManager(textArea.Document);
-        }
-
-        public static void Uninstall(FoldingManager manager)
-        {
-            if (manager != null) manager.Document.Changed -= manager.Document_Changed;
-        }
-
-        public FoldingSection CreateFolding(int startOffset, int endOffset)
-        {
-            var f = new FoldingSection(this, startOffset, endOffset);
-            int i = 0;
-            while (i < foldings.Count && foldings[i].StartOffset <= startOffset) i++;
-            foldings.Insert(i, f);
-            return f;
-        }
-
-        public void RemoveFolding(FoldingSection fs) { foldings.Remove(fs); }
-        public void Clear() { foldings.Clear(); }
-
-        public IEnumerable<FoldingSection> GetFoldingsAt(int offset)
-        {
-            return foldings.Where(f => f.StartOffset == offset);
-        }
-
-        public IEnumerable<FoldingSection> GetFoldingsContaining(int offset)
-        {
-            return foldings.Where(f => f.StartOffset < offset && offset < f.EndOffset);
         }
 
         /// <summary>Replaces the foldings by the new ones; a section whose range and name still match keeps its IsFolded.</summary>

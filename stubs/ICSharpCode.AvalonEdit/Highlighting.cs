@@ -21,7 +21,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
         HighlightingRuleSet MainRuleSet { get; }
         HighlightingRuleSet GetNamedRuleSet(string name);
         HighlightingColor GetNamedColor(string name);
-        IEnumerable<HighlightingColor> NamedHighlightingColors { get; }
     }
 
     public interface IHighlightingDefinitionReferenceResolver
@@ -32,11 +31,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     public abstract class HighlightingBrush
     {
         public abstract Brush GetBrush(Rendering.ITextRunConstructionContext context);
-        public virtual Color? GetColor(Rendering.ITextRunConstructionContext context)
-        {
-            var b = GetBrush(context) as SolidColorBrush;
-            return b == null ? (Color?)null : b.Color;
-        }
     }
 
     public sealed class SimpleHighlightingBrush : HighlightingBrush
@@ -282,7 +276,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     {
         static readonly Lazy<HighlightingManager> instance = new Lazy<HighlightingManager>(() => new HighlightingManager(true));
         readonly Dictionary<string, IHighlightingDefinition> byName = new Dictionary<string, IHighlightingDefinition>(StringComparer.OrdinalIgnoreCase);
-        readonly Dictionary<string, IHighlightingDefinition> byExtension = new Dictionary<string, IHighlightingDefinition>(StringComparer.OrdinalIgnoreCase);
 
         public HighlightingManager() { }
 
@@ -297,24 +290,15 @@ namespace ICSharpCode.AvalonEdit.Highlighting
 
         public static HighlightingManager Instance { get { return instance.Value; } }
 
-        public IEnumerable<IHighlightingDefinition> HighlightingDefinitions { get { return byName.Values.ToList(); } }
-
         public IHighlightingDefinition GetDefinition(string name)
         {
             IHighlightingDefinition d;
             return name != null && byName.TryGetValue(name, out d) ? d : null;
         }
 
-        public IHighlightingDefinition GetDefinitionByExtension(string extension)
-        {
-            IHighlightingDefinition d;
-            return extension != null && byExtension.TryGetValue(extension, out d) ? d : null;
-        }
-
         public void RegisterHighlighting(string name, string[] extensions, IHighlightingDefinition highlighting)
         {
             if (name != null) byName[name] = highlighting;
-            foreach (var e in extensions ?? new string[0]) byExtension[e] = highlighting;
         }
     }
 
@@ -401,7 +385,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
             return name != null && Colors.TryGetValue(name, out c) ? c : null;
         }
 
-        public IEnumerable<HighlightingColor> NamedHighlightingColors { get { return Colors.Values; } }
         public override string ToString() { return Name; }
     }
 

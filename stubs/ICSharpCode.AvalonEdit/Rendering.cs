@@ -46,10 +46,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
             this.box = box;
             AddVisualChild(box);
             AddLogicalChild(box);
-            box.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler((s, e) => ScrollOffsetChanged?.Invoke(this, EventArgs.Empty)));
         }
-
-        public TextView() : this(new TextBox()) { }
 
         public TextDocument Document { get; internal set; }
         public IList<IVisualLineTransformer> LineTransformers { get; } = new ObservableCollection<IVisualLineTransformer>();
@@ -58,10 +55,8 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public ReadOnlyCollection<VisualLine> VisualLines { get; } = new ReadOnlyCollection<VisualLine>(new List<VisualLine>());
         public bool VisualLinesValid { get { return false; } }
         public event EventHandler VisualLinesChanged;
-        public event EventHandler ScrollOffsetChanged;
         public Vector ScrollOffset { get { return new Vector(box.HorizontalOffset, box.VerticalOffset); } }
         public double VerticalOffset { get { return box.VerticalOffset; } }
-        public double HorizontalOffset { get { return box.HorizontalOffset; } }
 
         public void EnsureVisualLines() { }
         public void Redraw() { InvalidateVisual(); }
@@ -83,7 +78,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
         internal CollapsedLineSection(DocumentLine start, DocumentLine end) { Start = start; End = end; }
         public DocumentLine Start { get; private set; }
         public DocumentLine End { get; private set; }
-        public void Uncollapse() { }
     }
 
     public class VisualLine
@@ -91,7 +85,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public DocumentLine FirstDocumentLine { get; internal set; }
         public ReadOnlyCollection<TextLine> TextLines { get; } = new ReadOnlyCollection<TextLine>(new List<TextLine>());
         public double VisualTop { get; internal set; }
-        public double Height { get; internal set; }
         public double GetTextLineVisualYPosition(TextLine textLine, VisualYPosition yPositionMode) { return VisualTop; }
     }
 
@@ -100,11 +93,9 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public Brush ForegroundBrush { get; private set; }
         public Brush BackgroundBrush { get; private set; }
         public TextDecorationCollection TextDecorations { get; private set; }
-        public Typeface Typeface { get; private set; }
         public void SetForegroundBrush(Brush brush) { ForegroundBrush = brush; }
         public void SetBackgroundBrush(Brush brush) { BackgroundBrush = brush; }
         public void SetTextDecorations(TextDecorationCollection textDecorations) { TextDecorations = textDecorations; }
-        public void SetTypeface(Typeface typeface) { Typeface = typeface; }
     }
 
     public class VisualLineElement

@@ -231,8 +231,6 @@ namespace DevComponents.WPF.Controls
         }
 
         public void Add(ColumnDefinition column) { columns.Add(column); }
-        public bool Remove(ColumnDefinition column) { return columns.Remove(column); }
-        public void Move(int oldIndex, int newIndex) { columns.Move(oldIndex, newIndex); }
         public ColumnDefinition this[int index] { get { return columns[index]; } }
         public int Count { get { return columns.Count; } }
         public int IndexOf(ColumnDefinition column) { return columns.IndexOf(column); }

@@ -19,34 +19,15 @@ namespace DevComponents.WPF.Controls
         string Validate(PropertyGridProperty property);
     }
 
-    /// <summary>The property grid: shows the properties of SelectedObject (or SelectedObjects).</summary>
+    /// <summary>The property grid: the settings its property collections read.</summary>
     public class PropertyGrid : Control
     {
-        public PropertyGrid()
-        {
-            Properties = new PropertyGridPropertyCollection(null, this);
-        }
-
         public bool IsLocked { get; set; }
         public IPropertyGridPropertyValidator PropertyValidator { get; set; }
         public EditorDescriptorCollection DefaultEditorDescriptors { get; } = new EditorDescriptorCollection();
-        public PropertyDefinitionCollection PropertyDefinitions { get; } = new PropertyDefinitionCollection();
         public bool ShowReadOnlyProperties { get; set; } = true;
         public int MaxSubPropertyLevel { get; set; } = 2;
         public bool ShowSubProperties { get; set; } = true;
-        public PropertyGridPropertyCollection Properties { get; private set; }
-
-        public object SelectedObject
-        {
-            get { return Properties.Target; }
-            set { Properties.Target = value; Properties.Targets = null; Properties.Load(); }
-        }
-
-        public IList SelectedObjects
-        {
-            get { return Properties.Targets; }
-            set { Properties.Targets = value; Properties.Target = null; Properties.Load(); }
-        }
     }
 
     /// <summary>The grid's default editors by property type.</summary>
@@ -99,8 +80,7 @@ namespace DevComponents.WPF.Controls
             else return;
             foreach (var pd in descriptors.Where(p => p.IsBrowsable))
             {
-                var definition = Grid == null ? null : Grid.PropertyDefinitions.FirstOrDefault(d => d.TargetProperties.Contains(pd.Name));
-                var property = new PropertyGridProperty(pd, definition);
+                var property = new PropertyGridProperty(pd);
                 property.ParentCollection = this;
                 AddOrRestore(property);
             }
@@ -156,7 +136,6 @@ namespace DevComponents.WPF.Controls
             PropertyChanged?.Invoke(this, e);
         }
 
-        public IList<string> TargetProperties { get; } = new List<string>();
         public bool? AllowResetOverride { get; set; }
         public bool? IsReadOnlyOverride { get; set; }
         public bool? ShowPropertyOverride { get { return (bool?)GetValue(ShowPropertyOverrideProperty); } set { SetValue(ShowPropertyOverrideProperty, value); } }

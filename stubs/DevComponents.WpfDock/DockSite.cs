@@ -213,10 +213,13 @@ namespace DevComponents.WpfDock
     {
         protected override bool IsItemItsOwnContainerOverride(object item) { return item is TabItem; }
 
-        /// <summary>Hidden while it has no open window.</summary>
+        /// <summary>Hidden while it shows no window; a side panel is hidden while all its groups are.</summary>
         public void UpdateVisibility()
         {
-            Visibility = Items.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+            Visibility = Items.OfType<UIElement>().Any(i => i.Visibility == Visibility.Visible) ? Visibility.Visible : Visibility.Collapsed;
+            var panel = Parent as SplitPanel;
+            if (panel != null)
+                panel.Visibility = panel.Children.OfType<UIElement>().Any(g => g.Visibility == Visibility.Visible) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>Auto-hidden windows lose their tab; the selection moves to a shown one.</summary>
@@ -280,7 +283,9 @@ namespace DevComponents.WpfDock
         void Refresh()
         {
             var g = ParentGroup;
-            if (g != null) g.UpdateTabVisibility();
+            if (g == null) return;
+            g.UpdateTabVisibility();
+            g.UpdateVisibility();
         }
 
         /// <summary>Shows the window again in the group it was closed from.</summary>
@@ -311,6 +316,7 @@ namespace DevComponents.WpfDock
             LastGroup = g;
             g.Items.Remove(this);
             g.UpdateTabVisibility();
+            g.UpdateVisibility();
             if (this == active) Deactivate();
         }
 

@@ -25,16 +25,16 @@ namespace ToolWrapper
         /// </summary>
         public static bool BakSmali(string dex, int api, string outDir, string extraArgs, bool noDebugInfo, bool useParameterRegisters)
         {
-            string args = string.Format("d -a {0} -o {1}{2} --parameter-registers={3} {4} {5}", api, ToolHelper.Quote(outDir),
-                                        noDebugInfo ? " --debug-info=false" : "", useParameterRegisters ? "true" : "false", extraArgs, ToolHelper.Quote(dex));
-            return RunJar("baksmali.jar", args).Succeeded;
+            string args = string.Format("d -a {0} -o {1}{2} --parameter-registers {3} {4} {5}", api, ToolHelper.Quote(outDir),
+                                        noDebugInfo ? " --debug-info false" : "", useParameterRegisters ? "true" : "false", extraArgs, ToolHelper.Quote(dex));
+            return RunJar("baksmali.jar", args, outDir).Succeeded;
         }
 
         /// <summary> Disassembles an odex file against the framework files in frameworkDir. </summary>
         public static bool Deodex(string odex, string frameworkDir, int api, string outDir)
         {
             string args = string.Format("x -d {0} -a {1} -o {2} {3}", ToolHelper.Quote(frameworkDir), api, ToolHelper.Quote(outDir), ToolHelper.Quote(odex));
-            return RunJar("baksmali.jar", args).Succeeded;
+            return RunJar("baksmali.jar", args, outDir).Succeeded;
         }
 
         #endregion
@@ -44,7 +44,8 @@ namespace ToolWrapper
         public static SmaliResult Smali(string smaliDir, int api, string outDex, string extraArgs)
         {
             string args = string.Format("a -a {0} -o {1} {2} {3}", api, ToolHelper.Quote(outDex), extraArgs, ToolHelper.Quote(smaliDir));
-            // smali exits with 0 on syntax errors too, it just writes no dex then.
+            // smali exits with 0 on syntax errors too, it just writes no dex then. baksmali does
+            // the same on wrong arguments.
             if (File.Exists(outDex))
             {
                 File.Delete(outDex);
@@ -99,7 +100,8 @@ namespace ToolWrapper
 
         #endregion
 
-        static SmaliResult RunJar(string jar, string args, string outFile = null)
+        /// <summary> Runs the jar; it succeeded when it exited with 0 and wrote outPath. </summary>
+        static SmaliResult RunJar(string jar, string args, string outPath)
         {
             var output = new List<string>();
             string jarPath = ToolHelper.GetExternalPath("Smali", jar);
@@ -111,7 +113,7 @@ namespace ToolWrapper
                 return new SmaliResult(false, output);
             }
             int exitCode = ToolHelper.RunJava(ExternalSettings.Instance.SmaliMaxHeapSize, "-jar " + ToolHelper.Quote(jarPath) + " " + args, Timeout, output);
-            bool succeeded = exitCode == 0 && (outFile == null || File.Exists(outFile));
+            bool succeeded = exitCode == 0 && (File.Exists(outPath) || Directory.Exists(outPath));
             if (!succeeded)
             {
                 Logger.LogError(Path.GetFileNameWithoutExtension(jar) + " failed: " + string.Join(Environment.NewLine, output));

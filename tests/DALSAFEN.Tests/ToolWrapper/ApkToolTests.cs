@@ -34,10 +34,10 @@ namespace DALSAFEN.Tests.ToolWrapper
                 Assert.True(zip.ContainsEntry("classes.dex") && zip.ContainsEntry("AndroidManifest.xml"));
             }
 
-            File.WriteAllText(Path.Combine(data, "AndroidManifest.xml"), "<manifest><broken></manifest>");
+            File.Delete(Path.Combine(data, "apktool.yml"));
             ApkToolResult failed = ApkTool.CompileApk(data, rebuilt, false, "", false, "");
             Assert.False(failed.Succeeded);
-            Assert.Contains(failed.Messages, m => m.Contains("AndroidManifest.xml"));
+            Assert.Contains(failed.Messages, m => m.Contains("apktool.yml"));
         }
 
         [Fact]

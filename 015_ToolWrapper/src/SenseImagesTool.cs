@@ -1,5 +1,3 @@
-using LogFramework;
-
 namespace ToolWrapper
 {
     /// <summary>
@@ -18,7 +16,6 @@ namespace ToolWrapper
         /// <summary> The Sense jpg data for png data, null on failure. </summary>
         public static byte[] CompileJGIF(byte[] png)
         {
-            Logger.LogError("No converter for Sense images available!");
             return null;
         }
     }

@@ -1,9 +1,8 @@
 namespace ToolWrapper
 {
     /// <summary>
-    /// Converts HTC Sense "JGIF" images to png and back. No
-    /// converter for this format is available, so no image counts as a Sense image and every jpg
-    /// is kept as it is.
+    /// Converts HTC Sense "JGIF" images to png and back. No converter for this format is available,
+    /// so no image counts as a Sense image and every jpg is kept as it is.
     /// </summary>
     public static class SenseImagesTool
     {

@@ -8,6 +8,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.TextFormatting;
 using ICSharpCode.AvalonEdit.Document;
@@ -46,6 +47,16 @@ namespace ICSharpCode.AvalonEdit.Rendering
             this.box = box;
             AddVisualChild(box);
             AddLogicalChild(box);
+            // The TextBox handles mouse-down itself, so MouseDown is raised on the view before the
+            // TextBox sees it; a handler that handles it keeps the caret where it is. The TextBox's
+            // own mouse-down then goes no further.
+            box.PreviewMouseDown += (s, e) =>
+            {
+                var args = new MouseButtonEventArgs(e.MouseDevice, e.Timestamp, e.ChangedButton, e.StylusDevice) { RoutedEvent = Mouse.MouseDownEvent, Source = this };
+                RaiseEvent(args);
+                if (args.Handled) e.Handled = true;
+            };
+            AddHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler((s, e) => { if (e.OriginalSource != this) e.Handled = true; }), true);
         }
 
         public TextDocument Document { get; internal set; }

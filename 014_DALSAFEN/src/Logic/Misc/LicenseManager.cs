@@ -151,7 +151,7 @@ namespace DALSAFEN.Logic.Misc
         // Only when the documents subfolder has no match is the program folder searched. A missing
         // subfolder throws and lands in the outer catch. Anything other than exactly one file
         // means unlicensed.
-        var licenses = Directory.EnumerateFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Evbelix Ten Studio"), "license_*.lcs").ToList();
+        var licenses = Directory.EnumerateFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Virtuous Ten Studio"), "license_*.lcs").ToList();
 
         if (licenses.Count == 0)
         {

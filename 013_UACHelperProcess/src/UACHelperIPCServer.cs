@@ -32,7 +32,7 @@ namespace UACHelperProcess
             {
                 KillServer = false;
                 Host = new ServiceHost(typeof(UACHelperMethods), new Uri(UACHHelperBaseAddress));
-                Host.AddServiceEndpoint(typeof(IUACHelperMethods), new NetNamedPipeBinding(), UACHHelperEndpointName);
+                Host.AddServiceEndpoint(typeof(IUACHelperMethods), new NetNamedPipeBinding { TransferMode = TransferMode.Streamed }, UACHHelperEndpointName);
                 Host.Faulted += Host_Faulted;
                 Host.Open();
                 CreateMutex();

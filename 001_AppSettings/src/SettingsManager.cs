@@ -8,11 +8,16 @@ namespace AppSettings
     /// </summary>
     public static class SettingsManager
     {
+        /// <summary> Folder of the settings files; SpecialFolder.Personal is the user's documents folder. </summary>
+        public static String SettingsFolder
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Virtuous Ten Studio", "Settings"); }
+        }
+
         /// <summary> Load all settings. </summary>
         public static void LoadAllSettings()
         {
-            // SpecialFolder.Personal is the user's documents folder.
-            String settingsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Virtuous Ten Studio", "Settings");
+            String settingsFolder = SettingsFolder;
 
             // Must run before WriteAllSettingsToDisk, since Save writes to the path set by
             // Initialize.

@@ -10,5 +10,11 @@ namespace ToolWrapper
         {
             return ToolHelper.Start(ToolHelper.GetProgram("WinMerge", "WinMergeU"), "");
         }
+
+        /// <summary> Opens WinMerge comparing two folders, subfolders included. </summary>
+        public static bool OpenWinMerge(string leftPath, string rightPath)
+        {
+            return ToolHelper.Start(ToolHelper.GetProgram("WinMerge", "WinMergeU"), "/r " + ToolHelper.Quote(leftPath) + " " + ToolHelper.Quote(rightPath));
+        }
     }
 }

@@ -56,7 +56,8 @@ namespace DALSAFEN.Windows.MainWindow.ViewModel
             if (Parent == null)
                 return;
 
-            Parent.Title = "Evbelix Ten Studio " + Assembly.GetExecutingAssembly().GetName().Version;
+            AssemblyName assembly = Assembly.GetExecutingAssembly().GetName();
+            Parent.Title = assembly.Name + " " + assembly.Version;
         }
 
         /// <summary>

@@ -25,11 +25,12 @@ namespace DALSAFEN.Windows.MainWindow.ViewModel
         public ThreadSafeObservableCollection<RecentFileViewModel> CustomFolderFiles { get; private set; }
 
         /// <summary>
-        /// Folder that new solutions go to when no custom projects folder is set.
+        /// Folder that new solutions go to when no custom projects folder is set: "Projects" beside
+        /// the settings folder (NewProjectWindow.LoadDefaultValues).
         /// </summary>
         public static string DefaultProjectsFolder
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Virtuous Ten Studio", "Projects"); }
+            get { return Path.Combine(Path.GetDirectoryName(SettingsManager.SettingsFolder), "Projects"); }
         }
 
         public RecentFilesViewModel(MainViewModel mainViewModel) : base(mainViewModel)
@@ -42,7 +43,8 @@ namespace DALSAFEN.Windows.MainWindow.ViewModel
 
         public override void Initialize()
         {
-            foreach (string entry in PathSettings.Instance.RecentFiles)
+            StringCollection recentFiles = PathSettings.Instance.RecentFiles ?? new StringCollection();
+            foreach (string entry in recentFiles)
             {
                 string[] split = entry.Split('|');
                 bool isFixed;

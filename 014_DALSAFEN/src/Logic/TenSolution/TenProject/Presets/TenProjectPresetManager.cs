@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using AppSettings;
 using LogFramework;
 using DALSAFEN.Logic.Misc;
 using DALSAFEN.Logic.TenSolution.TenProject.ApkProject;
@@ -31,15 +32,9 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.Presets
 
         public static List<TenProjectPresetViewModel> Presets { get; private set; }
 
-        /// <summary>
-        /// Settings folder as used by AppSettings.SettingsManager.
-        /// </summary>
         public static string PresetsFilePath
         {
-            get
-            {
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Virtuous Ten Studio", "Settings", "Presets.xml");
-            }
+            get { return Path.Combine(SettingsManager.SettingsFolder, "Presets.xml"); }
         }
 
         #endregion

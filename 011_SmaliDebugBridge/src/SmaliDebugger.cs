@@ -793,8 +793,8 @@ namespace SmaliDebugBridge
                     return;
                 }
 
-                // The argument count and the 4 bytes read after each slot are consumed only for
-                // alignment. Each variable's end index is its start index plus its length; for
+                // The argument count and each generic signature are read only to keep the reader
+                // aligned. Each variable's end index is its start index plus its length; for
                 // example, start 10 and length 6 give an end of 16.
                 var argumentCount = p.BigReader.ReadInt32(); // ArgCnt
 
@@ -804,10 +804,9 @@ namespace SmaliDebugBridge
                     var codeIndex = p.BigReader.ReadInt64();
                     var name = p.BigReader.ReadUTF8String();
                     var signature = p.BigReader.ReadUTF8String();
+                    var signatureGeneric = p.BigReader.ReadUTF8String();
                     var length = p.BigReader.ReadInt32();
                     var slot = p.BigReader.ReadInt32();
-
-                    var signatureGeneric = p.BigReader.ReadInt32();
 
                     var v = new JavaLocalVariable(codeIndex, codeIndex + length, name, signature, slot, false);
 
@@ -1255,9 +1254,9 @@ namespace SmaliDebugBridge
                 case Tag.Double:
                     return 8;
                 case Tag.Byte:
-                case Tag.Char:
                 case Tag.Boolean:
                     return 1;
+                case Tag.Char:
                 case Tag.Short:
                     return 2;
                 case Tag.Int:

@@ -45,10 +45,10 @@ namespace SmaliDebugBridge.Data
 					break;
 
 				case Tag.Char:
-					if (RawData.Count != 1)
+					if (RawData.Count != 2)
 						return;
 
-					DataObject = (char) RawData[0];
+					DataObject = (char) binReader.ReadInt16();
 					break;
 
 				case Tag.Object:
@@ -60,40 +60,35 @@ namespace SmaliDebugBridge.Data
 					if (RawData.Count != 4)
 						return;
 
-					DataObject = BitConverter.ToSingle(RawData.ToArray(), 0);
+					DataObject = BitConverter.ToSingle(BitConverter.GetBytes(binReader.ReadInt32()), 0);
 					break;
 
 				case Tag.Double:
 					if (RawData.Count != 8)
 						return;
 
-					DataObject = BitConverter.ToDouble(RawData.ToArray(), 0);
+					DataObject = BitConverter.Int64BitsToDouble(binReader.ReadInt64());
 					break;
 
 				case Tag.Int:
 					if (RawData.Count != 4)
 						return;
 
-					// The int is read as two big-endian halves; (highInt << 16) + lowInt takes the
-					// low half as signed, so a low half of 0x8000 or above subtracts 65536.
-					short lowInt = binReader.ReadInt16();
-					short highInt = binReader.ReadInt16();
-
-					DataObject = (highInt << 16) + lowInt;
+					DataObject = binReader.ReadInt32();
 					break;
 
 				case Tag.Long:
 					if (RawData.Count != 8)
 						return;
 
-					DataObject = BitConverter.ToInt64(RawData.ToArray(), 0);
+					DataObject = binReader.ReadInt64();
 					break;
 
 				case Tag.Short:
 					if (RawData.Count != 2)
 						return;
 
-					DataObject = BitConverter.ToInt16(RawData.ToArray(), 0);
+					DataObject = binReader.ReadInt16();
 					break;
 
 				case Tag.Void:
@@ -111,7 +106,7 @@ namespace SmaliDebugBridge.Data
 					if (RawData.Count != 8)
 						return;
 
-					long stringId = BitConverter.ToInt64(RawData.ToArray(), 0);
+					long stringId = binReader.ReadInt64();
 					// Strings and class objects hold only IDs, so decoding them sends a further
 					// request to the target.
 					DataObject = SmaliDebugger.GetStringValue(stringId);
@@ -121,7 +116,7 @@ namespace SmaliDebugBridge.Data
 					if (RawData.Count != 8)
 						return;
 
-					long refTypeId = BitConverter.ToInt64(RawData.ToArray(), 0);
+					long refTypeId = binReader.ReadInt64();
 					long reflectedTypeId = SmaliDebugger.GetReflectedType(refTypeId);
 
 					DataObject = reflectedTypeId;

@@ -105,11 +105,11 @@ namespace SmaliDebugBridge.Data
 					ret.AddRange(FieldID.ToByteArray());
 					break;
 
-				// A step filter writes the thread ID followed by one size byte and one depth byte.
+				// A step filter writes the thread ID followed by the size and the depth as 4-byte integers.
 				case EventModKind.Step:
 					ret.AddRange(Thread.ToByteArray());
-					ret.Add((byte)StepSize);
-					ret.Add((byte)StepDepth);
+					ret.AddRange(((int)StepSize).ToByteArray());
+					ret.AddRange(((int)StepDepth).ToByteArray());
 					break;
 
 				case EventModKind.InstanceOnly:

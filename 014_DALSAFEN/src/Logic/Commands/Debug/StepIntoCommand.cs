@@ -29,7 +29,7 @@ namespace DALSAFEN.Logic.Commands.Debug
         {
             LogUsage();
             // The step depth, StepInto, is the only difference from the step-over command.
-            MainViewModel.Debug.RequestStep(SmaliDebugBridge.Constants.StepDepth.StepInto);
+            MainViewModel.Debug.RequestStep(SmaliDebugBridge.Constants.StepDepth.Into);
         }
 
         public override bool CanExecute(object parameter)

@@ -30,7 +30,7 @@ namespace DALSAFEN.Logic.Commands.Debug
         {
             LogUsage();
             // The step depth, StepOver, is the only difference from the step-into command.
-            MainViewModel.Debug.RequestStep(StepDepth.StepOver);
+            MainViewModel.Debug.RequestStep(StepDepth.Over);
         }
 
         public override bool CanExecute(object parameter)

@@ -236,6 +236,10 @@ namespace DALSAFEN.Windows.Documents.Smali {
             this.textEditor.TextArea.TextView.LineTransformers.Add(this.JumpToHighlightning);
             this.textEditor.TextArea.TextView.LineTransformers.Add(this.SmaliErrorsLineTransformer);
 
+            // The breakpoint gutter adds its own line transformer.
+            this.BreakpointBar = new BreakpointBarMargin(this);
+            this.textEditor.TextArea.LeftMargins.Insert(0, this.BreakpointBar);
+
             this.textEditor.TextArea.TextView.BackgroundRenderers.Add(new HighlightCurrentLineBackgroundRenderer(this));
             this.textEditor.TextArea.TextView.BackgroundRenderers.Add(new HighlightCurrentMethodBackgroundRenderer(this));
 

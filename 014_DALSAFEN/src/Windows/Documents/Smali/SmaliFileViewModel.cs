@@ -215,6 +215,11 @@ namespace DALSAFEN.Windows.Documents.Smali
         public List<SmaliRegisterViewModel> GetRegistersAtLocation(string methodName, ulong index)
         {
             var registers = new List<SmaliRegisterViewModel>();
+            // The session reads the variables of the frame it stopped in, which is this location.
+            foreach (var variable in MainViewModel.Debug.Session.GetVariablesAtStop())
+            {
+                registers.Add(new SmaliRegisterViewModel(variable.Key, variable.Value));
+            }
 
             return registers;
         }

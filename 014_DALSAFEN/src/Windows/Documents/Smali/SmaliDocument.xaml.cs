@@ -44,8 +44,6 @@ namespace DALSAFEN.Windows.Documents.Smali {
     using DALSAFEN.Logic.TenSolution.TenProject.ApkProject;
     using DALSAFEN.Logic.TenSolution.TenProject.ApkProject.Resources;
     using DALSAFEN.Logic.TenSolution.TenProject.FileFolderBase;
-    using DALSAFEN.Logic.TenSolution.TenProject.ProjectFolders.Root.Data;
-    using DALSAFEN.Logic.TenSolution.TenSolutionFiles;
     using DALSAFEN.Windows.Debugger;
     using DALSAFEN.Windows.Dialogs;
     using DALSAFEN.Windows.Documents.Base;

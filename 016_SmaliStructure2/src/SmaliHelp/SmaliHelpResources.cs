@@ -40,6 +40,14 @@ namespace SmaliStructure2.SmaliHelp
             return HelpResources.ContainsKey(word);
         }
 
+        /// <summary>
+        /// The opcode names that have help, in file order.
+        /// </summary>
+        public static IEnumerable<string> Names
+        {
+            get { return HelpResources.Keys; }
+        }
+
         public static SmaliHelpResource GetHelpResource(string word)
         {
             SmaliHelpResource resource;

@@ -83,6 +83,14 @@ namespace DALSAFEN.Windows.GlobalHelp
             }
         }
 
+        private void tree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            // Group nodes are TreeViewItems; only a topic changes the shown document.
+            var resource = e.NewValue as GlobalHelpResource;
+            if (resource != null)
+                SelectedResource = resource;
+        }
+
         private void PropertyChange(string name)
         {
             if (PropertyChanged != null)

@@ -13,7 +13,7 @@ namespace DALSAFEN.Windows.GlobalSettings.SettingsPanes.Editor
     {
 
         /// <summary>
-        /// Only loads the XAML, whose layout is an empty Grid.
+        /// Only loads the XAML; its controls bind to the settings directly.
         /// </summary>
         public XmlEditorSettingsPane()
         {

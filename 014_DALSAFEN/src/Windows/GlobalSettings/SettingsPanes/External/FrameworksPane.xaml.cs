@@ -10,7 +10,7 @@ namespace DALSAFEN.Windows.GlobalSettings.SettingsPanes.External
     public partial class FrameworksPane : UserControl
     {
         /// <summary>
-        /// Only loads the XAML. frameworkList starts with no items.
+        /// Only loads the XAML; frameworkList shows apktool's installed frameworks, filled by the Refresh button.
         /// </summary>
         public FrameworksPane()
         {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using DALSAFEN.Windows.GlobalSettings.Advanced;
 using DALSAFEN.Windows.GlobalSettings.SettingsPanes;
 using DALSAFEN.Windows.GlobalSettings.SettingsPanes.Editor;
 using DALSAFEN.Windows.GlobalSettings.SettingsPanes.External;
@@ -44,6 +45,9 @@ namespace DALSAFEN.Windows.GlobalSettings
             };
             InitializeComponent();
             SelectedPane = Panes[0];
+            // A project's pane is kept by its project; releasing it lets the next settings window
+            // show it again.
+            Closed += (s, e) => SelectedPane = null;
         }
 
         #endregion
@@ -92,6 +96,11 @@ namespace DALSAFEN.Windows.GlobalSettings
             var pane = projectList.SelectedItem as BaseSettingsPane;
             if (pane != null)
                 SelectedPane = pane;
+        }
+
+        private void btnAdvanced_Click(object sender, RoutedEventArgs e)
+        {
+            new AdvancedAppSettingsWindow { Owner = this }.ShowDialog();
         }
 
         private void PropertyChange(string name)

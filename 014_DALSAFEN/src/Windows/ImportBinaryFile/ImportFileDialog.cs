@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using Utilities;
 using DALSAFEN.Windows.MainWindow.ViewModel;
@@ -13,27 +12,18 @@ namespace DALSAFEN.Windows.ImportBinaryFile
     {
         public static bool ImportFile(ImportFileType type, ImportFileRestrictions restrictions, RecentPaths recentPath, out string path)
         {
-            var exts = new List<string>();
-            var descs = new List<string>();
-            string kind = restrictions == ImportFileRestrictions.OnlyFramework ? "Framework files" : "Binary files";
-            if (type == ImportFileType.Apk || type == ImportFileType.Any)
+            string pattern;
+            switch (type)
             {
-                exts.Add("*.apk");
-                descs.Add(kind + " (apk)");
+                case ImportFileType.Apk: pattern = "*.apk"; break;
+                case ImportFileType.Jar: pattern = "*.jar"; break;
+                case ImportFileType.Boot: pattern = "*.img"; break;
+                default: pattern = "*.apk;*.jar;*.img"; break;
             }
-            if (type == ImportFileType.Jar || type == ImportFileType.Any)
-            {
-                exts.Add("*.jar");
-                descs.Add(kind + " (jar)");
-            }
-            if (type == ImportFileType.Boot || type == ImportFileType.Any)
-            {
-                exts.Add("*.img");
-                descs.Add("Boot images (img)");
-            }
+            string description = restrictions == ImportFileRestrictions.OnlyFramework ? "Framework files" : "Binary files";
 
             string initDir = MainViewModel.Instance.Paths.GetRecentlyUsedPath(recentPath);
-            ShowDialogResult result = FileSystem.ShowOpenFileDialog(exts, descs, "", initDir);
+            ShowDialogResult result = FileSystem.ShowOpenFileDialog(pattern, description, "", initDir);
             path = result.Path;
             if (!result.Result)
                 return false;

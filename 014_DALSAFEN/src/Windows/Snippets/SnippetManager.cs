@@ -85,7 +85,7 @@ namespace DALSAFEN.Windows.Snippets
                 _ListChanged = true;
         }
 
-        public static bool HasChanges
+        private static bool HasChanges
         {
             get { return _ListChanged || Snippets.Any(s => s.IsChanged); }
         }

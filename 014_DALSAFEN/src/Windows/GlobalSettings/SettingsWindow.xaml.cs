@@ -29,11 +29,13 @@ namespace DALSAFEN.Windows.GlobalSettings
         public SettingsWindow(MainRibbonWindow parent)
         {
             Owner = parent;
+            var general = new GeneralSettingsPaneViewModel();
+            foreach (BaseSettingsPane pane in new BaseSettingsPane[] { new DesignSettingsPaneViewModel(), new BackupSettingsPaneViewModel(),
+                new BuildProcessPaneViewModel(), new IntegrationSettingsPaneViewModel(), new M10ToolsPaneViewModel() })
+                general.Children.Add(pane);
             Panes = new List<BaseSettingsPane>
             {
-                new SettingsPaneGroup("General", new GeneralSettingsPaneViewModel().Content,
-                    new DesignSettingsPaneViewModel(), new BackupSettingsPaneViewModel(), new BuildProcessPaneViewModel(),
-                    new IntegrationSettingsPaneViewModel(), new M10ToolsPaneViewModel()),
+                general,
                 new SettingsPaneGroup("Editor", null,
                     new SettingsPaneGroup("Smali", new SmaliEditorSettingsPane()),
                     new SettingsPaneGroup("XML", new XmlEditorSettingsPane()),

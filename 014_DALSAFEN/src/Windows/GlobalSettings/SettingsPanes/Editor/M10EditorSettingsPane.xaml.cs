@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Utilities;
-using DALSAFEN.Windows.Editors.M10Editor;
 using Application = System.Windows.Application;
 
 namespace DALSAFEN.Windows.GlobalSettings.SettingsPanes.Editor
@@ -14,7 +13,7 @@ namespace DALSAFEN.Windows.GlobalSettings.SettingsPanes.Editor
     {
 
         /// <summary>
-        /// Only loads the XAML, whose layout is an empty Grid.
+        /// Only loads the XAML; its controls bind to the settings directly.
         /// </summary>
         public M10EditorSettingsPane()
         {

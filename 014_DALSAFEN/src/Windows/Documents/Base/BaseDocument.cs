@@ -722,7 +722,7 @@ namespace DALSAFEN.Windows.Documents.Base
                                      ? (int)PrintTicket.PageMediaSize.Height.Value
                                      : (int)PrintTicket.PageMediaSize.Width.Value;
             document.PagePadding = ConvertPageMarginsToThickness(PageSettings.Margins);
-            document.FontFamily = FontFamily;
+            document.FontFamily = fontFamily;
             document.FontSize = fontSize;
 
             // wrap the printer->printer document:

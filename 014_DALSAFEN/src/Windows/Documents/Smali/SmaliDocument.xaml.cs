@@ -44,10 +44,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
     using DALSAFEN.Logic.TenSolution.TenProject.ApkProject;
     using DALSAFEN.Logic.TenSolution.TenProject.ApkProject.Resources;
     using DALSAFEN.Logic.TenSolution.TenProject.FileFolderBase;
-    using DALSAFEN.Logic.TenSolution.TenProject.ProjectFolders.Root.Data;
-    using DALSAFEN.Logic.TenSolution.TenSolutionFiles;
     using DALSAFEN.Windows.Debugger;
-    using DALSAFEN.Windows.Dialogs;
     using DALSAFEN.Windows.Documents.Base;
     using DALSAFEN.Windows.Documents.Base.MultiPurposeBar.BarElements;
     using DALSAFEN.Windows.Documents.Interfaces;
@@ -351,7 +348,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
                     if (brush != null)
                     {
                         var hexBarElement = new SmaliColorBrushBarElement(this, element.LineNumber, element.StartOffset, element.EndOffset, brush, element.OriginalText);
-                        this.MultiPurposeBar.RegisterElement(hexBarElement);
+                        this.MultiPurposeBar.RegisterElement(hexBarElement, false);
                     }
 
                 }

@@ -13,7 +13,6 @@ namespace DALSAFEN.Windows.Documents.XML
     using ICSharpCode.AvalonEdit.Document;
     using DALSAFEN.Logic.TenSolution.TenProject.ApkProject;
     using DALSAFEN.Logic.TenSolution.TenProject;
-    using Utilities = DALSAFEN.Utilities;
 
     internal class ColorsXmlLineTransformer : DocumentColorizingTransformer
     {

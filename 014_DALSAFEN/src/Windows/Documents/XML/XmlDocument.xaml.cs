@@ -15,7 +15,6 @@ using ICSharpCode.AvalonEdit.Rendering;
 using DALSAFEN.Logic.TenSolution.TenProject;
 using DALSAFEN.Logic.TenSolution.TenProject.ApkProject;
 using DALSAFEN.Logic.TenSolution.TenProject.ApkProject.Resources;
-using DALSAFEN.Logic.TenSolution.TenProject.Base;
 using DALSAFEN.Windows.Documents.Base;
 using DALSAFEN.Windows.Documents.Base.MultiPurposeBar;
 using DALSAFEN.Windows.Documents.Base.MultiPurposeBar.BarElements;
@@ -137,7 +136,7 @@ namespace DALSAFEN.Windows.Documents.XML
                     var lineElements = ColorsXmlLineTransformer.TryFindBrushesInLine(line, ParentProject as ApkProjectViewModel, textEditor.Document);
                     foreach (var colorBrush in lineElements)
                     {
-                        MultiPurposeBar.RegisterElement(new XmlColorBrushBarElement(this, line.LineNumber, colorBrush.StartOffset, colorBrush.EndOffset, colorBrush.Brush, colorBrush.OriginalText));
+                        MultiPurposeBar.RegisterElement(new XmlColorBrushBarElement(this, line.LineNumber, colorBrush.StartOffset, colorBrush.EndOffset, colorBrush.Brush, colorBrush.OriginalText), false);
                     }
                     MultiPurposeBar.Redraw();
                 }
@@ -244,7 +243,7 @@ namespace DALSAFEN.Windows.Documents.XML
                 // -1 means no known line, so the document opens at its default position.
                 if (resourceObject.LineNumber != -1)
                 {
-                    document.JumpToLine(resourceObject.LineNumber);
+                    document.JumpToLine(resourceObject.LineNumber, -1, -1);
                 }
 
                 this.MouseLeaveReference();

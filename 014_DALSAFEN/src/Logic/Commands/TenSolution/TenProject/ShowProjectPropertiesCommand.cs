@@ -5,7 +5,6 @@ using DALSAFEN.Logic.Commands.Misc;
 using DALSAFEN.Logic.TenSolution.TenProject;
 
 using DALSAFEN.Windows.GlobalSettings;
-using DALSAFEN.Windows.GlobalSettings.TenProject;
 
 namespace DALSAFEN.Logic.Commands.TenSolution.TenProject
 {

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Utilities;
-using DALSAFEN.Windows.Editors.DalvikEditor;
-using DALSAFEN.Windows.Editors.M10Editor;
 using Application = System.Windows.Application;
 
 namespace DALSAFEN.Windows.GlobalSettings.SettingsPanes.Editor

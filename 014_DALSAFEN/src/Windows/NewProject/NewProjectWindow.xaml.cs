@@ -268,7 +268,7 @@ namespace DALSAFEN.Windows.NewProject
         public TenProjectPresetViewModel SelectedPreset
         {
             get { return _SelectedPreset; }
-            private set
+            set
             {
                 _SelectedPreset = value;
                 OnPropertyChanged("SelectedPreset");
@@ -893,7 +893,10 @@ namespace DALSAFEN.Windows.NewProject
         {
             //Ask the user for a name.
             string name = DALSAFEN.Windows.Misc.InputBoxWindow.RequestInput("Please enter a name for the preset.", "");
+            // Null when the user cancelled the prompt.
+            if (name == null) return;
             var preset = SaveCurrentSettingsToPreset(name);
+            if (preset == null) return;
             TenProjectPresetManager.AddPreset(preset);
             // Refiltering shows the new preset only if its type matches the selected one.
             FilterPresets();

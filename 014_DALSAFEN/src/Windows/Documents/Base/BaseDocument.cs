@@ -76,6 +76,30 @@ namespace DALSAFEN.Windows.Documents.Base
 
             Watcher.Changed += Watcher_Changed;
             Activated += BaseDocument_Activated;
+            // The name comes from the subclass, so the tab header is filled once it is loaded.
+            Loaded += (s, e) => ShowDocumentHeader();
+        }
+
+        /// <summary>
+        /// Shows the document name on the tab, followed by "*" while there are unsaved changes.
+        /// </summary>
+        private void ShowDocumentHeader()
+        {
+            var header = Header as StackPanel;
+            if (header == null)
+            {
+                if (Header != null) return;
+                header = new StackPanel();
+                header.PreviewMouseDown += header_PreviewMouseDown;
+                Header = header;
+            }
+            if (header.Children.Count > 0) return;
+
+            header.Orientation = Orientation.Horizontal;
+            header.Children.Add(new TextBlock { Text = GetDocumentName(), ToolTip = GetDocumentPath() });
+            var changedMark = new TextBlock { Text = "*" };
+            changedMark.SetBinding(VisibilityProperty, new System.Windows.Data.Binding("IsChanged") { Source = this, Converter = new BooleanToVisibilityConverter() });
+            header.Children.Add(changedMark);
         }
 
         private void BaseDocument_PreviewMouseWheel(object sender, MouseWheelEventArgs e)

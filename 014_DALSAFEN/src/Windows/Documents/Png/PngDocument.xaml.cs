@@ -21,6 +21,7 @@ namespace DALSAFEN.Windows.Documents.Png
             MainViewModel = mainViewModel;
             ParentProject = parentProject;
             PngFileViewModel = pngFileViewModel;
+            PngFileViewModel.ParentDocument = this;
             InitializeWatcher(PngFileViewModel.Path);
             InitializeComponent();
             DataLoaded();

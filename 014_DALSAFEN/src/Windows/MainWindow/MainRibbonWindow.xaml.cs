@@ -530,6 +530,36 @@ namespace DALSAFEN.Windows.MainWindow
             }
         }
 
+        private void btnRestoreDefaultDocking_Click(object sender, RoutedEventArgs e)
+        {
+            RestoreDefaultDocking();
+        }
+
+        private void btnOpenAllWindows_Click(object sender, RoutedEventArgs e)
+        {
+            OpenAllWindows();
+        }
+
+        private void btnCloseAllWindows_Click(object sender, RoutedEventArgs e)
+        {
+            CloseAllWindows();
+        }
+
+        private void btnHideAllPanels_Click(object sender, RoutedEventArgs e)
+        {
+            HideAllPanels();
+        }
+
+        private void btnShowAllPanels_Click(object sender, RoutedEventArgs e)
+        {
+            ShowAllPanels();
+        }
+
+        private void btnShowPanel_Click(object sender, RoutedEventArgs e)
+        {
+            BringWindowToFront((DockWindowNames) ((FrameworkElement) sender).Tag);
+        }
+
         public void BringWindowToFront(DockWindowNames name)
         {
             DockWindow w = null;

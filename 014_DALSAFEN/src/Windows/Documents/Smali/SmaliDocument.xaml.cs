@@ -97,7 +97,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
                 return this._SelectedMethod;
             }
 
-            private set {
+            set {
                 this._SelectedMethod = value;
 
                 this.PropertyChange("SelectedMethod");
@@ -120,7 +120,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
                 return this._SelectedField;
             }
 
-            private set {
+            set {
                 this._SelectedField = value;
 
                 this.PropertyChange("SelectedField");

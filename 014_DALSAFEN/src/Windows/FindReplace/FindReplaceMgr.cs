@@ -132,7 +132,9 @@ namespace DALSAFEN.Windows.FindReplace
             int index;
             if (invertDirection)
             {
-                int start = editor.SelectionStart - 1;
+                // LastIndexOf takes only matches that end at or before start, so the match
+                // begins before the selection.
+                int start = Math.Min(editor.SelectionStart + TextToFind.Length - 2, text.Length - 1);
                 index = start < 0 ? -1 : text.LastIndexOf(TextToFind, start, StringComparison.OrdinalIgnoreCase);
                 if (index < 0)
                     index = text.LastIndexOf(TextToFind, StringComparison.OrdinalIgnoreCase);

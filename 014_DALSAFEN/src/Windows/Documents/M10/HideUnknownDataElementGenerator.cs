@@ -21,19 +21,16 @@ namespace DALSAFEN.Windows.Documents.M10
 
         public override int GetFirstInterestedOffset(int startOffset)
         {
+            // Generators are asked per visual line, so only the line of startOffset is looked at.
             TextDocument document = CurrentContext.Document;
             DocumentLine line = document.GetLineByOffset(startOffset);
-            for (; line != null; line = line.NextLine)
-            {
-                string text = document.GetText(line);
-                string trimmed = text.TrimStart();
-                if (UnwantedNodes.Any(s => trimmed.StartsWith(s)))
-                {
-                    int offset = line.Offset + text.Length - trimmed.Length;
-                    if (offset >= startOffset) return offset;
-                }
-            }
-            return -1;
+            string text = document.GetText(line);
+            string trimmed = text.TrimStart();
+            if (!UnwantedNodes.Any(s => trimmed.StartsWith(s)))
+                return -1;
+
+            int offset = line.Offset + text.Length - trimmed.Length;
+            return offset >= startOffset ? offset : -1;
         }
 
         public override VisualLineElement ConstructElement(int offset)

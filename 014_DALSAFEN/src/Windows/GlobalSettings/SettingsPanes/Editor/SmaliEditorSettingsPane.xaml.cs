@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Utilities;
+using DALSAFEN.Windows.Snippets;
 using Application = System.Windows.Application;
 
 namespace DALSAFEN.Windows.GlobalSettings.SettingsPanes.Editor
@@ -11,12 +12,14 @@ namespace DALSAFEN.Windows.GlobalSettings.SettingsPanes.Editor
     /// </summary>
     public partial class SmaliEditorSettingsPane : UserControl
     {
-        /// <summary>
-        /// Only loads the XAML, whose layout is an empty Grid, with no code-behind logic.
-        /// </summary>
         public SmaliEditorSettingsPane()
         {
             InitializeComponent();
+        }
+
+        private void btnSnippets_Click(object sender, RoutedEventArgs e)
+        {
+            new CodeSnippetWindow().Show();
         }
     }
 }

@@ -45,7 +45,6 @@ namespace DALSAFEN.Windows.Documents.Smali {
     using DALSAFEN.Logic.TenSolution.TenProject.ApkProject.Resources;
     using DALSAFEN.Logic.TenSolution.TenProject.FileFolderBase;
     using DALSAFEN.Windows.Debugger;
-    using DALSAFEN.Windows.Dialogs;
     using DALSAFEN.Windows.Documents.Base;
     using DALSAFEN.Windows.Documents.Base.MultiPurposeBar.BarElements;
     using DALSAFEN.Windows.Documents.Interfaces;
@@ -98,7 +97,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
                 return this._SelectedMethod;
             }
 
-            private set {
+            set {
                 this._SelectedMethod = value;
 
                 this.PropertyChange("SelectedMethod");
@@ -121,7 +120,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
                 return this._SelectedField;
             }
 
-            private set {
+            set {
                 this._SelectedField = value;
 
                 this.PropertyChange("SelectedField");
@@ -353,7 +352,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
                     if (brush != null)
                     {
                         var hexBarElement = new SmaliColorBrushBarElement(this, element.LineNumber, element.StartOffset, element.EndOffset, brush, element.OriginalText);
-                        this.MultiPurposeBar.RegisterElement(hexBarElement);
+                        this.MultiPurposeBar.RegisterElement(hexBarElement, false);
                     }
 
                 }

@@ -39,6 +39,12 @@ namespace DALSAFEN.Logic.Commands.TenSolution
         public override void Execute(object parameter)
         {
             LogUsage("d:\\Android\\Ten Studio\\M10Editor\\Logic\\Commands\\TenSolution\\CreateNewProjectCommand.cs");
+            // The step-by-step wizard replaces the window where the (hidden) setting asks for it.
+            if (AppSettings.UISettings.Instance.UseProjectWizard)
+            {
+                new NewProjectWizard().ShowDialog();
+                return;
+            }
             // Requesting new project name
             bool requestSlnData = MainViewModel.Workspace.Solution == null;
             NewProjectWindow wizard = new NewProjectWindow(requestSlnData);

@@ -57,6 +57,7 @@ namespace DALSAFEN.Windows.MainWindow.ViewModel
             set
             {
                 _Solution = value;
+                SolutionTabVisible = value != null;
                 PropertyChange("Solution");
                 PropertyChange("SolutionList");
                 UpdateCommands();
@@ -172,13 +173,13 @@ namespace DALSAFEN.Windows.MainWindow.ViewModel
             }
         }
 
-        internal bool IsDevModeEnabled
+        public bool IsDevModeEnabled
         {
             get
             {
                 return _IsDevModeEnabled;
             }
-            set
+            internal set
             {
                 if (_IsDevModeEnabled)
                     return;
@@ -499,9 +500,10 @@ namespace DALSAFEN.Windows.MainWindow.ViewModel
         {
             SmaliTabVisible = CurrentSmaliDocument != null;
             // The navigation tab is shown only for documents that have a text editor. A null
-            // document hides all three document-dependent tabs.
+            // document hides all four document-dependent tabs.
             NavigationTabVisible = CurrentDocument != null && CurrentDocument.HasTextEditor();
             ImageTabVisible = CurrentDocument is PngDocument;
+            ProjectTabVisible = CurrentDocument != null && CurrentDocument.ParentProject != null;
         }
 
         private void SetDocumentDependingTabIndex()

@@ -155,6 +155,7 @@ namespace DALSAFEN.Logic.TenSolution
             
             SortProjects();
             SaveSettings();
+            MainViewModel.Workspace.UpdateCommands();
         }
 
         public void RemoveProject(TenProjectViewModel proj)
@@ -167,6 +168,7 @@ namespace DALSAFEN.Logic.TenSolution
                 SolutionProjects.Remove(proj);
 
                 SaveSettings();
+                MainViewModel.Workspace.UpdateCommands();
             }
         }
 

@@ -35,7 +35,7 @@ namespace DALSAFEN.Logic.Commands.ADB
             {
                 // "/K" keeps the prompt open after the cd. The path is quoted so folders with
                 // spaces still work.
-                string args = string.Format("/K cd \"{0}\"", Path.GetDirectoryName(PathSettings.Instance.ADB));
+                string args = string.Format("/K cd /d \"{0}\"", Path.GetDirectoryName(PathSettings.Instance.ADB));
                 Process.Start("cmd.exe", args);
             }
             catch (Exception ex)

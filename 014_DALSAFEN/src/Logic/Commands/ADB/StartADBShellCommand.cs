@@ -35,7 +35,7 @@ namespace DALSAFEN.Logic.Commands.ADB
             try
             {
                 var script = new StringBuilder();
-                script.Append(string.Format("cd \"{0}\"\r\n", Path.GetDirectoryName(PathSettings.Instance.ADB)));
+                script.Append(string.Format("cd /d \"{0}\"\r\n", Path.GetDirectoryName(PathSettings.Instance.ADB)));
                 script.Append("adb shell\r\n");
                 // The trailing "pause" keeps the window open after the shell exits, so its output
                 // stays readable.

@@ -43,9 +43,8 @@ namespace DALSAFEN.Logic.Commands.TenSolution
                 return;
 
             MainViewModel.Workspace.LoadSolution(result.Path);
-            // Stores the full file path, unlike AddExistingProjectCommand, which stores only the
-            // folder.
-            MainViewModel.Paths.SetRecentlyUsedPath(RecentPaths.Solutions, result.Path);
+            // Stores the folder, which the dialog takes as its start folder next time.
+            MainViewModel.Paths.SetRecentlyUsedPath(RecentPaths.Solutions, System.IO.Path.GetDirectoryName(result.Path));
         }
 
         #endregion

@@ -375,8 +375,7 @@ namespace M10Framework
             }
 
             int errors = 0;
-            // The loop bound stops before the final byte, so that byte is never compared.
-            for (int i = 0; i < original.Length - 1; i++)
+            for (int i = 0; i < original.Length; i++)
             {
                 if (original[i] != encoded[i])
                 {
@@ -410,10 +409,10 @@ namespace M10Framework
                 {
                     // The limit is a ratio: 3 differing bytes in 10000 is 0.0003 and passes
                     // because it is not greater, while 4 fails. The logged percent is the ratio
-                    // times 10.
+                    // times 100.
                     double ratio = (double)errors / encoded.Length;
 
-                    Logger.LogDebug(string.Format("Found {0} different bytes, that's {1}% of length: {2} bytes, max: {3}% allowed", errors, ratio * 10, encoded.Length, 0.0003 * 10), "M10CMP");
+                    Logger.LogDebug(string.Format("Found {0} different bytes, that's {1}% of length: {2} bytes, max: {3}% allowed", errors, ratio * 100, encoded.Length, 0.0003 * 100), "M10CMP");
                     if (ratio > 0.0003)
                     {
                         Logger.LogError("Wrong bytes passed critical limit!", "M10CMP");
@@ -438,10 +437,9 @@ namespace M10Framework
             switch (orig)
             {
                 default:
-                    // diff is signed orig minus modded, so every byte where modded is larger
-                    // passes. For example, orig 0x10 with 0x0F gives diff 1 and passes, while 0x0C
-                    // gives diff 4 and fails.
-                    int diff = (orig - modded);
+                    // Bytes within 2 of the original either way pass, e.g. orig 0x10 with 0x0F or
+                    // 0x12, while 0x0C or 0x14 fail.
+                    int diff = Math.Abs(orig - modded);
                     if (diff <= 2)
                         return true;
                     break;

@@ -93,9 +93,9 @@ namespace DALSAFEN.Tests.M10
             Assert.False(M10Transformer.Test(M10TestLevel.Raw, truncated, true, false));
             Assert.False(M10Transformer.Decode(truncated, false, false));
 
-            // Data in a padding byte is not rebuilt; the rebuilt bytes are saved beside the file.
+            // Data in the last byte, a padding byte, is not rebuilt; the rebuilt bytes are saved beside the file.
             byte[] padded = original.ToArray();
-            padded[padded.Length - 2] = 0x55;
+            padded[padded.Length - 1] = 0x55;
             string changed = Path.Combine(folder, "changed.m10");
             File.WriteAllBytes(changed, padded);
             Assert.False(M10Transformer.Test(M10TestLevel.High, changed, true, false));

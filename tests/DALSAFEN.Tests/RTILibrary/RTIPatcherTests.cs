@@ -40,6 +40,7 @@ namespace DALSAFEN.Tests.RTILibrary
             Assert.Null(RtiFiles.Read(output, "assets/gone.txt"));
             Assert.Null(RtiFiles.Read(output, "META-INF/OLD.SF"));
             Assert.Contains("jar verified.", RtiFiles.Run("jarsigner", "-verify \"" + output + "\""));
+            RtiFiles.Run("apksigner", "verify \"" + output + "\"");
             RtiFiles.Run("zipalign", "-c 4 \"" + output + "\"");
         }
 

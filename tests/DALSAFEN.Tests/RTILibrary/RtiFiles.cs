@@ -61,19 +61,20 @@ namespace DALSAFEN.Tests.RTILibrary
         }
 
         /// <summary>
-        /// An apk of version 42 with an icon, a file to delete, an old signature file and entries
-        /// stored uncompressed, which zipalign has to align.
+        /// An apk of version 42 (targetSdk 28) with an icon, a file to delete, an old signature file and entries
+        /// stored uncompressed, which zipalign has to align. Like aapt's, its entries carry no Windows times.
         /// </summary>
         public static string MakeApk(string folder)
         {
             File.WriteAllText(Path.Combine(folder, "AndroidManifest.xml"),
                 "<manifest xmlns:android=\"http://schemas.android.com/apk/res/android\" package=\"" + PackageName + "\" " +
-                "android:versionCode=\"42\"><uses-sdk android:minSdkVersion=\"21\" /></manifest>");
+                "android:versionCode=\"42\"><uses-sdk android:minSdkVersion=\"21\" android:targetSdkVersion=\"28\" /></manifest>");
             var apk = Path.Combine(folder, "app.apk");
             Run("aapt", "package -f -M AndroidManifest.xml -I /usr/share/android-framework-res/framework-res.apk -F app.apk", folder);
             File.Delete(Path.Combine(folder, "AndroidManifest.xml"));
             using (var zip = ZipFile.Read(apk))
             {
+                zip.EmitTimesInWindowsFormatWhenSaving = false;
                 zip.AddEntry("res/drawable/icon.png", "old");
                 zip.AddEntry("assets/gone.txt", "gone");
                 zip.AddEntry("META-INF/OLD.SF", "old signature");
@@ -86,7 +87,8 @@ namespace DALSAFEN.Tests.RTILibrary
         }
 
         /// <summary>
-        /// A theme that replaces the icon with its own name and deletes assets/gone.txt. A theme
+        /// A theme that replaces the icon with its own name, adds bytes that DotNetZip stores
+        /// uncompressed and deletes assets/gone.txt. A theme
         /// that keeps the old signature also tries to replace the manifest.
         /// </summary>
         public static string MakeTheme(string folder, string name, string packageName, string signMethod, bool zipalign)
@@ -102,10 +104,12 @@ namespace DALSAFEN.Tests.RTILibrary
                     "<Setting><Name>UseZipalign</Name><Value>" + zipalign + "</Value></Setting>" +
                     "</Settings><FileActions>" +
                     "<CopyFile Source=\"img/icon.png\" Target=\"res/drawable/icon.png\" />" +
+                    "<CopyFile Source=\"img/noise.bin\" Target=\"res/raw/noise.bin\" />" +
                     "<DeleteFile Target=\"assets/gone.txt\" />" +
                     (signMethod == "KeepOld" ? "<CopyFile Source=\"img/icon.png\" Target=\"AndroidManifest.xml\" />" : "") +
                     "</FileActions></Theme>");
                 zip.AddEntry("img/icon.png", name);
+                zip.AddEntry("img/noise.bin", Guid.NewGuid().ToByteArray());
                 zip.Save(path);
             }
             return path;

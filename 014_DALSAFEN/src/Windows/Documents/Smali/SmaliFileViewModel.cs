@@ -168,9 +168,7 @@ namespace DALSAFEN.Windows.Documents.Smali
             var table = LineIndexTable[methodName];
 
             var sourceText = smaliMethod.SourceText;
-            // Only "\r\n" is treated as a line break. Text with bare "\n" stays one line, and all
-            // its code counts as line 1.
-            var methodLines = sourceText.Split(new[] { "\r\n" }, StringSplitOptions.None);
+            var methodLines = sourceText.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
 
             ulong index = 0;
             // Line numbers are 1-based within the method's source text, not the document.

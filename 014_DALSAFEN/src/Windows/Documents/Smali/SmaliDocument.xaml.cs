@@ -950,6 +950,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
             this.CurrentGlobalLineNumber = localLineNumber + methodStartLine.LineNumber - 1;
 
             this.BreakpointBar.SetActiveDebuggerLine(this.CurrentGlobalLineNumber);
+            this.JumpToLine(this.CurrentGlobalLineNumber, -1, -1);
 
             this.textEditor.TextArea.TextView.Redraw();
         }

@@ -4,6 +4,7 @@ using System.Windows;
 using LogFramework;
 using SmaliDebugBridge.Constants;
 using DALSAFEN.Logic.Base;
+using DALSAFEN.Logic.Commands.View.Windows;
 using DALSAFEN.Logic.TenSolution.TenProject.ApkProject;
 using DALSAFEN.Windows.Documents.Smali;
 using DALSAFEN.Windows.Documents.Smali.Debug;
@@ -114,7 +115,7 @@ namespace DALSAFEN.Windows.Debugger
         }
 
         /// <summary>
-        /// Opens the class' smali file, marks the stopped line and reads its registers.
+        /// Opens the class' smali file, marks the stopped line and shows its registers.
         /// </summary>
         private async void ShowDebuggerLine(string classSignature, string methodName, ulong index)
         {
@@ -138,6 +139,7 @@ namespace DALSAFEN.Windows.Debugger
             ActiveDocument = document;
             document.SetActiveDebuggerLine(methodName, index);
             Registers = document.SmaliFileViewModel.GetRegistersAtLocation(methodName, index);
+            MainViewModel.Parent.BringWindowToFront(DockWindowNames.Registers);
         }
 
         private void ClearActiveDebuggerLine()

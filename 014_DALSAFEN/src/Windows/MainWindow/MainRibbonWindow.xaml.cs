@@ -584,6 +584,9 @@ namespace DALSAFEN.Windows.MainWindow
                 case DockWindowNames.BuildErrors:
                     w = dwBuildErrors;
                     break;
+                case DockWindowNames.Registers:
+                    w = dwRegisters;
+                    break;
             }
 
             // Enum values without a case above leave w null.

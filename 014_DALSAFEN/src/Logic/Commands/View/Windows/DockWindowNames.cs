@@ -12,5 +12,6 @@ namespace DALSAFEN.Logic.Commands.View.Windows
         SearchResults,
         TaskList,
         BuildErrors,
+        Registers,
     }
 }

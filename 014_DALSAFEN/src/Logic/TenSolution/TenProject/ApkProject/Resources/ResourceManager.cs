@@ -886,10 +886,9 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject.Resources
 
             foreach (var res in resourceList)
             {
-                // Matches on name only, not type, so a string "title" counts as public if any
-                // public ID of any type is called "title". Cost is PublicIDs count times resource
-                // count.
-                var found = this.PublicIDs.FirstOrDefault(id => id.Name == res.Name);
+                // Android tells resources apart by type and name, so both must match. Cost is
+                // PublicIDs count times resource count.
+                var found = this.PublicIDs.FirstOrDefault(id => id.Type == res.Type && id.Name == res.Name);
                 if (found == null)
                 {
                     nonPublicResources.Add(res);

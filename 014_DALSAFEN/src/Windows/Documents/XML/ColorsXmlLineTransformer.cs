@@ -193,8 +193,8 @@ namespace DALSAFEN.Windows.Documents.XML
                     {
                         dynamic geometricBrush = new ExpandoObject();
                         geometricBrush.Brush = Utilities.GraphicsHelper.GetBrushFromHex(content);
-                        // This offset includes line.Offset, so it counts from the document start.
-                        geometricBrush.StartOffset = line.Offset + match.Index;
+                        // Index within the line text, with no line.Offset added.
+                        geometricBrush.StartOffset = match.Index;
                         geometricBrush.EndOffset = geometricBrush.StartOffset + match.Length;
                         geometricBrush.OriginalText = match.Value;
                         result.Add(geometricBrush);

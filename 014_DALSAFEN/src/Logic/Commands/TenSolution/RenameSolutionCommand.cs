@@ -31,11 +31,11 @@ namespace DALSAFEN.Logic.Commands.TenSolution
             if (string.IsNullOrEmpty(newname))
                 return;
 
-            foreach(var d in MainViewModel.Workspace.OpenDocuments)
+            // Only changed documents are saved, synchronously as RenameProjectCommand does, so the
+            // files are on disk before their folder is renamed.
+            foreach (var d in MainViewModel.Workspace.OpenDocuments.Where(d => d.IsChanged).ToList())
             {
-                // Blocks until each save completes so the files are written before their folder is
-                // renamed.
-                d.SaveDocumentAsync().Wait();
+                d.SaveDocument();
             }
 
             // The old path is captured before the rename so its recent-files entry can still be

@@ -30,6 +30,9 @@ namespace DALSAFEN.Windows.GlobalHelp
             HelpFiles = new ThreadSafeObservableCollection<TreeViewItem>();
 
             LoadHelpFiles();
+            // GlobalHelpManager keeps each topic's document; releasing it from this window's
+            // viewer lets the next help window show it again.
+            Closed += (s, e) => SelectedResource = null;
         }
 
         #endregion

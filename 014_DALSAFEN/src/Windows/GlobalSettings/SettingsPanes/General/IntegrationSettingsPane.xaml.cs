@@ -20,12 +20,70 @@ namespace DALSAFEN.Windows.GlobalSettings.SettingsPanes.General
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Adds an "Open in DALSAFEN" entry for .tensln solution files.
+        /// </summary>
         private void btnEnableOpenSolutionFile_OnClick(object sender, RoutedEventArgs e)
         {
+            var assemblyLocation = Assembly.GetEntryAssembly().Location;
+            var openCommand = string.Format("\"{0}\" \"%1\"", assemblyLocation);
+            var iconPath = assemblyLocation;
+
+            var client = UACHelperIPCClient.GetIPCClient();
+            if (client == null)
+            {
+                LogFramework.Logger.LogError("Can't create context menu entry, error while communicating with the UAC Helper.");
+                return;
+            }
+
+            try
+            {
+                var result = client.RegisterContextMenuEntry(RegistryEntryName, ".tensln", "Open in DALSAFEN", openCommand, iconPath);
+                if (result.Success)
+                {
+                    MessageBox.Show("Context menu successfully registered!", "Success", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                }
+                else
+                {
+                    MessageBox.Show("Registering context menu failed!", "Failure", MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Registering context menu failed!", "Failure", MessageBoxButton.OK, MessageBoxImage.Hand);
+                LogFramework.Logger.LogError("Registering context menu failed! Exception: " + ex.Message);
+            }
         }
 
+        /// <summary>
+        /// Removes the .tensln entry that the open-solution handler adds.
+        /// </summary>
         private void btnDisableOpenSolutionFile_OnClick(object sender, RoutedEventArgs e)
         {
+            var client = UACHelperIPCClient.GetIPCClient();
+            if (client == null)
+            {
+                LogFramework.Logger.LogError("Can't create context menu entry, error while communicating with the UAC Helper.");
+                return;
+            }
+
+            try
+            {
+                var result = client.UnregisterContextMenuEntry(RegistryEntryName, ".tensln");
+                if (result.Success)
+                {
+                    MessageBox.Show("Context menu successfully unregistered!", "Success", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                }
+                else
+                {
+                    MessageBox.Show("Unregistering context menu failed!", "Failure", MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Unregistering context menu failed!", "Failure", MessageBoxButton.OK, MessageBoxImage.Hand);
+                LogFramework.Logger.LogError("Unregistering context menu failed! Exception: " + ex.Message);
+            }
         }
 
         /// <summary>

@@ -135,6 +135,9 @@ namespace DALSAFEN.Windows.Documents.Base
             if (textEditor == null)
                 return;
 
+            // The font size follows the setting that Ctrl+wheel and the Design pane change
+            textEditor.SetBinding(FontSizeProperty, new System.Windows.Data.Binding("FontSize") { Source = UISettings.Instance });
+
             // Add outliner
             textEditor.TextArea.TextView.BackgroundRenderers.Add(MarkedLinesBackgroundRenderer);
 

@@ -560,6 +560,28 @@ namespace DALSAFEN.Windows.MainWindow
             BringWindowToFront((DockWindowNames) ((FrameworkElement) sender).Tag);
         }
 
+        private void btnPrintDocument_Click(object sender, RoutedEventArgs e)
+        {
+            if (MainView.Workspace.CurrentDocument != null)
+                MainView.Workspace.CurrentDocument.PrintDocument();
+        }
+
+        private void btnPrintSelection_Click(object sender, RoutedEventArgs e)
+        {
+            if (MainView.Workspace.CurrentDocument != null)
+                MainView.Workspace.CurrentDocument.PrintSelection();
+        }
+
+        /// <summary>
+        /// Prints the method that holds the caret (the one picked in the document's method list).
+        /// </summary>
+        private void btnPrintSmaliMethod_Click(object sender, RoutedEventArgs e)
+        {
+            var document = MainView.Workspace.CurrentSmaliDocument;
+            if (document != null && document.SelectedMethod != null)
+                document.PrintSmaliMethod(document.SelectedMethod);
+        }
+
         public void BringWindowToFront(DockWindowNames name)
         {
             DockWindow w = null;

@@ -387,6 +387,15 @@ namespace DALSAFEN.Logic.TenSolution.TenProject
                 FolderViewModel viewModel = new FolderViewModel(MainViewModel, DataPath, this, new List<string> { "build" });
                 viewModel.Initialize();
 
+                //Java sources generated to Misc\JavaSrc are listed as a folder after the data
+                string javaSourcePath = Path.Combine(MiscPath, "JavaSrc");
+                if (Directory.Exists(javaSourcePath))
+                {
+                    FolderViewModel javaSources = new FolderViewModel(MainViewModel, javaSourcePath, this);
+                    javaSources.Initialize();
+                    viewModel.FileFolderContents.Add(javaSources);
+                }
+
                 //Assign to bindable Property
                 DataFolderContents = viewModel;
 

@@ -6,6 +6,7 @@ using AppSettings;
 using LogFramework;
 using DALSAFEN.Logic;
 using DALSAFEN.Windows.Documents.GenericText;
+using DALSAFEN.Windows.Documents.Java;
 using DALSAFEN.Windows.Documents.M10;
 using DALSAFEN.Windows.Documents.Png;
 using DALSAFEN.Windows.Documents.Smali;
@@ -104,6 +105,9 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FileFolderBase
 
                 case ".xml":
                     return new XmlFileViewModel(mainViewModel, file, parent);
+
+                case ".java":
+                    return new JavaFileViewModel(mainViewModel, file, parent);
 
                 case ".jpg":
                 case ".png":

@@ -1,7 +1,8 @@
 // Stand-in for the DotNetBar for WPF host types (not served by any registry here) that the files of
-// 002_DevComponentsWPFControls build on; compiled into that assembly. Plain: the property grid, the
-// collection of its properties (loaded from the targets' property descriptors), the per-property
-// overrides, and the editor hosts.
+// 002_DevComponentsWPFControls build on; compiled into that assembly. Plain: the property grid (a
+// list of the selected object's properties, each named, with a text box, a check box for bool or a
+// choice for enums as its editor), the collection of its properties (loaded from the targets'
+// property descriptors), the per-property overrides, and the editor hosts.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,6 +11,8 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 
 namespace DevComponents.WPF.Controls
 {
@@ -19,15 +22,57 @@ namespace DevComponents.WPF.Controls
         string Validate(PropertyGridProperty property);
     }
 
-    /// <summary>The property grid: the settings its property collections read.</summary>
-    public class PropertyGrid : Control
+    /// <summary>The property grid: the settings its property collections read, and the rows of SelectedObject's properties.</summary>
+    public class PropertyGrid : ContentControl
     {
+        public static readonly DependencyProperty SelectedObjectProperty = DependencyProperty.Register("SelectedObject", typeof(object), typeof(PropertyGrid), new PropertyMetadata(null, (d, e) => ((PropertyGrid)d).LoadRows()));
+
+        public object SelectedObject { get { return GetValue(SelectedObjectProperty); } set { SetValue(SelectedObjectProperty, value); } }
         public bool IsLocked { get; set; }
         public IPropertyGridPropertyValidator PropertyValidator { get; set; }
         public EditorDescriptorCollection DefaultEditorDescriptors { get; } = new EditorDescriptorCollection();
         public bool ShowReadOnlyProperties { get; set; } = true;
         public int MaxSubPropertyLevel { get; set; } = 2;
         public bool ShowSubProperties { get; set; } = true;
+
+        /// <summary>One row per shown property of SelectedObject: its name and an editor bound to its value.</summary>
+        void LoadRows()
+        {
+            var properties = new PropertyGridPropertyCollection(null, this) { Target = SelectedObject };
+            properties.Load();
+            properties.Refresh();
+            var rows = new Grid();
+            rows.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition { Width = GridLength.Auto });
+            rows.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition());
+            foreach (var property in properties)
+            {
+                rows.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                var name = new TextBlock { Text = property.DisplayName, ToolTip = property.Description, Margin = new Thickness(2, 2, 8, 2), VerticalAlignment = VerticalAlignment.Center };
+                var editor = CreateEditor(property);
+                editor.Margin = new Thickness(2);
+                Grid.SetRow(name, rows.RowDefinitions.Count - 1);
+                Grid.SetRow(editor, rows.RowDefinitions.Count - 1);
+                Grid.SetColumn(editor, 1);
+                rows.Children.Add(name);
+                rows.Children.Add(editor);
+            }
+            Content = new ScrollViewer { Content = rows, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        }
+
+        /// <summary>A check box for bool, a choice of the values for enums, otherwise a text box; each writes through the property's Value.</summary>
+        static FrameworkElement CreateEditor(PropertyGridProperty property)
+        {
+            var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+            var binding = new Binding("Value") { Source = property, Mode = BindingMode.TwoWay, ValidatesOnExceptions = true };
+            FrameworkElement editor;
+            if (type == typeof(bool))
+                BindingOperations.SetBinding(editor = new CheckBox(), ToggleButton.IsCheckedProperty, binding);
+            else if (type.IsEnum)
+                BindingOperations.SetBinding(editor = new ComboBox { ItemsSource = Enum.GetValues(type) }, Selector.SelectedItemProperty, binding);
+            else
+                BindingOperations.SetBinding(editor = new TextBox(), TextBox.TextProperty, binding);
+            return editor;
+        }
     }
 
     /// <summary>The grid's default editors by property type.</summary>

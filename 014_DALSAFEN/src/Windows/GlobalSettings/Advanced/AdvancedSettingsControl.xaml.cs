@@ -11,8 +11,8 @@ namespace DALSAFEN.Windows.GlobalSettings.Advanced
     public partial class AdvancedSettingsControl : UserControl
     {
         /// <summary>
-        /// Defaults to null. The XAML's ContentControl binds to this by element name, so setting it
-        /// swaps the displayed content.
+        /// Defaults to null. The XAML's PropertyGrid binds to this by element name, so setting it
+        /// swaps the listed settings.
         /// </summary>
         public static readonly DependencyProperty SelectedObjectProperty = DependencyProperty.Register(
             "SelectedObject", typeof (object), typeof (AdvancedSettingsControl), new PropertyMetadata(null));

@@ -1,6 +1,7 @@
 // Stand-in for Ookii.Dialogs.Wpf's TaskDialog and its button and event types, which no registry here
 // serves. A small WPF window in place of the Windows task dialog: main instruction, content with
 // <a href="..."> links, command-link buttons (text and note) and expandable details. Called members only.
+// The native dialog works from any thread; this window is shown on the application's UI thread.
 using System;
 using System.Collections.ObjectModel;
 using System.Text.RegularExpressions;
@@ -77,6 +78,9 @@ namespace Ookii.Dialogs.Wpf
         /// </summary>
         public TaskDialogButton Show()
         {
+            if (Application.Current != null && !Application.Current.Dispatcher.CheckAccess())
+                return Application.Current.Dispatcher.Invoke(new Func<TaskDialogButton>(Show));
+
             TaskDialogButton clicked = null;
             var window = new Window
             {

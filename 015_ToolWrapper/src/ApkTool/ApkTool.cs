@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using AppSettings;
 using LogFramework;
+using Utilities;
 
 namespace ToolWrapper.ApkTool
 {
@@ -17,11 +17,12 @@ namespace ToolWrapper.ApkTool
         const int Timeout = 30 * 60 * 1000;
         const string MainClass = "brut.apktool.Main";
 
-        public static ObservableCollection<ApkToolFrameworkViewModel> Frameworks { get; private set; }
+        /// <summary> Changed from worker threads too; each subscriber is notified on its own dispatcher. </summary>
+        public static MTObservableCollection<ApkToolFrameworkViewModel> Frameworks { get; private set; }
 
         static ApkTool()
         {
-            Frameworks = new ObservableCollection<ApkToolFrameworkViewModel>();
+            Frameworks = new MTObservableCollection<ApkToolFrameworkViewModel>();
         }
 
         #region Versions

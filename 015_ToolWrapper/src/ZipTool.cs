@@ -14,7 +14,7 @@ namespace ToolWrapper
         {
             try
             {
-                using (var zip = new ZipFile(apk))
+                using (var zip = ZipFile.Read(apk))
                 {
                     zip.ExtractAll(dir, ExtractExistingFileAction.OverwriteSilently);
                 }

@@ -32,7 +32,11 @@ namespace UACHelperProcess
             {
                 KillServer = false;
                 Host = new ServiceHost(typeof(UACHelperMethods), new Uri(UACHHelperBaseAddress));
-                Host.AddServiceEndpoint(typeof(IUACHelperMethods), new NetNamedPipeBinding { TransferMode = TransferMode.Streamed }, UACHHelperEndpointName);
+                // Streamed under Mono only, whose named pipe client supports no other mode.
+                var binding = new NetNamedPipeBinding();
+                if (Type.GetType("Mono.Runtime") != null)
+                    binding.TransferMode = TransferMode.Streamed;
+                Host.AddServiceEndpoint(typeof(IUACHelperMethods), binding, UACHHelperEndpointName);
                 Host.Faulted += Host_Faulted;
                 Host.Open();
                 CreateMutex();

@@ -62,8 +62,11 @@ namespace DALSAFEN.Logic.Communication
 
         private static IUACHelperMethods Connect()
         {
-            // Streamed on both ends: Mono's named pipe client supports no other mode.
-            var binding = new NetNamedPipeBinding { TransferMode = TransferMode.Streamed };
+            // Streamed under Mono only, on both ends: Mono's named pipe client supports no other mode.
+            // Elsewhere the default binding stays, whose Open fails until the helper's pipe exists.
+            var binding = new NetNamedPipeBinding();
+            if (Type.GetType("Mono.Runtime") != null)
+                binding.TransferMode = TransferMode.Streamed;
             var factory = new ChannelFactory<IUACHelperMethods>(binding,
                 new EndpointAddress(UACHelperIPCServer.UACHHelperBaseAddress + "/" + UACHelperIPCServer.UACHHelperEndpointName));
             try

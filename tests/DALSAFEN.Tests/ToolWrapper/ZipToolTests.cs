@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using global::ToolWrapper;
 using Xunit;
@@ -10,7 +9,7 @@ namespace DALSAFEN.Tests.ToolWrapper
         [Fact]
         public void UnzipOfMissingFileFails()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "ZipToolTests_" + Guid.NewGuid().ToString("N"));
+            string folder = TestFolders.Create();
             Assert.False(ZipTool.UnzipAPK(Path.Combine(folder, "missing.apk"), folder));
         }
     }

@@ -87,10 +87,9 @@ namespace DevComponents.WPF.Controls
                 measuredWidth += desiredSize.Width;
                 measuredHeight = Math.Max(measuredHeight, desiredSize.Height);
             }
-            // The right pin separator is added to the width. The left pin separator width is added
-            // to the height, not the width.
+            // Both pin separators are added to the width.
             measuredWidth += ParentRow.CellsColumnsPresenter.RightPinSeparatorWidth;
-            measuredHeight += ParentRow.CellsColumnsPresenter.LeftPinSeparatorWidth;
+            measuredWidth += ParentRow.CellsColumnsPresenter.LeftPinSeparatorWidth;
             // Under an infinite width, for example inside a horizontal scroll measure, the summed
             // width is returned as it is. Otherwise it is capped at the width offered.
             if (!double.IsInfinity(availableSize.Width) && measuredWidth > availableSize.Width)

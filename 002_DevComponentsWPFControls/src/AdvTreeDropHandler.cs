@@ -205,11 +205,13 @@ namespace DevComponents.WPF.Controls
                     // In case we drag within same collection and destination container
                     // data from left to right we need to make the insert index one smaller
                     // since IndexOf on drag source will return larger value than on drop target.
+                    // Data dragged up to insert after the reference takes the slot after it,
+                    // since its removal shifts nothing above it.
                     int dragIndex = dataCollection.IndexOf(dataArray[0]);
                     if (dragIndex < insertIndex && dropData.InsertMode == InsertionAdornerMode.InsertBefore)
                         insertIndex--;
                     else if (dragIndex > insertIndex && dropData.InsertMode == InsertionAdornerMode.InsertAfter)
-                        insertIndex--;
+                        insertIndex++;
                 }
                 else			
                 {

@@ -72,7 +72,7 @@ namespace DALSAFEN.Tests.M10
 
         /// <summary>
         /// One texture (ResourceID of "img", 2x1 RGBA pixels, given as stored), one font and a scene
-        /// tree with an array, a nested container, an empty value and an unregistered property,
+        /// tree with an array ending in an empty value, a nested container, an empty value and an unregistered property,
         /// then a data block in the main container.
         /// </summary>
         public static byte[] Rich(byte[] imageData)
@@ -85,7 +85,7 @@ namespace DALSAFEN.Tests.M10
             byte[] image = Typed(0x44444444, FxDynamicImage, Prop(0x7C898026, Str("bg")),
                 Prop(0x4ADC5170, Data(Value, new byte[] { 1 })), Prop(0x12345678, Data(Value, new byte[] { 0xAB, 0xCD, 0xEF })));
             byte[] scene = Typed(0x55555555, FxContainer, Prop(0x7C898026, Str("root")),
-                Prop(0x44B4DE9A, Floats(1.5f, -2f, 0.25f)), Prop(0x0D958762, Ints(1), Ints(2)),
+                Prop(0x44B4DE9A, Floats(1.5f, -2f, 0.25f)), Prop(0x0D958762, Ints(1), Ints(2), Node(Value)),
                 Prop(0x514D83DE, Node(Value, Typed(0x66666666, FxContainer, Prop(0x0F3C531E, Ints(3, 4))))),
                 Prop(0x3375FCB9, Node(Value)), image);
             return File(Node(Root, Node(TextureList, texture), Node(FontList, font), Node(SceneList, scene), Data(0x56697274, new byte[] { 9, 8, 7, 6, 5 })));

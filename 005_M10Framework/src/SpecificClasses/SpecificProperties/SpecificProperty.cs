@@ -111,9 +111,14 @@ namespace M10Framework.SpecificClasses.SpecificProperties
                 {
                     foreach (var element2 in element.Elements())
                     {
-                        // Children whose name is not a data type, such as NullProperty, are
-                        // skipped inside an Array.
-                        if (Enum.TryParse(element2.Name.ToString(), true, out dataType))
+                        // A NullProperty child is an empty value, loaded as at the top level.
+                        if (element2.Name == XmlStrings.NullProperty)
+                        {
+                            var nullValue = new SpecificPropertyValue(DataTypes.Unknown);
+                            nullValue.Header = int.Parse(element2.Attribute(XmlStrings.Header).Value);
+                            Values.Add(nullValue);
+                        }
+                        else if (Enum.TryParse(element2.Name.ToString(), true, out dataType))
                         {
                             string newData = dataType == DataTypes.Container
                                 ? element2.ToString()

@@ -702,12 +702,11 @@ namespace DALSAFEN.Logic.TenSolution.TenProject
 
             string binaryPath = Path.Combine(BinaryPath, BinaryName);
 
-            // The result of BuildBinary is discarded, and the change flag below is cleared even
-            // when the build failed.
-            await Task.Run(() => BuildBinary(binaryPath));
+            bool built = await Task.Run(() => BuildBinary(binaryPath));
 
-            //Clear flag
-            HasChangedContents = false;
+            //Clear flag only when the build succeeded
+            if (built)
+                HasChangedContents = false;
 
             await Task.Run(() => GC.Collect());
         }

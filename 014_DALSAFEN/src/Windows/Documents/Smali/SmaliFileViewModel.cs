@@ -25,6 +25,9 @@ namespace DALSAFEN.Windows.Documents.Smali
             private set
             {
                 _SmaliFile = value;
+                // A new analysis makes the cached line tables stale, so they are built again.
+                LineIndexTable.Clear();
+                CachedLineIndexMethods.Clear();
                 PropertyChange("SmaliFile");
             }
         }
@@ -205,8 +208,7 @@ namespace DALSAFEN.Windows.Documents.Smali
                 }
             }
 
-            // Marks the method as cached so the table is built only once. If the file is
-            // reanalysed, the old offsets are still returned.
+            // Marks the method as cached so the table is built only once per analysis.
             CachedLineIndexMethods.Add(methodName);
         }
 

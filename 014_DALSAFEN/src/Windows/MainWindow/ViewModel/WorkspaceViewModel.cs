@@ -561,12 +561,12 @@ namespace DALSAFEN.Windows.MainWindow.ViewModel
             IEnumerable<BaseDocument> result = OpenDocuments.Where(baseDocument => baseDocument.IsChanged);
             foreach (BaseDocument baseDocument in result)
             {
-                // Yes starts a save that is not awaited, No skips the document, and Cancel stops
+                // Yes saves the document before going on, No skips the document, and Cancel stops
                 // right away with false so the caller can abort. A Cancel on a later document does
-                // not undo saves already started.
+                // not undo saves already done.
                 var r = baseDocument.RequestDocumentSave(baseDocument.GetDocumentName());
                 if (r == System.Windows.MessageBoxResult.Yes)
-                    baseDocument.SaveDocumentAsync();
+                    baseDocument.SaveDocument();
                 if (r == System.Windows.MessageBoxResult.Cancel)
                     return false;
             }

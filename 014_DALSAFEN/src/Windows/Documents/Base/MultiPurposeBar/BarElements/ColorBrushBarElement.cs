@@ -129,9 +129,10 @@ namespace DALSAFEN.Windows.Documents.Base.MultiPurposeBar.BarElements
             tmp = value.ToString("X");
             //Add negative sign if needed
             var newValue = string.Format("{0}0x{1}", isNegative ? "-" : "", tmp);
-            // Unless the legacy format is set, the original text picks the suffix: eight zeros for
-            // wide/high16 and four for /high16. The wide check must come first because any text
-            // containing wide/high16 also contains /high16.
+            // Unless the legacy format is set, the original text picks the form: eight trailing
+            // zeros for wide/high16, and only the high 16 bits for /high16, which is what the
+            // reader widens again. The wide check must come first because any text containing
+            // wide/high16 also contains /high16.
             if(!AppSettings.EditorSettings.Instance.UseLegacyColorFormatForSmali)
             {
                 //Add trailing zeros
@@ -141,7 +142,9 @@ namespace DALSAFEN.Windows.Documents.Base.MultiPurposeBar.BarElements
                 }
                 else if(OriginalEntryText.Contains("/high16"))
                 {
-                    newValue += "0000";
+                    // The arithmetic shift of the signed value keeps the sign, e.g. #FF102030 gives "-0xF0".
+                    long high = (isNegative ? -value : value) >> 16;
+                    newValue = string.Format("{0}0x{1}", high < 0 ? "-" : "", Math.Abs(high).ToString("X"));
                 }
             }
 

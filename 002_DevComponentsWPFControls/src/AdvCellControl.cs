@@ -1014,7 +1014,7 @@ namespace DevComponents.WPF.Controls
             }
             else
             {
-                if (triggerMode == DevComponents.WPF.Controls.BeginEditTriggerMode.None || triggerMode == DevComponents.WPF.Controls.BeginEditTriggerMode.ClickOrKeyDown)
+                if (triggerMode == DevComponents.WPF.Controls.BeginEditTriggerMode.Click || triggerMode == DevComponents.WPF.Controls.BeginEditTriggerMode.ClickOrKeyDown)
                     b = true;
                 else if (isSelected)
                 {

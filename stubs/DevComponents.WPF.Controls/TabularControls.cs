@@ -53,7 +53,7 @@ namespace DevComponents.WPF.Controls
     /// <summary>Marks an item that supplies its children itself.</summary>
     public interface IEnumerableProvider { }
 
-    public enum BeginEditTriggerMode { None, GotFocus, ClickSelected, ClickOrKeyDown, ClickOrKeyDownSelected, DoubleClick, DoubleClickSelected, DoubleClickOrKeyDown, DoubleClickOrKeyDownSelected }
+    public enum BeginEditTriggerMode { None, GotFocus, Click, ClickSelected, ClickOrKeyDown, ClickOrKeyDownSelected, DoubleClick, DoubleClickSelected, DoubleClickOrKeyDown, DoubleClickOrKeyDownSelected }
     public enum ScrollMode { Normal, ByItem }
     public enum LayoutUnit { Item, Pixel }
     public enum AdvTreeNodeInheritsColumnsMode { Never, Always, IfColumnDataPresent }

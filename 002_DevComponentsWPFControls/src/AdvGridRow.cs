@@ -886,7 +886,7 @@ namespace DevComponents.WPF.Controls
 
                 // If the cell we are handing off has been modified, make sure its dirty
                 // state carries over.
-                if (placeholderFocusedCell.IsDirty)
+                if (placeholderFocusedCell.IsDirty && realFocusedCell != null)
                 {
                     bool wasEditing = placeholderFocusedCell.IsEditing;
                     // The editing text and the edit state are captured before CancelEdit, because
@@ -978,7 +978,7 @@ namespace DevComponents.WPF.Controls
         /// </summary>
         private void HandleShowDetailsCommandCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = this.DetailsTemplate != null && !this.IsDetailsSectionOpen;
+            e.CanExecute = this.DetailsTemplate != null;
         }
 
         /// <summary>

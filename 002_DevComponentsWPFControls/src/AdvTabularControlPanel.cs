@@ -260,7 +260,7 @@ namespace DevComponents.WPF.Controls
                 if (topOffset > 0.0 && arrangeRect.Y < topOffset)
                 {
                     container.Clip = new RectangleGeometry(new Rect(0, topOffset - arrangeRect.Y, arrangeRect.Width,
-                        arrangeRect.Height - (topOffset - arrangeRect.Y)));
+                        Math.Max(0, arrangeRect.Height - (topOffset - arrangeRect.Y))));
                 }
                 else if (bottomOffset < boundHeight && arrangeRect.Y + arrangeRect.Height > bottomOffset)
                 {

@@ -3388,7 +3388,7 @@ namespace DevComponents.WPF.Controls
                     var previousNode = (AdvTreeNode)ParentTable.GetNextRowForKeyboardNavigation(this, NavigationDirection.Up, navigationMode);
                     if (previousNode != null)
                     {
-                        previousNode.NavigateTo(NavigationDirection.Left, shouldDoExtendedSelection, false);
+                        previousNode.NavigateTo(NavigationDirection.Left, updateSelection, shouldDoExtendedSelection);
                         return true;
                     }
                     return false;

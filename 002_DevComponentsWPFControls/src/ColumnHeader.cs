@@ -96,7 +96,7 @@ namespace DevComponents.WPF.Controls
     /// </summary>
     public System.Windows.Input.ICommand CommandParameter
     {
-      get { return (System.Windows.Input.ICommand)GetValue(CommandParameterProperty); }
+      get { return GetValue(CommandParameterProperty) as System.Windows.Input.ICommand; }
       set { SetCurrentValue(CommandParameterProperty, value); }
     }
 
@@ -122,8 +122,9 @@ namespace DevComponents.WPF.Controls
       var newEvent = new RoutedEventArgs(ClickEvent, this);
       RaiseEvent(newEvent);
 
-      if (Command != null && Command.CanExecute(CommandParameter))
-        Command.Execute(CommandParameter);
+      var parameter = GetValue(CommandParameterProperty);
+      if (Command != null && Command.CanExecute(parameter))
+        Command.Execute(parameter);
     }
 
     #region Mouse logic
@@ -481,7 +482,7 @@ namespace DevComponents.WPF.Controls
       RaiseEvent(openingBuiltInContextMenuArgs);
 
       // A handler that marks the event handled suppresses the built-in menu, and headers detached
-      // for the hidden-column items are then not restored.
+      // for the hidden-column items are then restored at once.
       if (!openingBuiltInContextMenuArgs.Handled)
       {
         // The handler removes itself once the menu closes. It also clears ContextMenu, so the next
@@ -501,6 +502,16 @@ namespace DevComponents.WPF.Controls
 
         contextMenu.Closed += h;
         ContextMenu = contextMenu;
+      }
+      else if (headersToPutBack != null)
+      {
+        foreach (var c in headersToPutBack.Keys)
+        {
+          foreach (var item in contextMenu.Items.OfType<MenuItem>())
+            foreach (var sub in item.Items.OfType<MenuItem>().Where(m => m.CommandParameter == c))
+              sub.Header = null;
+          c.Header = headersToPutBack[c];
+        }
       }
     }
 

@@ -438,6 +438,7 @@ namespace DevComponents.WPF.Controls
 
             // Resize drags are caught from any Thumb in the template, and the drag's alignment
             // decides which edge moves.
+            RemoveHandler(Thumb.DragDeltaEvent, new DragDeltaEventHandler(HandleResizeThumbDragDelta));
             AddHandler(Thumb.DragDeltaEvent, new DragDeltaEventHandler(HandleResizeThumbDragDelta));
 
             _Header = GetTemplateChild("Header") as ColumnHeader;

@@ -1489,7 +1489,7 @@ namespace DevComponents.WPF.Controls
             ValidationResult ValidateConversion(string value, CultureInfo cultureInfo)
             {
                 var settings = _Editor.EditorSettings;
-                if (settings.PropertyType == null)
+                if (settings.PropertyType == null || settings.ToStringValueConverter == null)
                 {
                     return ValidationResult.ValidResult; // cannot validate properly, will fail later if possible
                 }

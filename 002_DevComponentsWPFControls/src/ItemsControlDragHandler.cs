@@ -47,7 +47,7 @@ namespace DevComponents.WPF.Controls
         {
             ItemsControl itemsControl = (ItemsControl)DragSource;
 
-            if (Data is System.Collections.IEnumerable)
+            if (Data is object[])
             {
                 foreach (object o in (System.Collections.IEnumerable)Data)
                     RemoveItemFromSource(itemsControl, o);

@@ -529,6 +529,8 @@ namespace DevComponents.WPF.Controls
             {
                 UpdateDisplayFromValue(newValue);
             }
+
+            OnValueChanged();
         }
 
         private void HandleIsTextBoxReadOnlyChanged(bool newIsReadOnly)

@@ -815,14 +815,17 @@ namespace DevComponents.WPF.Controls
             if (Property != null && target != null)
             {
                 // Dependency properties are cleared on the target so their own default or
-                // inherited value comes back. This branch returns early, so _Value and the change
-                // events are not updated here; Refresh has to pick up the new value.
+                // inherited value comes back. This branch returns early, after storing the value
+                // read back from the target and raising the change events.
                 DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(Property);
                 if (dpd != null)
                 {
                     // Call the DependencyProperty reset routine
                     dpd.ResetValue(target);
                     value = Property.GetValue(target); // Refresh value from binding source
+                    bool dpChanged = !Equals(value, _Value);
+                    _Value = value;
+                    RaiseValueChanged(dpChanged);
                     return;
                 }
                 else

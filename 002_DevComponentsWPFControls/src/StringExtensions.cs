@@ -159,9 +159,13 @@ namespace DevComponents.WPF.Controls
         /// <returns>A converted value, or null/default if it was unable to be converted (e.g. wasn't a valid number)</returns>
         public static T ToNumber<T>(this string str)
         {
-            // Returns null on failure, so the cast below throws for a non-nullable value type T
-            // when the text is not a number; it does not yield default(T).
+            // Returns null on failure, in which case default(T) is returned.
             object val = ToNumber(str, typeof(T));
+
+            if (val == null)
+            {
+                return default(T);
+            }
 
             return (T)val;
         }

@@ -56,9 +56,8 @@ namespace Utilities
                 rgbBit = bit.Clone(new Rectangle(0, 0, bit.Width, bit.Height),
                     System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 rgbBit.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                // GetBuffer returns the whole internal buffer, which can be longer than the
-                // written PNG data.
-                return ms.GetBuffer();
+                // ToArray returns only the written PNG data.
+                return ms.ToArray();
             }
             catch (Exception ex)
             {
@@ -88,8 +87,8 @@ namespace Utilities
                 Logger.LogDebug(string.Format("Trying to convert RGB image to '{0}'. Path: '{1}'", targetFormat, path));
                 bit = new Bitmap(new MemoryStream(File.ReadAllBytes(path)));
                 rgbBit = bit.Clone(new Rectangle(0, 0, bit.Width, bit.Height), targetFormat);
-                // Save without a format argument uses the bitmap's own raw format.
-                rgbBit.Save(path);
+                // Save with the source's format, since the clone's raw format is an in-memory one.
+                rgbBit.Save(path, bit.RawFormat);
                 return true;
             }
             catch (Exception ex)

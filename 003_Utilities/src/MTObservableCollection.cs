@@ -25,7 +25,11 @@ namespace Utilities
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             // A snapshot lets handlers subscribe or unsubscribe while the event is being raised.
-            var pairs = collectionChangedHandlers.ToArray();
+            KeyValuePair<NotifyCollectionChangedEventHandler, CollectionChangedWrapperEventData>[] pairs;
+            lock (collectionChangedHandlers)
+            {
+                pairs = collectionChangedHandlers.ToArray();
+            }
             if (pairs.Length > 0)
             {
                 foreach (var pair in pairs)
@@ -52,13 +56,19 @@ namespace Utilities
                 // on the mutating thread.
                 var dispatcher = Dispatcher.FromThread(Thread.CurrentThread);
                 // Adding the same handler twice throws, because it is the dictionary key.
-                collectionChangedHandlers.Add(value,
-                    new CollectionChangedWrapperEventData(dispatcher, args => value(this, args)));
+                lock (collectionChangedHandlers)
+                {
+                    collectionChangedHandlers.Add(value,
+                        new CollectionChangedWrapperEventData(dispatcher, args => value(this, args)));
+                }
             }
 
             remove
             {
-                collectionChangedHandlers.Remove(value);
+                lock (collectionChangedHandlers)
+                {
+                    collectionChangedHandlers.Remove(value);
+                }
             }
         }
     }

@@ -18,13 +18,13 @@ namespace Utilities
         {
             try
             {
-                // If FromXmlString fails, RSA keeps a fresh random key instead of the requested
-                // one, and the error is only logged.
+                // If FromXmlString fails, no key stays loaded, and the error is only logged.
                 RSA = new RSACryptoServiceProvider();
                 RSA.FromXmlString(publicXml);
             }
             catch (Exception ex)
             {
+                RSA = null;
                 Logger.LogError("Error while loading RSA key! Exception: " + ex.Message);
             }
         }

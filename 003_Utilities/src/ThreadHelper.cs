@@ -16,6 +16,8 @@ namespace Utilities
         /// </summary>
         private static TaskScheduler UIScheduler { get; set; }
 
+        private static int UIThreadId { get; set; }
+
         public static bool IsInitialized { get; private set; }
 
         /// <summary>
@@ -25,6 +27,7 @@ namespace Utilities
         public static void SetUIContext()
         {
             UIScheduler = TaskScheduler.FromCurrentSynchronizationContext();
+            UIThreadId = Thread.CurrentThread.ManagedThreadId;
             IsInitialized = true;
         }
 
@@ -56,8 +59,13 @@ namespace Utilities
 
         public static void ExecuteInUIContextAndWait(Action action)
         {
+            if (Thread.CurrentThread.ManagedThreadId == UIThreadId)
+            {
+                action();
+                return;
+            }
             var task = ExecuteInUIContext(action);
-            // Waiting from the UI thread on queued UI work deadlocks.
+            // On the UI thread the action has run inline above, so no queued work is waited on there.
             if (task != null)
                 task.Wait();
         }

@@ -31,7 +31,8 @@ namespace Utilities
             // A zero delay runs the action inside this constructor, before the entry is added.
             // Such an entry stays until DeleteTimeOut is called.
             TimeOut newTimeout = new TimeOut(milliseconds, action);
-            TimeOuts.Add(newTimeout.ID, newTimeout);
+            lock (TimeOuts)
+                TimeOuts.Add(newTimeout.ID, newTimeout);
             return newTimeout.ID;
         }
 
@@ -44,13 +45,16 @@ namespace Utilities
             // A null or empty id is ignored without logging, unlike an unknown id.
             if (string.IsNullOrEmpty(id))
                 return;
-            if (!TimeOuts.ContainsKey(id))
+            lock (TimeOuts)
             {
-                Logger.LogFatalError("Can't find timeout! ID: " + id);
-                return;
+                if (!TimeOuts.ContainsKey(id))
+                {
+                    Logger.LogFatalError("Can't find timeout! ID: " + id);
+                    return;
+                }
+                TimeOut timeOut = TimeOuts[id];
+                timeOut.ResetTimer();
             }
-            TimeOut timeOut = TimeOuts[id];
-            timeOut.ResetTimer();
         }
 
         /// <summary>
@@ -59,15 +63,18 @@ namespace Utilities
         /// <param name="id">Timeout handling id</param>
         public static void DeleteTimeOut(string id)
         {
-            if (!TimeOuts.ContainsKey(id))
+            lock (TimeOuts)
             {
-                Logger.LogFatalError("Can't find timeout! ID: " + id);
-                return;
+                if (!TimeOuts.ContainsKey(id))
+                {
+                    Logger.LogFatalError("Can't find timeout! ID: " + id);
+                    return;
+                }
+                // Delete stops the timer and drops the callback before removal, so a pending Elapsed
+                // does not run the action.
+                TimeOuts[id].Delete();
+                TimeOuts.Remove(id);
             }
-            // Delete stops the timer and drops the callback before removal, so a pending Elapsed
-            // does not run the action.
-            TimeOuts[id].Delete();
-            TimeOuts.Remove(id);
         }
     }
 

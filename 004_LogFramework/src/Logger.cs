@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -9,7 +10,7 @@ namespace LogFramework
     public static class Logger
     {
         private static readonly object _locker = new object();
-        private static readonly Queue<LogMessage> QueuedMessages;
+        private static readonly ConcurrentQueue<LogMessage> QueuedMessages;
 
         private static readonly Dictionary<string, Stopwatch> Stopwatches; // foreign key: token
 
@@ -20,7 +21,7 @@ namespace LogFramework
         static Logger()
         {
             Stopwatches = new Dictionary<string, Stopwatch>();
-            QueuedMessages = new Queue<LogMessage>();
+            QueuedMessages = new ConcurrentQueue<LogMessage>();
         }
         #endregion
 
@@ -104,15 +105,17 @@ namespace LogFramework
             LogMessage message = new LogMessage(msg, state, caller, tag);
             // With no subscriber the message is queued; the first call after a subscription
             // delivers all queued messages in arrival order before this one.
-            if (LogMessage != null)
+            Action<LogMessage> handler = LogMessage;
+            if (handler != null)
             {
                 // The queue is drained before the new message so listeners see messages in the
                 // order they were logged.
-                while (QueuedMessages.Count > 0)
+                LogMessage queuedMessage;
+                while (QueuedMessages.TryDequeue(out queuedMessage))
                 {
-                    LogMessage(QueuedMessages.Dequeue());
+                    handler(queuedMessage);
                 }
-                LogMessage(message);
+                handler(message);
             }
             else
             {

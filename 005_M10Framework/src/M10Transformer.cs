@@ -213,8 +213,8 @@ namespace M10Framework
             if (sizeDiff != 0)
                 Logger.LogFatalError("Calculating size failed, size difference: " + sizeDiff);
 
-            // Rebuilding passes false here whatever isPC was used for loading.
-            byte[] encodedBytes = rawData.GetBinaryData(false);
+            // Rebuilding uses the same isPC mode that was used for loading.
+            byte[] encodedBytes = rawData.GetBinaryData(isPC);
             byte[] inputBytes = File.ReadAllBytes(binaryPath);
 
             bool result = CompareBytes(inputBytes, encodedBytes, binaryPath);
@@ -274,7 +274,7 @@ namespace M10Framework
 
             rawData2.LoadFromSpecificFile(specificData);
 
-            byte[] encodedBytes = rawData2.GetBinaryData(false);
+            byte[] encodedBytes = rawData2.GetBinaryData(isPC);
             byte[] inputBytes = File.ReadAllBytes(binaryPath);
 
             bool result = CompareBytes(inputBytes, encodedBytes, binaryPath);
@@ -337,7 +337,7 @@ namespace M10Framework
 
             rawData2.LoadFromSpecificFile(specificData2);
 
-            byte[] encodedBytes = rawData2.GetBinaryData(false);
+            byte[] encodedBytes = rawData2.GetBinaryData(isPC);
             byte[] inputBytes = File.ReadAllBytes(binaryPath);
 
             // Only the xml round trip uses the heuristic comparison that tolerates small byte

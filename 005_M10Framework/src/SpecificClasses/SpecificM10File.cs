@@ -117,7 +117,7 @@ namespace M10Framework.SpecificClasses
 
             var rootElement = new XElement(XmlStrings.Root);
 
-            rootElement.Add(new XAttribute(XmlStrings.FileName, System.IO.Path.GetFileName(Path)));
+            rootElement.Add(new XAttribute(XmlStrings.FileName, System.IO.Path.GetFileName(Path) ?? string.Empty));
             rootElement.Add(new XAttribute(XmlStrings.Version, Version));
             rootElement.Add(new XAttribute(XmlStrings.Header, UnknownHeaderBase64));
 

@@ -139,6 +139,12 @@ namespace SmaliDebugBridge
 			catch (OperationCanceledException )
 			{
 			}
+			catch (ObjectDisposedException)
+			{
+			}
+			catch (IOException)
+			{
+			}
 		}
 
 		private static void AnalyzeData()

@@ -75,7 +75,14 @@ namespace TaskFramework {
 				Task actionTask = null;
 				// The lambda captures the AsyncTask so the action can report progress on the same
 				// object the caller receives; the Task is only created here, not started.
-				actionTask = new Task(() => action(task));
+				actionTask = new Task(() => {
+					try {
+						action(task);
+					} catch (Exception ex) {
+						Logger.LogFatalError("Task '" + name + "' failed: " + ex.Message);
+						task.FinishTask("Task failed", TaskResult.Failed);
+					}
+				});
 				//Create the inner task
 				task.SetTask(actionTask);
 			}

@@ -1,4 +1,5 @@
 using DALSAFEN.Logic.Commands.Misc;
+using System.Linq;
 using System.Windows.Input;
 
 namespace DALSAFEN.Logic.Commands.Documents
@@ -22,7 +23,7 @@ namespace DALSAFEN.Logic.Commands.Documents
         {
             LogUsage();
             // Saves run one after another, each awaited before the next starts.
-            foreach (var doc in MainViewModel.Workspace.OpenDocuments)
+            foreach (var doc in MainViewModel.Workspace.OpenDocuments.ToList())
             {
                 await doc.SaveDocumentAsync();
             }

@@ -23,9 +23,11 @@ namespace DALSAFEN.Logic.Commands.ImageTools
             var baseDocument = MainViewModel.Workspace.CurrentDocument;
             if (baseDocument != null)
             {
-                // Unlike the copy-name command, there is no null check here before setting the
+                // Like the copy-name command, there is a null check here before setting the
                 // clipboard.
-                Clipboard.SetText(baseDocument.GetDocumentPath());
+                var path = baseDocument.GetDocumentPath();
+                if (path != null)
+                    Clipboard.SetText(path);
             }
         }
 

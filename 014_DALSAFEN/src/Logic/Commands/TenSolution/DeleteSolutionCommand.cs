@@ -53,10 +53,10 @@ namespace DALSAFEN.Logic.Commands.TenSolution
             string slnDir = Path.GetDirectoryName(slnPath);
             MainViewModel.Workspace.UnloadSolution();
 
-            // First throws when no matching recent entry exists. Both lists are updated before the
+            // Entries missing from the recent lists are skipped. Both lists are updated before the
             // delete task starts.
-            MainViewModel.RecentFiles.RemoveRecentFile(MainViewModel.RecentFiles.RecentFiles.First(r => r.FilePath == slnPath));
-            MainViewModel.RecentFiles.RemoveRecentPlace(MainViewModel.RecentFiles.RecentPlaces.First(p => p.CompletePath == slnDir));
+            MainViewModel.RecentFiles.RemoveRecentFile(MainViewModel.RecentFiles.RecentFiles.FirstOrDefault(r => r.FilePath == slnPath));
+            MainViewModel.RecentFiles.RemoveRecentPlace(MainViewModel.RecentFiles.RecentPlaces.FirstOrDefault(p => p.CompletePath == slnDir));
             
             TaskManager.StartTask("Deleting solution", t =>
             {

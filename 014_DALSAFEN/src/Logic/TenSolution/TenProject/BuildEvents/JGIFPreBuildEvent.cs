@@ -95,8 +95,9 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.BuildEvents
                 var jpgPath = Path.ChangeExtension(ImagePath, ".jpg");
                 File.WriteAllBytes(jpgPath, data);
                 // Runs only after the write succeeded; if the source already ends in ".jpg", the
-                // file just written is deleted.
-                File.Delete(ImagePath);
+                // file just written is kept.
+                if (!String.Equals(jpgPath, ImagePath, StringComparison.OrdinalIgnoreCase))
+                    File.Delete(ImagePath);
             }
             catch (Exception e)
             {

@@ -34,6 +34,17 @@ namespace DALSAFEN.Tests.DALSAFEN
         }
 
         [Fact]
+        public void RenamingTheSolutionToItsOwnNameKeepsItsFile()
+        {
+            string path = Path.Combine(TestFolders.Create(), "Rom.tsln");
+            var solution = new TenSolutionViewModel(null, path);
+            solution.Initialize();
+
+            Assert.Equal(path, solution.RenameSolution("Rom"));
+            Assert.Equal("Rom", TenSolutionIOWrapper.LoadSolutionFromFile(path).Settings.GetSettingString("SolutionName"));
+        }
+
+        [Fact]
         public void LegacySolutionListsItsProjectGroupsInOrderAndNeedsItsName()
         {
             string folder = TestFolders.Create();

@@ -78,6 +78,7 @@ namespace DALSAFEN.Logic.TenSolution
         private string _SolutionName;
         private string _SolutionPath;
         private ThreadSafeObservableCollection<TenProjectViewModel> _SolutionProjects;
+        private bool _SolutionSaveFailed;
 
         #endregion
         public TenSolutionViewModel(DALSAFEN.Windows.MainWindow.ViewModel.MainViewModel mainViewModel, string path)
@@ -194,15 +195,18 @@ namespace DALSAFEN.Logic.TenSolution
             var settings = new XmlSettingsObject();
             settings.AddSetting("SolutionName", SolutionName);
             var tenSolutionValues = new TenSolutionValues(SolutionPath, settings, projectList);
+            _SolutionSaveFailed = false;
             try
             {
                 if (!TenSolutionIOWrapper.SaveSolutionToFile(tenSolutionValues))
                 {
+                    _SolutionSaveFailed = true;
                     Logger.LogError("Error while saving solution file.");
                 }
             }
             catch (Exception ex)
             {
+                _SolutionSaveFailed = true;
                 Logger.LogError("Error while saving solution file. Message: " + ex.Message);
             }
 
@@ -235,6 +239,7 @@ namespace DALSAFEN.Logic.TenSolution
             Logger.LogDebug(string.Format("Renaming solution from '{0}' to '{1}'.", SolutionName, newName));
             try
             {
+                var oldSolutionName = SolutionName;
                 SolutionName = newName;
 
                 //rename the solution file:
@@ -251,11 +256,20 @@ namespace DALSAFEN.Logic.TenSolution
                 //write all data to new file.
                 SaveSettings();
 
+                if (_SolutionSaveFailed)
+                {
+                    SolutionPath = oldSolutionFile;
+                    SolutionName = oldSolutionName;
+                    Logger.LogError("Renaming solution failed! The new solution file could not be written.");
+                    return null;
+                }
+
                 try
                 {
                     // The old file is deleted only after the new one is written; if deleting
                     // fails, both files remain and the rename still counts as done.
-                    File.Delete(oldSolutionFile);
+                    if (!string.Equals(Path.GetFullPath(oldSolutionFile), Path.GetFullPath(newSolutionFile), StringComparison.OrdinalIgnoreCase))
+                        File.Delete(oldSolutionFile);
                 }
                 catch (Exception ex)
                 {

@@ -162,6 +162,8 @@ namespace DALSAFEN.Windows.Documents.Base
             {
                 // Stored numbers are 1-based, and GetLineByNumber throws for a number beyond the
                 // document's line count. Each call adds to the existing list.
+                if (line < 1 || line > textEditor.Document.LineCount)
+                    continue;
                 MarkedLinesBackgroundRenderer.MarkedLines.Add(textEditor.Document.GetLineByNumber(line));
             }
         }
@@ -189,9 +191,19 @@ namespace DALSAFEN.Windows.Documents.Base
                 }
                 else if (result == MessageBoxResult.Yes)
                 {
-                    await SaveDocumentAsync();
+                    e.Cancel = true;
+                    try
+                    {
+                        await SaveDocumentAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.LogError("Error while saving the document, exception: " + ex.Message);
+                        return;
+                    }
 
-                    CloseDocument();
+                    IsChanged = false;
+                    Close();
                 }
                 else
                 {

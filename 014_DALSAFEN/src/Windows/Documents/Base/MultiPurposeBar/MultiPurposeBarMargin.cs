@@ -489,6 +489,7 @@ namespace DALSAFEN.Windows.Documents.Base.MultiPurposeBar
         /// </summary>
         public void Dispose()
         {
+            MainViewModel.Instance.Parent.PreviewMouseMove -= Parent_PreviewMouseMove;
             TextView = null;
         }
 

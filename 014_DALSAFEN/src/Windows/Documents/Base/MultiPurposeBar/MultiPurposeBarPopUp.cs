@@ -43,6 +43,11 @@ namespace DALSAFEN.Windows.Documents.Base.MultiPurposeBar
         /// </summary>
         public void Open()
         {
+            if(!string.IsNullOrEmpty(OpenTimeOutToken))
+            {
+                Utilities.TimeoutHelper.DeleteTimeOut(OpenTimeOutToken);
+            }
+
             OpenTimeOutToken = Utilities.TimeoutHelper.RegisterTimeOut(AppSettings.EditorSettings.Instance.MultiPurposeBarPopUpDelay, () =>
                                                                                                               {
                                                                                                                   Dispatcher.Invoke(() =>

@@ -88,13 +88,15 @@ namespace DALSAFEN.Windows.Documents.XML
                     }
                     // Follows chains of references, e.g. a -> "@color/b" -> "#FF0000", until the
                     // content is no longer a reference.
-                    while (content.StartsWith("@color"))
+                    var visited = new HashSet<string> { name };
+                    while (content != null && content.StartsWith("@color"))
                     {
                         name = content.Split(new[] {"/"}, System.StringSplitOptions.RemoveEmptyEntries).Last();
 
-                        // A reference to an unknown name stops the chase, leaving content as the
-                        // unresolved "@color/..." text passed to GetBrushFromHex below.
-                        if (!resources.ContainsKey(name))
+                        // A reference to an unknown or already followed name stops the chase,
+                        // leaving content as the unresolved "@color/..." text passed to
+                        // GetBrushFromHex below.
+                        if (!resources.ContainsKey(name) || !visited.Add(name))
                         {
                             break;
                         }
@@ -177,11 +179,12 @@ namespace DALSAFEN.Windows.Documents.XML
                     {
                         continue;
                     }
-                    while (content.StartsWith("@color"))
+                    var visited = new HashSet<string> { name };
+                    while (content != null && content.StartsWith("@color"))
                     {
                         name = content.Split(new[] { "/" }, System.StringSplitOptions.RemoveEmptyEntries).Last();
 
-                        if (!resources.ContainsKey(name))
+                        if (!resources.ContainsKey(name) || !visited.Add(name))
                         {
                             break;
                         }

@@ -450,6 +450,7 @@ namespace DALSAFEN.Windows.Documents.XML
         #region Overrides
         protected override void CloseDocument()
         {
+            this.XmlFileViewModel.TextChanged -= XmlFileViewModel_TextChanged;
             this.XmlFileViewModel.ParentDocument = null;
             this.MainViewModel.Workspace.RemoveDocumentReference(this);
         }

@@ -89,7 +89,17 @@ namespace DALSAFEN.Windows.FindReplace
               Regex r;
               if (useRegEx)
               {
-                r = new Regex(searchTerm, regexOptions);
+                try
+                {
+                  r = new Regex(searchTerm, regexOptions);
+                }
+                catch (ArgumentException ex)
+                {
+                  Logger.LogError("Invalid regular expression, exception: " + ex.Message);
+                  Logger.DeletePerformanceToken(id);
+                  t.FinishTask("Searching failed!", TaskResult.Failed);
+                  return;
+                }
               }
               else
               {
@@ -123,7 +133,7 @@ namespace DALSAFEN.Windows.FindReplace
                   // Get line where we found match
                   int lineNumber = LineFromPos(fileContent, m.Index);
                   // Line numbers are 1-based, but the list is 0-based.
-                  string lineContent = fileLines[lineNumber-1];
+                  string lineContent = lineNumber <= fileLines.Count ? fileLines[lineNumber-1] : string.Empty;
 
                   var entry = new SearchResultEntryViewModel(file, lineContent, lineNumber, m.Index, m.Length);
                   searchEntries.Add(entry);
@@ -183,7 +193,18 @@ namespace DALSAFEN.Windows.FindReplace
             var id = Logger.StartPerformanceLogger();
           t.Message = string.Format("Replacing '{0}' with '{1}'", searchTerm, replaceWith);
           var searchOption = allDirs ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly;
-          var resultFiles = Directory.EnumerateFiles(directory, filter, searchOption).ToList();
+          List<string> resultFiles;
+          try
+          {
+            resultFiles = Directory.EnumerateFiles(directory, filter, searchOption).ToList();
+          }
+          catch (Exception ex)
+          {
+            Logger.LogError("Can't search for files, exception: " + ex.Message);
+            Logger.DeletePerformanceToken(id);
+            t.FinishTask("Replacing failed!", TaskResult.Failed);
+            return;
+          }
 
           int totalCount = resultFiles.Count();
           int curCount = 0;
@@ -215,7 +236,17 @@ namespace DALSAFEN.Windows.FindReplace
             Regex r;
             if (useRegEx)
             {
-              r = new Regex(searchTerm, regexOptions);
+              try
+              {
+                r = new Regex(searchTerm, regexOptions);
+              }
+              catch (ArgumentException ex)
+              {
+                Logger.LogError("Invalid regular expression, exception: " + ex.Message);
+                Logger.DeletePerformanceToken(id);
+                t.FinishTask("Replacing failed!", TaskResult.Failed);
+                return;
+              }
             }
             else
             {

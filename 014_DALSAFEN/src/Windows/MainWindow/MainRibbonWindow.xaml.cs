@@ -754,7 +754,7 @@ namespace DALSAFEN.Windows.MainWindow
 
                             MainView.Workspace.AddProject(project);
 
-                            Logger.Log(string.Format("Project '{0}' created, importing file: " + path, project.ProjectName));
+                            Logger.Log(string.Format("Project '{0}' created, importing file: {1}", project.ProjectName, path));
 
                             project.ImportFile(path);
                         }

@@ -356,7 +356,11 @@ namespace DALSAFEN.Windows.MainWindow.ViewModel
             // The list is cleared explicitly, so it ends up empty whatever Close did with each
             // entry.
             OpenDocuments.Clear();
-            LoadingProjects.Clear();
+            lock (_locker)
+            {
+                LoadingProjects.Clear();
+                IsLoadingProjectFiles = false;
+            }
             CurrentDocument = null;
             // Releasing the old solution's object graph right away keeps memory from piling up
             // across repeated loads.

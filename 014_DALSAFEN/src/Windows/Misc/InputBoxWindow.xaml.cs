@@ -31,9 +31,12 @@ namespace DALSAFEN.Windows.Misc
       }
     }
 
+    private bool returnKeyDown;
+
     public InputBoxWindow()
     {
       InitializeComponent();
+      tbxInput.PreviewKeyDown += (s, e) => { if (e.Key == Key.Return) returnKeyDown = true; };
     }
 
     /// <summary>
@@ -102,8 +105,9 @@ namespace DALSAFEN.Windows.Misc
     /// </summary>
     private void tbxInput_KeyUp_1(object sender, KeyEventArgs e)
     {
-      if (e.Key == Key.Return)
+      if (e.Key == Key.Return && returnKeyDown)
       {
+        returnKeyDown = false;
         RequestOKClose();
       }
     }

@@ -189,15 +189,18 @@ namespace DALSAFEN.Windows.Tools
                         var t = new Task(() =>
                         {
                             var currentTestResult = M10Transformer.Test(TestLevel, file, SaveEncodedFiles, MainViewModel.Instance.Workspace.IsDevModeEnabled);
-                            if (!currentTestResult)
+                            lock (errors)
                             {
-                                errors[0]++;
-                                ErrorText += string.Format("Failed test: '{0}'\r\n", file);
+                                if (!currentTestResult)
+                                {
+                                    errors[0]++;
+                                    ErrorText += string.Format("Failed test: '{0}'\r\n", file);
+                                }
+                                var text = string.Format("Testing '{0}' --> {1}\r\n", Path.GetFileName(file), currentTestResult ? "Passed" : "Failed");
+                                OutputText += text;
+                                i++;
+                                Progress = ((float)i / size) * 100f;
                             }
-                            var text = string.Format("Testing '{0}' --> {1}\r\n", Path.GetFileName(file), currentTestResult ? "Passed" : "Failed");
-                            OutputText += text;
-                            i++;
-                            Progress = ((float)i / size) * 100f;
                         });
                         tasks.Add(t);
                         t.Start();

@@ -189,6 +189,7 @@ namespace DALSAFEN.Windows.Documents.GenericText
         protected override void CloseDocument()
         {
             /// remove parent, so that it dosen't prevent garbage collection
+            TextFileViewModel.TextChanged -= GenericTextViewModel_TextChanged;
             TextFileViewModel.ParentDocument = null;
 
             MainViewModel.Workspace.RemoveDocumentReference(this);

@@ -90,13 +90,13 @@ namespace DevComponents.WPF.Controls
 		}
 		protected override System.Windows.Size MeasureOverride(System.Windows.Size availableSize)
 		{
-			// num counts the alternation index and wraps back to 0 at AlternationCount. With a
-			// count of 0 or 1, any index left from before is cleared.
-			int num = 0;
-			int num2 = (this._ColumnsPresenter.ColumnDefinitions != null) ? this._ColumnsPresenter.ColumnDefinitions.AlternationCount : 0;
-			double num3 = 0.0;
-			double num4 = 0.0;
-			double num5 = 0.0;
+			// alternationIndex wraps back to 0 at AlternationCount. With a count of 0 or 1, any
+			// index left from before is cleared.
+			int alternationIndex = 0;
+			int alternationCount = (this._ColumnsPresenter.ColumnDefinitions != null) ? this._ColumnsPresenter.ColumnDefinitions.AlternationCount : 0;
+			double desiredWidth = 0.0;
+			double desiredHeight = 0.0;
+			double headerHeight = 0.0;
 			// The desired width is the sum of the visible column widths plus both separator
 			// widths. The desired height is the tallest column, and the largest HeaderHeight
 			// becomes the presenter's HeaderHeight.
@@ -105,25 +105,24 @@ namespace DevComponents.WPF.Controls
 			select c)
 			{
 				this.MeasureColumn(column, availableSize.Height);
-				System.Windows.Size desiredSize = column.DesiredSize;
-				num4 = Math.Max(desiredSize.Height, num4);
-				num5 = Math.Max(column.HeaderHeight, num5);
+				desiredHeight = Math.Max(column.DesiredSize.Height, desiredHeight);
+				headerHeight = Math.Max(column.HeaderHeight, headerHeight);
 				// A fixed PixelWidth wins over the measured width; NaN means the width comes from
 				// content.
 				if (!double.IsNaN(column.ColumnDefinition.PixelWidth))
 				{
-					num3 += column.ColumnDefinition.PixelWidth;
+					desiredWidth += column.ColumnDefinition.PixelWidth;
 				}
 				else
 				{
-					num3 += column.DesiredSize.Width;
+					desiredWidth += column.DesiredSize.Width;
 				}
-				if (num2 > 1)
+				if (alternationCount > 1)
 				{
-					column.AlternationIndex = num++;
-					if (num >= num2)
+					column.AlternationIndex = alternationIndex++;
+					if (alternationIndex >= alternationCount)
 					{
-						num = 0;
+						alternationIndex = 0;
 					}
 				}
 				else
@@ -131,53 +130,52 @@ namespace DevComponents.WPF.Controls
 					column.ClearValue(ColumnPresenter.AlternationIndexProperty);
 				}
 			}
-			this._ColumnsPresenter.HeaderHeight = num5;
+			this._ColumnsPresenter.HeaderHeight = headerHeight;
 			if (this._LeftPinSeparator != null)
 			{
 				this._LeftPinSeparator.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
-				num3 += this._LeftPinSeparator.DesiredSize.Width;
+				desiredWidth += this._LeftPinSeparator.DesiredSize.Width;
 			}
 			if (this._RightPinSeparator != null)
 			{
 				this._RightPinSeparator.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
-				num3 += this._RightPinSeparator.DesiredSize.Width;
+				desiredWidth += this._RightPinSeparator.DesiredSize.Width;
 			}
-			return new System.Windows.Size(num3, num4);
+			return new System.Windows.Size(desiredWidth, desiredHeight);
 		}
 		protected override System.Windows.Size ArrangeOverride(System.Windows.Size finalSize)
 		{
 			// The filter uses the column definition's Visibility, but the width comes from the
 			// presenter's Visibility, so a collapsed presenter whose definition is visible still
 			// takes part with zero width.
-			List<ColumnPresenter> list = (from c in base.InternalChildren.OfType<ColumnPresenter>()
+			List<ColumnPresenter> visibleColumns = (from c in base.InternalChildren.OfType<ColumnPresenter>()
 			where c.ColumnDefinition.Visibility != Visibility.Collapsed
 			select c).ToList<ColumnPresenter>();
 			System.Windows.Rect bounds = new System.Windows.Rect(0.0, 0.0, 0.0, finalSize.Height);
-			double num = 0.0;
-			double num2 = finalSize.Width;
+			double leftPinnedEdge = 0.0;
+			double rightPinnedEdge = finalSize.Width;
 			// Sentinel meaning no right-pinned column has been placed yet; the right pass sets it
 			// to the viewport width on its first column, and the unpinned pass only clips at the
 			// right group when it is smaller than that sentinel.
-			double num3 = -1.7976931348623157E+308;
+			double viewportWidth = double.MinValue;
 			// Right-pinned columns are walked in reverse so each one is placed leftwards from the
 			// viewport's right edge, keeping their declared order left to right. After this loop
-			// num2 holds the left edge of the right-pinned group.
-			foreach (ColumnPresenter item in (from c in list
+			// rightPinnedEdge holds the left edge of the right-pinned group.
+			foreach (ColumnPresenter column in (from c in visibleColumns
 			where c.ColumnDefinition.Pin == ColumnPin.Right
 			select c).Reverse<ColumnPresenter>()) {
-				item.ClearValue(UIElement.ClipProperty);
-				if (num3 == -1.7976931348623157E+308) {
-					num3 = this.GetViewportWidthPixels();
-					bounds.X = num3;
+				column.ClearValue(UIElement.ClipProperty);
+				if (viewportWidth == double.MinValue) {
+					viewportWidth = this.GetViewportWidthPixels();
+					bounds.X = viewportWidth;
 				}
-				bounds.Width = GetArrangeWidth(item);
+				bounds.Width = GetArrangeWidth(column);
 				bounds.X -= bounds.Width;
-				item.Arrange(bounds);
-				num2 = bounds.X;
+				column.Arrange(bounds);
+				rightPinnedEdge = bounds.X;
 			}
-			if (num3 != -1.7976931348623157E+308 && this._RightPinSeparator != null) {
-				System.Windows.Size size = this._RightPinSeparator.DesiredSize;
-				bounds.Width = size.Width;
+			if (viewportWidth != double.MinValue && this._RightPinSeparator != null) {
+				bounds.Width = this._RightPinSeparator.DesiredSize.Width;
 				bounds.X -= bounds.Width;
 				// The separators are children of the parent Grid, not of this panel, so they are
 				// placed with a render transform instead of Arrange.
@@ -186,66 +184,65 @@ namespace DevComponents.WPF.Controls
 					this._RightPinSeparator.RenderTransform = (translateTransform = new System.Windows.Media.TranslateTransform());
 				}
 				translateTransform.X = bounds.X;
-				num2 = bounds.X;
+				rightPinnedEdge = bounds.X;
 			}
-			// Left-pinned columns start at the panel's left edge and are placed left to right; num
+			// Left-pinned columns start at the panel's left edge and are placed left to right; leftPinnedEdge
 			// ends at the right edge of the left group and its separator.
 			bounds.X = 0.0;
-			foreach (ColumnPresenter item2 in from c in list
+			foreach (ColumnPresenter column in from c in visibleColumns
 			where c.ColumnDefinition.Pin == ColumnPin.Left
 			select c) {
-				item2.ClearValue(UIElement.ClipProperty);
-				bounds.Width = GetArrangeWidth(item2);
-				item2.Arrange(bounds);
+				column.ClearValue(UIElement.ClipProperty);
+				bounds.Width = GetArrangeWidth(column);
+				column.Arrange(bounds);
 				bounds.X += bounds.Width;
-				num = bounds.X;
+				leftPinnedEdge = bounds.X;
 			}
 			if (this._LeftPinSeparator != null) {
-				System.Windows.Size size2 = this._LeftPinSeparator.DesiredSize;
-				bounds.Width = size2.Width;
+				bounds.Width = this._LeftPinSeparator.DesiredSize.Width;
 				System.Windows.Media.TranslateTransform translateTransform2 = this._LeftPinSeparator.RenderTransform as System.Windows.Media.TranslateTransform;
 				if (translateTransform2 == null) {
 					this._LeftPinSeparator.RenderTransform = (translateTransform2 = new System.Windows.Media.TranslateTransform());
 				}
 				translateTransform2.X = bounds.X;
 				bounds.X += this._LeftPinSeparator.DesiredSize.Width;
-				num = bounds.X;
+				leftPinnedEdge = bounds.X;
 			}
 			// Only unpinned columns take the horizontal scroll offset; pinned columns and the
 			// separators keep fixed positions.
-			double num4 = (this._ColumnsPresenter != null && this._ColumnsPresenter.ColumnScroll != null) ? this._ColumnsPresenter.ColumnScroll.HorizontalOffset : 0.0;
-			bounds.X -= num4;
-			IEnumerable<ColumnPresenter> enumerable = from c in list
+			double horizontalOffset = (this._ColumnsPresenter != null && this._ColumnsPresenter.ColumnScroll != null) ? this._ColumnsPresenter.ColumnScroll.HorizontalOffset : 0.0;
+			bounds.X -= horizontalOffset;
+			IEnumerable<ColumnPresenter> unpinnedColumns = from c in visibleColumns
 			where c.ColumnDefinition.Pin == ColumnPin.NotPinned
 			select c;
-			if (num2 < finalSize.Width) {
-				enumerable.LastOrDefault<ColumnPresenter>();
+			if (rightPinnedEdge < finalSize.Width) {
+				unpinnedColumns.LastOrDefault<ColumnPresenter>();
 			}
-			foreach (ColumnPresenter item3 in enumerable) {
-				bounds.Width = this.GetArrangeWidth(item3);
+			foreach (ColumnPresenter column in unpinnedColumns) {
+				bounds.Width = this.GetArrangeWidth(column);
 				System.Windows.Rect rect = new System.Windows.Rect(0.0, 0.0, bounds.Width, bounds.Height);
 				// An unpinned column that runs past the left edge of the right-pinned group is
-				// clipped at that edge. Example: num2 = 400, column at X = 350 with width 100
-				// gives a clip width of 50. When no column is pinned right, num3 is still the
-				// sentinel and this clip is skipped.
-				if (num2 < num3 && bounds.X + bounds.Width > num2) {
-					rect.Width = Math.Max(0.0, num2 - bounds.X);
+				// clipped at that edge. Example: rightPinnedEdge = 400, column at X = 350 with
+				// width 100 gives a clip width of 50. When no column is pinned right,
+				// viewportWidth is still the sentinel and this clip is skipped.
+				if (rightPinnedEdge < viewportWidth && bounds.X + bounds.Width > rightPinnedEdge) {
+					rect.Width = Math.Max(0.0, rightPinnedEdge - bounds.X);
 				}
 				// An unpinned column scrolled under the left-pinned group has its hidden part
-				// clipped off. Example: num = 120, column at X = 80 gives clip X = 40, measured
-				// within the column.
-				if (num > 0.0 && bounds.X < num) {
-					rect.X = num - bounds.Left;
+				// clipped off. Example: leftPinnedEdge = 120, column at X = 80 gives clip X = 40,
+				// measured within the column.
+				if (leftPinnedEdge > 0.0 && bounds.X < leftPinnedEdge) {
+					rect.X = leftPinnedEdge - bounds.Left;
 				}
 				// A clip is set only when part of the column is hidden; otherwise any earlier clip
 				// is cleared so the whole column shows again after scrolling.
 				if (rect.X > 0.0 || rect.Width < bounds.Width) {
-					item3.Clip = new System.Windows.Media.RectangleGeometry(rect);
+					column.Clip = new System.Windows.Media.RectangleGeometry(rect);
 				}
 				else {
-					item3.ClearValue(UIElement.ClipProperty);
+					column.ClearValue(UIElement.ClipProperty);
 				}
-				item3.Arrange(bounds);
+				column.Arrange(bounds);
 				bounds.X += bounds.Width;
 			}
 			return finalSize;
@@ -284,8 +281,8 @@ namespace DevComponents.WPF.Controls
 		{
 			double width = column.ColumnDefinition.PixelWidth;
 			bool isAutoSizing = column.ColumnDefinition.IsAutoSizing;
-			double width2 = (!isAutoSizing && !double.IsNaN(width)) ? width : double.PositiveInfinity;
-			column.Measure(new System.Windows.Size(width2, measureHeight));
+			double measureWidth = (!isAutoSizing && !double.IsNaN(width)) ? width : double.PositiveInfinity;
+			column.Measure(new System.Windows.Size(measureWidth, measureHeight));
 			if (!isAutoSizing)
 			{
 				return;
@@ -294,25 +291,25 @@ namespace DevComponents.WPF.Controls
 		}
 		private double GetViewportHeightPixels()
 		{
-			double num = 0.0;
+			double height = 0.0;
 			AdvTabularControl visualParent = this.GetVisualParent<AdvTabularControl>(null, true);
 			if (visualParent != null)
 			{
 				AdvTabularControlPanel advTabularControlPanel = visualParent.ItemsHost as AdvTabularControlPanel;
 				if (advTabularControlPanel != null)
 				{
-					num = advTabularControlPanel.AvailableHeight;
+					height = advTabularControlPanel.AvailableHeight;
 				}
 			}
-			if (num == 0.0)
+			if (height == 0.0)
 			{
-				num = this._ColumnsPresenter.ColumnScroll.UsableActualHeight();
+				height = this._ColumnsPresenter.ColumnScroll.UsableActualHeight();
 			}
-			return num;
+			return height;
 		}
 		private double GetViewportWidthPixels()
 		{
-			double num = 0.0;
+			double width = 0.0;
 			AdvTabularControl advTabularControl = this._ColumnsPresenter.ColumnsOwner as AdvTabularControl;
 			if (advTabularControl != null)
 			{
@@ -327,16 +324,16 @@ namespace DevComponents.WPF.Controls
 			}
 			// Reached only when there is no tabular owner panel, because the branch above returns;
 			// the scroll viewer's usable width is then used, less any row header width.
-			if (num == 0.0 || double.IsNaN(num))
+			if (width == 0.0 || double.IsNaN(width))
 			{
-				num = this._ColumnsPresenter.ColumnScroll.UsableActualWidth();
+				width = this._ColumnsPresenter.ColumnScroll.UsableActualWidth();
 			}
 			AdvGrid advGrid = advTabularControl as AdvGrid;
 			if (advGrid != null)
 			{
-				num -= advGrid.RowHeaderWidth;
+				width -= advGrid.RowHeaderWidth;
 			}
-			return num;
+			return width;
 		}
 		private void HandleColumnDefinitionsRenderDataInvalidated(object sender, ColumnRenderDataInvidatedEventArgs e)
 		{
@@ -388,35 +385,35 @@ namespace DevComponents.WPF.Controls
 				{
 					current.GridLineVisibility = visibility;
 				}
-				IEnumerable<ColumnDefinition> enumerable = from c in this._ColumnsPresenter.ColumnDefinitions
+				IEnumerable<ColumnDefinition> leftPinnedColumns = from c in this._ColumnsPresenter.ColumnDefinitions
 				where c.Pin == ColumnPin.Left && c.Visibility != Visibility.Collapsed
 				select c;
-				IEnumerable<ColumnDefinition> enumerable2 = from c in this._ColumnsPresenter.ColumnDefinitions
+				IEnumerable<ColumnDefinition> rightPinnedColumns = from c in this._ColumnsPresenter.ColumnDefinitions
 				where c.Pin == ColumnPin.Right && c.Visibility != Visibility.Collapsed
 				select c;
-				bool hasItems = enumerable.HasItems();
-				bool hasItems2 = enumerable2.HasItems();
-				if (hasItems)
+				bool hasLeftPinned = leftPinnedColumns.HasItems();
+				bool hasRightPinned = rightPinnedColumns.HasItems();
+				if (hasLeftPinned)
 				{
 					if (this._LeftPinSeparator == null)
 					{
 						this._LeftPinSeparator = this.GetPinnedColumnsSeparator(ColumnPin.Left);
 					}
 					this._LeftPinSeparator.Visibility = Visibility.Visible;
-					this._LeftPinSeparator.AdjacentPinnedColumn = enumerable.LastOrDefault<ColumnDefinition>();
+					this._LeftPinSeparator.AdjacentPinnedColumn = leftPinnedColumns.LastOrDefault<ColumnDefinition>();
 				}
 				else if (this._LeftPinSeparator != null)
 				{
 					this._LeftPinSeparator.Visibility = Visibility.Collapsed;
 				}
-				if (hasItems2)
+				if (hasRightPinned)
 				{
 					if (this._RightPinSeparator == null)
 					{
 						this._RightPinSeparator = this.GetPinnedColumnsSeparator(ColumnPin.Right);
 					}
 					this._RightPinSeparator.Visibility = Visibility.Visible;
-					this._RightPinSeparator.AdjacentPinnedColumn = enumerable2.FirstOrDefault<ColumnDefinition>();
+					this._RightPinSeparator.AdjacentPinnedColumn = rightPinnedColumns.FirstOrDefault<ColumnDefinition>();
 					return;
 				}
 				if (this._RightPinSeparator != null)
@@ -478,10 +475,10 @@ namespace DevComponents.WPF.Controls
 					return default(Thickness);
 				}
 				ColumnsPresenterPanel panel = (ColumnsPresenterPanel)parameter;
-				ScrollBar firstDescendent = panel._ColumnsPresenter.ColumnsOwner.ScrollViewer.GetFirstDescendent<ScrollBar>((ScrollBar sb) => sb.Orientation == Orientation.Horizontal);
-				if (firstDescendent != null && firstDescendent.IsLoaded)
+				ScrollBar horizontalScrollBar = panel._ColumnsPresenter.ColumnsOwner.ScrollViewer.GetFirstDescendent<ScrollBar>((ScrollBar sb) => sb.Orientation == Orientation.Horizontal);
+				if (horizontalScrollBar != null && horizontalScrollBar.IsLoaded)
 				{
-					return new Thickness(0.0, 0.0, 0.0, firstDescendent.RenderSize.Height);
+					return new Thickness(0.0, 0.0, 0.0, horizontalScrollBar.RenderSize.Height);
 				}
 				panel.Dispatcher.BeginInvoke(new Action<ColumnsPresenterPanel>(EnsurePinnedColumnsSeparatorMargin), System.Windows.Threading.DispatcherPriority.ContextIdle, new object[]
 				{
@@ -491,18 +488,18 @@ namespace DevComponents.WPF.Controls
 			}
 			private static void EnsurePinnedColumnsSeparatorMargin(ColumnsPresenterPanel panel)
 			{
-				ScrollBar firstDescendent = panel._ColumnsPresenter.ColumnsOwner.ScrollViewer.GetFirstDescendent<ScrollBar>((ScrollBar sb) => sb.Orientation == Orientation.Horizontal);
-				if (firstDescendent != null && firstDescendent.IsLoaded)
+				ScrollBar horizontalScrollBar = panel._ColumnsPresenter.ColumnsOwner.ScrollViewer.GetFirstDescendent<ScrollBar>((ScrollBar sb) => sb.Orientation == Orientation.Horizontal);
+				if (horizontalScrollBar != null && horizontalScrollBar.IsLoaded)
 				{
 					if (panel.LeftPinSeparator != null)
 					{
 						// SetCurrentValue changes the value without replacing the binding, so
 						// later visibility changes still update the margin.
-						panel.LeftPinSeparator.SetCurrentValue(FrameworkElement.MarginProperty, new Thickness(0.0, 0.0, 0.0, firstDescendent.RenderSize.Height));
+						panel.LeftPinSeparator.SetCurrentValue(FrameworkElement.MarginProperty, new Thickness(0.0, 0.0, 0.0, horizontalScrollBar.RenderSize.Height));
 					}
 					if (panel.RightPinSeparator != null)
 					{
-						panel.RightPinSeparator.SetCurrentValue(FrameworkElement.MarginProperty, new Thickness(0.0, 0.0, 0.0, firstDescendent.RenderSize.Height));
+						panel.RightPinSeparator.SetCurrentValue(FrameworkElement.MarginProperty, new Thickness(0.0, 0.0, 0.0, horizontalScrollBar.RenderSize.Height));
 					}
 				}
 			}

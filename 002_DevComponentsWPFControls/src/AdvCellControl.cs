@@ -1072,7 +1072,7 @@ namespace DevComponents.WPF.Controls
         {
             // While the cell has a validation error, each user change is committed at once so
             // validation runs again and can clear the error.
-            bool isInvalid = Validation.GetHasError((DependencyObject)this);
+            bool isInvalid = Validation.GetHasError(this);
             if (isInvalid) Editor.CommitPendingChanges();
         }
 

@@ -316,7 +316,7 @@ namespace DevComponents.WPF.Controls
         /// added because the separator starts above the rows. For example, Y = 100, header 25, row
         /// height 25 and separator height 500 give a band from 0.25 to 0.30.
         /// </summary>
-        private void CreateSeparatorOpacityMask(ref Rect arrangeRect, ref LinearGradientBrush mask, AdvRowControl row, PinnedColumnsSeparator separator, ref bool flag)
+        private void CreateSeparatorOpacityMask(ref Rect arrangeRect, ref LinearGradientBrush mask, AdvRowControl row, PinnedColumnsSeparator separator, ref bool isMaskInUse)
         {
             if (separator == null)
                 return;
@@ -342,7 +342,7 @@ namespace DevComponents.WPF.Controls
             mask.GradientStops.Add(new GradientStop(Colors.Transparent, relOffset - 0.000001));
             mask.GradientStops.Add(new GradientStop(Colors.Black, relOffset));
 
-            flag = true;
+            isMaskInUse = true;
         }
 
         private static void ClearSeparatorOpacityMask(AdvTabularControl table)

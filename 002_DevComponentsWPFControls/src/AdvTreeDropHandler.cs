@@ -570,8 +570,8 @@ namespace DevComponents.WPF.Controls
                             FrameworkElement fe = null;
                             if (testNode != null && testNode.SelectionBoxContainer != null && dropData.ReferenceNode.SelectionBoxContainer != null)
                             {
-                                var width1 = testNode.SelectionBoxContainer.RenderSize;
-                                if (width1.Width > dropData.ReferenceNode.SelectionBoxContainer.RenderSize.Width)
+                                var testNodeSize = testNode.SelectionBoxContainer.RenderSize;
+                                if (testNodeSize.Width > dropData.ReferenceNode.SelectionBoxContainer.RenderSize.Width)
                                     fe = testNode.SelectionBoxContainer;
                                 else
                                     fe = dropData.ReferenceNode.SelectionBoxContainer;

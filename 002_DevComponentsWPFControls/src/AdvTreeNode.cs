@@ -1531,10 +1531,10 @@ namespace DevComponents.WPF.Controls
             #region ItemContainerStyle
 
             var itemContainerStyle = container.ItemContainerStyle;
-            var stylModeSelector = container.ItemContainerStyleSelector;
-            if (stylModeSelector != null)
+            var styleSelector = container.ItemContainerStyleSelector;
+            if (styleSelector != null)
             {
-                var style = stylModeSelector.SelectStyle(item, this);
+                var style = styleSelector.SelectStyle(item, this);
                 if (style != null)
                 {
                     itemContainerStyle = style;
@@ -1779,10 +1779,10 @@ namespace DevComponents.WPF.Controls
             HierarchyLevel = parentNode == null ? 1 : parentNode.HierarchyLevel + 1;
 
             var itemContainerStyle = container.ItemContainerStyle;
-            var stylModeSelector = container.ItemContainerStyleSelector;
-            if (stylModeSelector != null)
+            var styleSelector = container.ItemContainerStyleSelector;
+            if (styleSelector != null)
             {
-                var style = stylModeSelector.SelectStyle(item, this);
+                var style = styleSelector.SelectStyle(item, this);
                 if (style != null)
                 {
                     itemContainerStyle = style;

@@ -1375,8 +1375,8 @@ namespace DevComponents.WPF.Controls
                     }
                     // The text is refreshed even when the reference is unchanged, because the
                     // dialog may have changed the object in place.
-                    var ux = this.GetBindingExpression(ContentStringProperty);
-                    ux.UpdateTarget();
+                    var be = this.GetBindingExpression(ContentStringProperty);
+                    be.UpdateTarget();
                 }
             }
             catch { }

@@ -21,8 +21,7 @@ namespace DevComponents.WPF.Controls
 
             if ( editorSettingsAttributes.Length > 0 )
             {
-                EditorSettings settings = (EditorSettings)editorSettingsAttributes[0];
-                return settings;
+                return (EditorSettings)editorSettingsAttributes[0];
             }
 
             // Without an attribute, the settings are chosen from the property type.

@@ -927,8 +927,7 @@ namespace DevComponents.WPF.Controls
                 {
                     // Create target instance and copy value
                     object defaultTarget = defaultConstructor.Invoke(null);
-                    object currentValue = Property.GetValue(defaultTarget);
-                    return currentValue;
+                    return Property.GetValue(defaultTarget);
                 }
             }
             return null;

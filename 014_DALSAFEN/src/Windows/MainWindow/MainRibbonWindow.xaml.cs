@@ -191,7 +191,6 @@ namespace DALSAFEN.Windows.MainWindow
                 // the welcome document appears only when there is no argument or handling throws.
                 if (args.Length > 1) //First is always EXE file
                 {
-                    Action tmp = null;
                     string path = args[1];
                     string ext = Path.GetExtension(path);
                     // Extensions match case-sensitively, so ".APK" falls through to the default
@@ -203,10 +202,9 @@ namespace DALSAFEN.Windows.MainWindow
                             return;
                         case ".apk":
                         case ".jar":
-                            tmp = () => CreateNewProjectFromContextMenu(path);
                             // Creation is delayed 700 ms. The callback switches to the UI thread
                             // itself through Dispatcher.Invoke.
-                            TimeoutHelper.RegisterTimeOut(700, tmp);
+                            TimeoutHelper.RegisterTimeOut(700, () => CreateNewProjectFromContextMenu(path));
                             return;
                         case ".smali":
                         case ".x10":
@@ -789,10 +787,7 @@ namespace DALSAFEN.Windows.MainWindow
             // Dev colours apply only while the user keeps the default base colour.
             if (UISettings.Instance.BaseColor != UISettings.Instance.DefaultBaseColor) return;
 
-            Color c = Brushes.Green.Color;
-
-
-            ChangeBaseColor(c);
+            ChangeBaseColor(Brushes.Green.Color);
         }
 
         internal void ChangeBaseColor(Color baseColor)

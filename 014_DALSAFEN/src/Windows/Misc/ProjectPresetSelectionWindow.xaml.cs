@@ -42,10 +42,9 @@ namespace DALSAFEN.Windows.Misc
         /// </summary>
         public static TenProjectPresetViewModel RequestPresetFromUser(IEnumerable<TenProjectPresetViewModel> possiblePresets)
         {
-            var wind1 = new ProjectPresetSelectionWindow(possiblePresets);
-            wind1.ShowDialog();
-            var selected = wind1.SelectedPreset;
-            return selected;
+            var window = new ProjectPresetSelectionWindow(possiblePresets);
+            window.ShowDialog();
+            return window.SelectedPreset;
         }
 
         public ProjectPresetSelectionWindow(IEnumerable<TenProjectPresetViewModel> possiblePresets)

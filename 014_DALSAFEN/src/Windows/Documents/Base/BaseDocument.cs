@@ -594,10 +594,10 @@ namespace DALSAFEN.Windows.Documents.Base
                 DocumentLine currentLine = textEditor.Document.GetLineByOffset(textEditor.CaretOffset);
                 // Max throws when no marker lies above the caret line, so the caret on the first
                 // marked line stays where it is.
-                var nextLineNumber = MarkedLinesBackgroundRenderer.MarkedLines.FindAll(d => d.LineNumber < currentLine.LineNumber).Max(d => d.LineNumber);
+                var previousLineNumber = MarkedLinesBackgroundRenderer.MarkedLines.FindAll(d => d.LineNumber < currentLine.LineNumber).Max(d => d.LineNumber);
 
-                textEditor.ScrollToLine(nextLineNumber);
-                textEditor.CaretOffset = textEditor.Document.GetLineByNumber(nextLineNumber).Offset;
+                textEditor.ScrollToLine(previousLineNumber);
+                textEditor.CaretOffset = textEditor.Document.GetLineByNumber(previousLineNumber).Offset;
             }
             catch (Exception ex)
             {
@@ -648,12 +648,12 @@ namespace DALSAFEN.Windows.Documents.Base
                     return;
 
                 var lastNumber = MarkedLinesBackgroundRenderer.MarkedLines.Max(l => l.LineNumber);
-                var first = MarkedLinesBackgroundRenderer.MarkedLines.FirstOrDefault(l => l.LineNumber == lastNumber);
+                var last = MarkedLinesBackgroundRenderer.MarkedLines.FirstOrDefault(l => l.LineNumber == lastNumber);
 
-                if (first != null)
+                if (last != null)
                 {
-                    textEditor.ScrollToLine(first.LineNumber);
-                    textEditor.CaretOffset = textEditor.Document.GetLineByNumber(first.LineNumber).Offset;
+                    textEditor.ScrollToLine(last.LineNumber);
+                    textEditor.CaretOffset = textEditor.Document.GetLineByNumber(last.LineNumber).Offset;
                 }
             }
             catch (Exception ex)
@@ -831,14 +831,13 @@ namespace DALSAFEN.Windows.Documents.Base
 
         private static Thickness ConvertPageMarginsToThickness(Margins margins)
         {
-            var thickness = new Thickness
+            return new Thickness
             {
                 Left = ConvertToPx(margins.Left),
                 Top = ConvertToPx(margins.Top),
                 Right = ConvertToPx(margins.Right),
                 Bottom = ConvertToPx(margins.Bottom)
             };
-            return thickness;
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace DALSAFEN.Windows.Documents.M10
             FoldingStrategy = new XmlFoldingStrategy() { ShowAttributesWhenFolded = true };
             // Foldings must exist before the fold calls below, which walk
             // FoldingManager.AllFoldings.
-            FoldingStrategy.UpdateFoldings(FoldingManager, (ICSharpCode.AvalonEdit.Document.TextDocument)textEditor.Document);
+            FoldingStrategy.UpdateFoldings(FoldingManager, textEditor.Document);
 
             // Without this resource no error underline is drawn, but XmlErrors is still filled and
             // the hover tooltip still works.
@@ -140,7 +140,7 @@ namespace DALSAFEN.Windows.Documents.M10
 
             HideUnknownLines();
 
-            FoldingStrategy.UpdateFoldings(FoldingManager,(ICSharpCode.AvalonEdit.Document.TextDocument)textEditor.Document);
+            FoldingStrategy.UpdateFoldings(FoldingManager,textEditor.Document);
 
             // The first edit schedules the check and later edits within the delay only push it
             // back, so a burst of typing runs it once.
@@ -211,7 +211,7 @@ namespace DALSAFEN.Windows.Documents.M10
 
             // Errors are joined one per line and Trim drops the trailing line break, e.g. errors A
             // and B give "A", a line break, then "B".
-            var lineErrorsString = lineErrors.Aggregate("", (current, smaliError) => current + (smaliError + "\r\n"));
+            var lineErrorsString = lineErrors.Aggregate("", (current, error) => current + (error + "\r\n"));
             SyntaxErrorToolTip.Content = lineErrorsString.Trim();
             SyntaxErrorToolTip.IsOpen = true;
             return true;
@@ -271,7 +271,7 @@ namespace DALSAFEN.Windows.Documents.M10
                 }
 
                 textEditor.EndChange();
-                FoldingStrategy.UpdateFoldings(FoldingManager, (ICSharpCode.AvalonEdit.Document.TextDocument)textEditor.Document);
+                FoldingStrategy.UpdateFoldings(FoldingManager, textEditor.Document);
             }
             catch (Exception e)
             {
@@ -312,7 +312,7 @@ namespace DALSAFEN.Windows.Documents.M10
                 }
 
                 textEditor.EndChange();
-                FoldingStrategy.UpdateFoldings(FoldingManager, (ICSharpCode.AvalonEdit.Document.TextDocument)textEditor.Document);
+                FoldingStrategy.UpdateFoldings(FoldingManager, textEditor.Document);
             }
             catch (Exception e)
             {

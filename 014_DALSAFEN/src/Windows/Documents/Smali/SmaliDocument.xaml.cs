@@ -223,10 +223,10 @@ namespace DALSAFEN.Windows.Documents.Smali {
             this.SelectionShading = new SelectionShadingLineTransformer();
             this.JumpToHighlightning = new JumpToHighlightingLineTransformer();
 
-            var smaliErrorBorderPen = base.TryFindResource("WavyBrush") as VisualBrush;
+            var wavyBrush = base.TryFindResource("WavyBrush") as VisualBrush;
 
-            if (smaliErrorBorderPen != null) {
-                this.SmaliErrorsLineTransformer = new SmaliErrorsLineTransformer(smaliErrorBorderPen, this);
+            if (wavyBrush != null) {
+                this.SmaliErrorsLineTransformer = new SmaliErrorsLineTransformer(wavyBrush, this);
             }
 
             this.textEditor.TextArea.TextView.LineTransformers.Add(this.SelectionShading);
@@ -278,7 +278,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
 
             /* Collect data */
             var textLines = this.textEditor.Document.Lines.Select(this.textEditor.Document.GetText).ToList();
-            var elements2 = new List<dynamic>();
+            var colorElements = new List<dynamic>();
             await Task.Run(() => {
                 int index = 0;
 
@@ -333,7 +333,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
                                     element.HexText = hexColorString;
                                     element.OriginalText = match.Value;
 
-                                    elements2.Add(element);
+                                    colorElements.Add(element);
                                 }
                             }
                         }
@@ -344,9 +344,9 @@ namespace DALSAFEN.Windows.Documents.Smali {
             /* Process data */
             this.MultiPurposeBar.ClearElements();
 
-            if (elements2.Any())
+            if (colorElements.Any())
             {
-                foreach (dynamic element in elements2)
+                foreach (dynamic element in colorElements)
                 {
                     dynamic brush = GraphicsHelper.GetBrushFromHex(element.HexText);
                     if (brush != null)
@@ -630,9 +630,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
                             // folder, the form GetFileViewModelFromPath takes.
                             string path = FileSystem.GetRelativePath(project.DataPath, project.ResourceManager.PublicXmlPath);
 
-                            BaseDocument d = await this.MainViewModel.Workspace.OpenSolutionItem(this.ParentProject.DataFolderContents.GetFileViewModelFromPath(path));
-
-                            BaseDocument document = d;
+                            BaseDocument document = await this.MainViewModel.Workspace.OpenSolutionItem(this.ParentProject.DataFolderContents.GetFileViewModelFromPath(path));
 
                             if (document != null) {
                                 document.JumpToLine(item.LineNumber, -1, -1);
@@ -812,9 +810,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
 
             // Ranges are inclusive. The first reference of a jumpable type that covers the offset
             // wins.
-            SmaliObjectReference result = this.SmaliFileViewModel.SmaliFile.SmaliObjectReferences.FirstOrDefault(j => j.SourceOffset <= offset && j.SourceEndOffset >= offset && (j.Type == SmaliLineType.Goto || j.Type == SmaliLineType.Class || j.Type == SmaliLineType.Method || j.Type == SmaliLineType.Field || j.Type == SmaliLineType.HexValue));
-
-            return result;
+            return this.SmaliFileViewModel.SmaliFile.SmaliObjectReferences.FirstOrDefault(j => j.SourceOffset <= offset && j.SourceEndOffset >= offset && (j.Type == SmaliLineType.Goto || j.Type == SmaliLineType.Class || j.Type == SmaliLineType.Method || j.Type == SmaliLineType.Field || j.Type == SmaliLineType.HexValue));
         }
 
         private List<SmaliObjectReference> GetSmaliJumpUsagesFromPoint(Point point) {
@@ -828,9 +824,7 @@ namespace DALSAFEN.Windows.Documents.Smali {
 
             // Every goto whose inclusive target range covers the point is returned, so a label
             // used by several gotos lists all their lines.
-            List<SmaliObjectReference> result = this.SmaliFileViewModel.SmaliFile.SmaliObjectReferences.FindAll(j => j.Type == SmaliLineType.Goto && j.TargetOffset <= offset && !(j.TargetEndOffset < offset));
-
-            return result;
+            return this.SmaliFileViewModel.SmaliFile.SmaliObjectReferences.FindAll(j => j.Type == SmaliLineType.Goto && j.TargetOffset <= offset && !(j.TargetEndOffset < offset));
         }
 
         #endregion

@@ -105,8 +105,7 @@ namespace DALSAFEN.Windows.Documents.Smali
 
             // Single throws if two lines share an offset. The positive-size rule above keeps
             // offsets within one table distinct.
-            var lineNumber = methodTable.Single(l => l.Value == index).Key;
-            return lineNumber;
+            return methodTable.Single(l => l.Value == index).Key;
         }
 
         public ulong GetIndexFromLineNumber(string methodName, int lineNumber)

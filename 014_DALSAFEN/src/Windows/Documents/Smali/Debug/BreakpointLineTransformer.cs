@@ -9,7 +9,7 @@ using System.Windows;
 namespace DALSAFEN.Windows.Documents.Smali.Debug
 {
     /// <summary>
-    /// A DocumentColourizingTransformer that colours Smali breakpoint lines.
+    /// A DocumentColorizingTransformer that colours Smali breakpoint lines.
     /// </summary>
     public class BreakpointLineTransformer : DocumentColorizingTransformer
     {

@@ -64,7 +64,7 @@ namespace SmaliDebugBridge
         {
             LogMessage("Getting variable ID sizes");
 
-            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, 7);
+            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, (byte)VirtualMachineCommandSet.IDSizes);
 
             SendCommandPacket(packet, p =>
             {
@@ -93,11 +93,11 @@ namespace SmaliDebugBridge
 
             var result = new List<long>();
 
-            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, 5);
+            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, (byte)VirtualMachineCommandSet.TopLevelThreadGroups);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting top level thread groups failed. Error: {p.Errocode}");
                     return;
@@ -138,11 +138,11 @@ namespace SmaliDebugBridge
 
             var result = new List<long>();
 
-            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, 4);
+            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, (byte)VirtualMachineCommandSet.AllThreads);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting thread IDs failed. Error: {p.Errocode}");
                     return;
@@ -181,12 +181,12 @@ namespace SmaliDebugBridge
 
             var result = "";
 
-            var packet = new CommandPacket(CommandSetIDs.ThreadReference, 1);
+            var packet = new CommandPacket(CommandSetIDs.ThreadReference, (byte)ThreadReferenceCommandSet.Name);
             packet.SetNextValueAsInt64(threadID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting thread name failed. Error: {p.Errocode}");
                     return;
@@ -233,12 +233,12 @@ namespace SmaliDebugBridge
 
             var result = false;
 
-            var packet = new CommandPacket(CommandSetIDs.ThreadReference, 2);
+            var packet = new CommandPacket(CommandSetIDs.ThreadReference, (byte)ThreadReferenceCommandSet.Suspend);
             packet.SetNextValueAsInt64(threadID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Suspending thread failed. Error: {p.Errocode}");
                     return;
@@ -256,12 +256,12 @@ namespace SmaliDebugBridge
 
             var result = false;
 
-            var packet = new CommandPacket(CommandSetIDs.ThreadReference, 3);
+            var packet = new CommandPacket(CommandSetIDs.ThreadReference, (byte)ThreadReferenceCommandSet.Resume);
             packet.SetNextValueAsInt64(threadID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Resuming thread failed. Error: {p.Errocode}");
                     return;
@@ -283,12 +283,12 @@ namespace SmaliDebugBridge
 
             var status = ThreadStatus.Undefined;
 
-            var packet = new CommandPacket(CommandSetIDs.ThreadReference, 4);
+            var packet = new CommandPacket(CommandSetIDs.ThreadReference, (byte)ThreadReferenceCommandSet.Status);
             packet.SetNextValueAsInt64(threadID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting thread status failed. Error: {p.Errocode}");
                     return;
@@ -340,14 +340,14 @@ namespace SmaliDebugBridge
 
             var resultFrame = new List<JavaFrame>();
 
-            var packet = new CommandPacket(CommandSetIDs.ThreadReference, 6);
+            var packet = new CommandPacket(CommandSetIDs.ThreadReference, (byte)ThreadReferenceCommandSet.Frames);
             packet.SetNextValueAsInt64(threadID);
             packet.SetNextValueAsInt(startIndex);
             packet.SetNextValueAsInt(count);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting thread frames failed. Error: {p.Errocode}");
                     return;
@@ -379,14 +379,14 @@ namespace SmaliDebugBridge
         {
             LogMessage($"Getting suspended count for thread ID: {threadID}");
 
-            var packet = new CommandPacket(CommandSetIDs.ThreadReference, 12);
+            var packet = new CommandPacket(CommandSetIDs.ThreadReference, (byte)ThreadReferenceCommandSet.SuspendCount);
             packet.SetNextValueAsInt64(threadID);
 
             var result = 0;
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting suspended count failed. Error: {p.Errocode}");
                     return;
@@ -423,11 +423,11 @@ namespace SmaliDebugBridge
 
             var result = new List<JavaClass>();
 
-            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, 20);
+            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, (byte)VirtualMachineCommandSet.AllClassesWithGeneric);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting all classes failed. Error: {p.Errocode}");
                     return;
@@ -468,7 +468,7 @@ namespace SmaliDebugBridge
         {
             LogMessage("Suspending VM...");
 
-            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, 8);
+            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, (byte)VirtualMachineCommandSet.Suspend);
 
             SendCommandPacket(packet);
         }
@@ -477,7 +477,7 @@ namespace SmaliDebugBridge
         {
             LogMessage("Resuming VM...");
 
-            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, 9);
+            var packet = new CommandPacket(CommandSetIDs.VirtualMachine, (byte)VirtualMachineCommandSet.Resume);
 
             SendCommandPacket(packet);
         }
@@ -492,12 +492,12 @@ namespace SmaliDebugBridge
 
             var result = -1L;
 
-            var packet = new CommandPacket(CommandSetIDs.ClassType, 1);
+            var packet = new CommandPacket(CommandSetIDs.ClassType, (byte)ClassTypeCommandSet.Superclass);
             packet.SetNextValueAsInt64(classID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting super class failed. Error: {p.Errocode}");
                     return;
@@ -545,12 +545,12 @@ namespace SmaliDebugBridge
             var result = new List<JavaField>();
 
             // Fields of class type
-            var packet = new CommandPacket(CommandSetIDs.ReferenceType, 14);
+            var packet = new CommandPacket(CommandSetIDs.ReferenceType, (byte)ReferenceTypeCommandSet.FieldsWithGeneric);
             packet.SetNextValueAsInt64(referenceTypeID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting fields failed. Error: {p.Errocode}");
                     return;
@@ -610,12 +610,12 @@ namespace SmaliDebugBridge
 
             var result = new List<JavaMethod>();
 
-            var packet = new CommandPacket(CommandSetIDs.ReferenceType, 15);
+            var packet = new CommandPacket(CommandSetIDs.ReferenceType, (byte)ReferenceTypeCommandSet.MethodsWithGeneric);
             packet.SetNextValueAsInt64(referenceTypeID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting methods failed. Error: {p.Errocode}");
                     return;
@@ -664,12 +664,12 @@ namespace SmaliDebugBridge
             // the superclass request.
             long result = 0;
 
-            var packet = new CommandPacket(CommandSetIDs.ReferenceType, 11);
+            var packet = new CommandPacket(CommandSetIDs.ReferenceType, (byte)ReferenceTypeCommandSet.ClassObject);
             packet.SetNextValueAsInt64(referenceTypeID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting class object ID failed. Error: {p.Errocode}");
                     return;
@@ -693,12 +693,12 @@ namespace SmaliDebugBridge
 
             var result = -1L;
 
-            var packet = new CommandPacket(CommandSetIDs.ObjectReference, 1);
+            var packet = new CommandPacket(CommandSetIDs.ObjectReference, (byte)ObjectReferenceCommandSet.ReferenceType);
             packet.SetNextValueAsInt64(objectID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting fields failed. Error: {p.Errocode}");
                     return;
@@ -729,7 +729,7 @@ namespace SmaliDebugBridge
 
             var result = new List<JavaValue>();
 
-            var packet = new CommandPacket(CommandSetIDs.ObjectReference, 2);
+            var packet = new CommandPacket(CommandSetIDs.ObjectReference, (byte)ObjectReferenceCommandSet.GetValues);
             packet.SetNextValueAsInt64(objectID);
             packet.SetNextValueAsInt(fieldIDs.Count);
 
@@ -740,7 +740,7 @@ namespace SmaliDebugBridge
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting fields failed. Error: {p.Errocode}");
                     return;
@@ -775,13 +775,13 @@ namespace SmaliDebugBridge
 
             var result = new List<JavaLocalVariable>();
 
-            var packet = new CommandPacket(CommandSetIDs.Method, 5);
+            var packet = new CommandPacket(CommandSetIDs.Method, (byte)MethodCommandSet.VariableTableWithGeneric);
             packet.SetNextValueAsInt64(referenceTypeID);
             packet.SetNextValueAsInt(methodID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting variable table failed. Error: {p.Errocode}");
                     return;
@@ -823,12 +823,12 @@ namespace SmaliDebugBridge
 
             var result = "";
 
-            var packet = new CommandPacket(CommandSetIDs.StringReference, 1);
+            var packet = new CommandPacket(CommandSetIDs.StringReference, (byte)StringReferenceCommandSet.Value);
             packet.SetNextValueAsInt64(stringObjectID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting string value failed. Error: {p.Errocode}");
                     return;
@@ -857,7 +857,7 @@ namespace SmaliDebugBridge
 
             var result = new List<JavaValue>();
 
-            var packet = new CommandPacket(CommandSetIDs.StackFrame, 1);
+            var packet = new CommandPacket(CommandSetIDs.StackFrame, (byte)StackFrameCommandSet.GetValues);
             packet.SetNextValueAsInt64(threadID);
             packet.SetNextValueAsInt64(frameID);
             packet.SetNextValueAsInt(slots.Count);
@@ -872,7 +872,7 @@ namespace SmaliDebugBridge
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting values failed. Error: {p.Errocode}");
                     return;
@@ -952,12 +952,12 @@ namespace SmaliDebugBridge
 
             var result = -1;
 
-            var packet = new CommandPacket(CommandSetIDs.EventRequest, 1);
+            var packet = new CommandPacket(CommandSetIDs.EventRequest, (byte)EventRequestCommandSet.Set);
             packet.AppendRawData(e.GetBytes());
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Setting event failed. Error: {p.Errocode}");
                     return;
@@ -981,13 +981,13 @@ namespace SmaliDebugBridge
 
             var result = false;
 
-            var packet = new CommandPacket(CommandSetIDs.EventRequest, 2);
+            var packet = new CommandPacket(CommandSetIDs.EventRequest, (byte)EventRequestCommandSet.Clear);
             packet.SetNextValueAsByte((byte)eventKind);
             packet.SetNextValueAsInt(eventID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Clearing event failed. Error: {p.Errocode}");
                     return;
@@ -1005,12 +1005,12 @@ namespace SmaliDebugBridge
 
             long result = 0L;
 
-            var packet = new CommandPacket(CommandSetIDs.ClassObjectReference, 1);
+            var packet = new CommandPacket(CommandSetIDs.ClassObjectReference, (byte)ClassObjectReferenceCommandSet.ReflectedType);
             packet.SetNextValueAsInt64(classObjectID);
 
             SendCommandPacket(packet, p =>
             {
-                if (p.Errocode != 0)
+                if (p.Errocode != ErrorCode.None)
                 {
                     LogMessage($"Getting reflected type failed. Error: {p.Errocode}");
                     return;
@@ -1224,7 +1224,7 @@ namespace SmaliDebugBridge
 
         private static void DefaultReplyHandler(ReplyPacket packet)
         {
-            if (packet.Errocode != 0)
+            if (packet.Errocode != ErrorCode.None)
             {
                 LogMessage($"Packet '{packet.ID}' returned errocode '{packet.Errocode}'!");
             }

@@ -45,17 +45,17 @@ namespace SmaliDebugBridge.DeviceBridge
 
 			// Expects nine whitespace-separated columns per ps row with the process name last;
 			// rows in another layout do not match and are dropped.
-			MatchCollection creeperArathas = Regex.Matches(aggregatedPsOutput,
+			MatchCollection psRowMatches = Regex.Matches(aggregatedPsOutput,
 				@"(?<user>\S+)\s+(?<pid>\d+)\s+(?<ppid>\d+)\s+(?<vsize>\d+)\s+(?<rss>\d+)\s+(?<wchan>\S+)\s+(?<pc>\S+)\s+(?<noi>\S+)\s+(?<name>\S+)",
 				RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
 
 			Dictionary<string, string> pidToProcess = new Dictionary<string, string>();
-			foreach (Match creeper in creeperArathas)
+			foreach (Match psRowMatch in psRowMatches)
 			{
-				if (creeper.Success)
+				if (psRowMatch.Success)
 				{
-					string pid = creeper.Groups["pid"].Value;
-					string name = creeper.Groups["name"].Value;
+					string pid = psRowMatch.Groups["pid"].Value;
+					string name = psRowMatch.Groups["name"].Value;
 					// The first row seen for a PID wins; later rows with the same PID are logged
 					// and skipped.
 					if (pidToProcess.ContainsKey(pid))

@@ -46,13 +46,13 @@ namespace M10Framework
         {
             // Each byte becomes two upper-case hex characters, for example 0x3A becomes "3A".
             char[] hexString = new char[bytes.Length * 2];
-            byte bytesort;
+            byte nibble;
             for (int i = 0, j = 0; i < bytes.Length; i++, j++)
             {
-                bytesort = (byte)(bytes[i] >> 4);
-                hexString[j] = (char)((bytesort > 9) ? bytesort - 10 + 0x41 : bytesort + 0x30);
-                bytesort = (byte)(bytes[i] & 0x0F);
-                hexString[++j] = (char)((bytesort > 9) ? bytesort - 10 + 0x41 : bytesort + 0x30);
+                nibble = (byte)(bytes[i] >> 4);
+                hexString[j] = (char)((nibble > 9) ? nibble - 10 + 0x41 : nibble + 0x30);
+                nibble = (byte)(bytes[i] & 0x0F);
+                hexString[++j] = (char)((nibble > 9) ? nibble - 10 + 0x41 : nibble + 0x30);
             }
             return new string(hexString);
         }
@@ -70,11 +70,11 @@ namespace M10Framework
             byte[] bytes = new byte[data.Length >> 1];
             for (int i = 0, j = 0; i < bytes.Length; i++, j++)
             {
-                char bytesort = data[j];
+                char hexChar = data[j];
                 // The first character of each pair fills the high nibble.
-                bytes[i] = (byte)(((bytesort > 0x39) ? ((bytesort > 0x5A) ? bytesort - 97 + 10 : bytesort - 65 + 10) : bytesort - 48) << 4);
-                bytesort = data[++j];
-                bytes[i] |= (byte)(((bytesort > 0x39) ? ((bytesort > 0x5A) ? bytesort - 97 + 10 : bytesort - 65 + 10) : bytesort - 48));
+                bytes[i] = (byte)(((hexChar > 0x39) ? ((hexChar > 0x5A) ? hexChar - 97 + 10 : hexChar - 65 + 10) : hexChar - 48) << 4);
+                hexChar = data[++j];
+                bytes[i] |= (byte)(((hexChar > 0x39) ? ((hexChar > 0x5A) ? hexChar - 97 + 10 : hexChar - 65 + 10) : hexChar - 48));
             }
             return bytes;
         }
@@ -103,7 +103,7 @@ namespace M10Framework
             // and the 8 metadata bytes (ContainerMetaDataLength) are added back below.
             size = ntohl(size) >> 4;
 
-            size += padding + 8;
+            size += padding + Constants.MiscValues.ContainerMetaDataLength;
 
             return size;
         }
@@ -117,9 +117,9 @@ namespace M10Framework
 
             // Example: i = 45 gives padding (45 - 8) % 16 = 5, and i then becomes 32, the size
             // without padding and metadata.
-            uint padding = (i - 8) % 16;
+            uint padding = (i - Constants.MiscValues.ContainerMetaDataLength) % 16;
 
-            i -= (padding + 8); // size without padding
+            i -= (padding + Constants.MiscValues.ContainerMetaDataLength); // size without padding
 
             uint topByte = (i & 0xFF00000) >> 20;
 
@@ -132,8 +132,7 @@ namespace M10Framework
 
             // The packed value is byte-reversed as a whole before it is returned, so it is stored
             // in the same order ToNormalSize reads.
-            uint wtf = BitConverter.ToUInt32(BitConverter.GetBytes(size).Reverse().ToArray(), 0);
-            return wtf;
+            return BitConverter.ToUInt32(BitConverter.GetBytes(size).Reverse().ToArray(), 0);
         }
     }
 }

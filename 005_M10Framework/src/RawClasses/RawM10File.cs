@@ -76,7 +76,7 @@ namespace M10Framework.RawClasses
         {
             Path = file.Path;
             Version = file.Version;
-            UnknownHeaderPart = M10Utilities.EncodeStringToBytes(file.UnknownHeaderBase64);
+            UnknownHeaderPart = M10Utilities.EncodeStringToBytes(file.UnknownHeaderHex);
 
             var main = new SpecificContainer();
             main.Childs.AddRange(file.MainContainers);

@@ -23,7 +23,7 @@ namespace M10Framework.SpecificClasses
 
         public string Path { get; private set; }
 
-        public string UnknownHeaderBase64 { get; private set; }
+        public string UnknownHeaderHex { get; private set; }
 
         public int Version { get; private set; }
 
@@ -37,7 +37,7 @@ namespace M10Framework.SpecificClasses
         {
             // The header is kept as an opaque string so it can go into an XML attribute and be
             // turned back into the same bytes.
-            UnknownHeaderBase64 = M10Utilities.DecodeBytesToString(file.UnknownHeaderPart);
+            UnknownHeaderHex = M10Utilities.DecodeBytesToString(file.UnknownHeaderPart);
             Version = file.Version;
 
             Path = file.Path;
@@ -78,7 +78,7 @@ namespace M10Framework.SpecificClasses
                     return false;
                 }
 
-                UnknownHeaderBase64 = headerAttribute.Value;
+                UnknownHeaderHex = headerAttribute.Value;
 
                 XAttribute versionAttribute = rootElement.Attribute(XmlStrings.Version);
 
@@ -119,7 +119,7 @@ namespace M10Framework.SpecificClasses
 
             rootElement.Add(new XAttribute(XmlStrings.FileName, System.IO.Path.GetFileName(Path) ?? string.Empty));
             rootElement.Add(new XAttribute(XmlStrings.Version, Version));
-            rootElement.Add(new XAttribute(XmlStrings.Header, UnknownHeaderBase64));
+            rootElement.Add(new XAttribute(XmlStrings.Header, UnknownHeaderHex));
 
             foreach (var container in MainContainers)
             {

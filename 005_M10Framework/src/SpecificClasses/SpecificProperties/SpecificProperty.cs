@@ -44,10 +44,8 @@ namespace M10Framework.SpecificClasses.SpecificProperties
                 if (valueContainer.Header == ContainerHeaders.PropertyNameContainer)
                 {
                     var type = BitConverter.ToUInt32(valueContainer.Data, 0);
-                    var name = PropertyNames.TranslateTypeToName(type);
-                    Name = name;
-                    var dataType = PropertyNames.TranslateNameToDataType(Name);
-                    DataType = dataType;
+                    Name = PropertyNames.TranslateTypeToName(type);
+                    DataType = PropertyNames.TranslateNameToDataType(Name);
                     continue;
                 }
 
@@ -170,8 +168,7 @@ namespace M10Framework.SpecificClasses.SpecificProperties
             // value.
             if (Values.Count == 1)
             {
-                var data = Values.First().GetXmlData();
-                return data;
+                return Values.First().GetXmlData();
             }
             var emptyProperty = new XElement(XmlStrings.EmptyProperty);
             emptyProperty.Add(new XAttribute(XmlStrings.Name, Name));

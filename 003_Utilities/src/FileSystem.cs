@@ -122,8 +122,7 @@ namespace Utilities
         public static ShowDialogResult ShowOpenFileDialog(string fileExt, string fileDesc, string filename = "",
             string initDir = "", bool multiSelect = false)
         {
-            var e = new List<string>() {fileExt};
-            return ShowOpenFileDialog(e, new List<string>() {fileDesc}, filename, initDir, 1, multiSelect);
+            return ShowOpenFileDialog(new List<string>() {fileExt}, new List<string>() {fileDesc}, filename, initDir, 1, multiSelect);
         }
 
         /// <summary>

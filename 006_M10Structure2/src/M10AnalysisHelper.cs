@@ -118,7 +118,7 @@ namespace M10Structure2
 
                 // Succeeds only when every entry of type 13 or 14 matches the first entry's type;
                 // other types are ignored.
-                bool foundError = pair.Value.All(i =>
+                bool allTypesMatch = pair.Value.All(i =>
                 {
                     string type = i.Substring(0, i.IndexOf("_"));
                     if (type == firstType)
@@ -127,7 +127,7 @@ namespace M10Structure2
                         return true;
                     return type == firstType;
                 });
-                if (foundError == false)
+                if (allTypesMatch == false)
                 {
                     foreach (string v in pair.Value)
                     {

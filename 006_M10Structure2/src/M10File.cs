@@ -95,9 +95,9 @@ namespace M10Structure2
 
             if (textureList != null)
             {
-                foreach (var fontElement in textureList.Elements())
+                foreach (var textureElement in textureList.Elements())
                 {
-                    var fxTexture = HandleTexture(fontElement);
+                    var fxTexture = HandleTexture(textureElement);
                     if (fxTexture != null)
                         Textures.Add(fxTexture);
                 }

@@ -110,9 +110,9 @@ namespace RemoteThemeInjector
                     RTILogger.Log("Please select one of the following apks by entering its number and\r\npressing ENTER:", LogStatus.Normal);
 
                     var i = 1;
-                    foreach (var theme in apks)
+                    foreach (var apk in apks)
                     {
-                        RTILogger.Log(string.Format("     [{0}]: {1}", i, Path.GetFileNameWithoutExtension(theme)), LogStatus.Normal);
+                        RTILogger.Log(string.Format("     [{0}]: {1}", i, Path.GetFileNameWithoutExtension(apk)), LogStatus.Normal);
                         i++;
                     }
 

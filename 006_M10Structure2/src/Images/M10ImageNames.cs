@@ -71,8 +71,7 @@ namespace M10Structure2.Images
             string resourceFolderPath = Path.Combine(dllPath, "Resources");
             if (Directory.Exists(resourceFolderPath) == false)
                 Directory.CreateDirectory(resourceFolderPath);
-            string filePath = Path.Combine(resourceFolderPath, "ImageNames.dic");
-            return filePath;
+            return Path.Combine(resourceFolderPath, "ImageNames.dic");
         }
 
         public static string GetImageName(string hash)

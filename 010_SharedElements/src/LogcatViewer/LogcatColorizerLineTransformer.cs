@@ -22,12 +22,12 @@ namespace SharedElements.LogcatViewer
 
         protected override void ColorizeLine(DocumentLine line)
         {
-            var temp = Document.GetText(line.Offset, line.Length);
+            var lineText = Document.GetText(line.Offset, line.Length);
             // Lines of two characters or fewer keep the default colour, since a prefix like "E/"
             // alone carries no text to colour.
-            if (temp.Length > 2)
+            if (lineText.Length > 2)
             {
-                var logType = temp.Substring(0, 2);
+                var logType = lineText.Substring(0, 2);
                 // Any prefix outside the six severities, including raw unparsed lines, is drawn
                 // black.
                 Brush brush = Brushes.Black;
@@ -66,7 +66,7 @@ namespace SharedElements.LogcatViewer
                 // Escaping makes the filter a literal search, so characters like "(" or "." in
                 // user input match themselves instead of failing or matching anything.
                 var regex = new Regex(Regex.Escape(FilterText), RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
-                var matches = regex.Matches(temp);
+                var matches = regex.Matches(lineText);
                 foreach (Match match in matches)
                 {
                     // Match indexes are relative to the line text, so the line offset is added to

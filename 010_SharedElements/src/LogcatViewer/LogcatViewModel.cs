@@ -245,12 +245,12 @@ namespace SharedElements.LogcatViewer
 
         private bool HandleMessage(string msg)
         {
-            bool initialData;
-            var entry = LogcatEntry.GenerateEntry(msg, out initialData);
+            bool isRealEntry;
+            var entry = LogcatEntry.GenerateEntry(msg, out isRealEntry);
             // While the backlog streams in, per-entry refreshing is switched off so each line does
             // not trigger a full rebuild; the timer switches it back on.
             if (!InitialDataTransferFinished && UpdateVisibleLog)
-                if (initialData)
+                if (isRealEntry)
                     UpdateVisibleLog = false;
             if (entry != null)
             {
@@ -264,7 +264,7 @@ namespace SharedElements.LogcatViewer
             // Runs even when no entry was parsed, so the counter stays current for null or
             // unparsable lines.
             EntryCounter = CompleteLog.Count;
-            return initialData;
+            return isRealEntry;
         }
  
         /// <summary>
@@ -324,7 +324,6 @@ namespace SharedElements.LogcatViewer
 
         private string GenerateLogcatText()
         {
-            var result = "";
             List<LogcatEntry> visCopy;
             lock (_locker)
             {
@@ -332,8 +331,7 @@ namespace SharedElements.LogcatViewer
             }
             // Every entry, the last one included, ends with CRLF; an empty visible log gives an
             // empty string.
-            result = visCopy.Aggregate(result, (current, entry) => current + entry + "\r\n");
-            return result;
+            return visCopy.Aggregate("", (current, entry) => current + entry + "\r\n");
         }
 
         private void LoadLogcatFromLines(IEnumerable<string> lines)

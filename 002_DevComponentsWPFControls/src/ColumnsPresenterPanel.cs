@@ -179,11 +179,11 @@ namespace DevComponents.WPF.Controls
 				bounds.X -= bounds.Width;
 				// The separators are children of the parent Grid, not of this panel, so they are
 				// placed with a render transform instead of Arrange.
-				System.Windows.Media.TranslateTransform translateTransform = this._RightPinSeparator.RenderTransform as System.Windows.Media.TranslateTransform;
-				if (translateTransform == null) {
-					this._RightPinSeparator.RenderTransform = (translateTransform = new System.Windows.Media.TranslateTransform());
+				System.Windows.Media.TranslateTransform rightSeparatorTransform = this._RightPinSeparator.RenderTransform as System.Windows.Media.TranslateTransform;
+				if (rightSeparatorTransform == null) {
+					this._RightPinSeparator.RenderTransform = (rightSeparatorTransform = new System.Windows.Media.TranslateTransform());
 				}
-				translateTransform.X = bounds.X;
+				rightSeparatorTransform.X = bounds.X;
 				rightPinnedEdge = bounds.X;
 			}
 			// Left-pinned columns start at the panel's left edge and are placed left to right; leftPinnedEdge
@@ -200,11 +200,11 @@ namespace DevComponents.WPF.Controls
 			}
 			if (this._LeftPinSeparator != null) {
 				bounds.Width = this._LeftPinSeparator.DesiredSize.Width;
-				System.Windows.Media.TranslateTransform translateTransform2 = this._LeftPinSeparator.RenderTransform as System.Windows.Media.TranslateTransform;
-				if (translateTransform2 == null) {
-					this._LeftPinSeparator.RenderTransform = (translateTransform2 = new System.Windows.Media.TranslateTransform());
+				System.Windows.Media.TranslateTransform leftSeparatorTransform = this._LeftPinSeparator.RenderTransform as System.Windows.Media.TranslateTransform;
+				if (leftSeparatorTransform == null) {
+					this._LeftPinSeparator.RenderTransform = (leftSeparatorTransform = new System.Windows.Media.TranslateTransform());
 				}
-				translateTransform2.X = bounds.X;
+				leftSeparatorTransform.X = bounds.X;
 				bounds.X += this._LeftPinSeparator.DesiredSize.Width;
 				leftPinnedEdge = bounds.X;
 			}

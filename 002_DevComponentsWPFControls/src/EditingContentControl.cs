@@ -709,7 +709,7 @@ namespace DevComponents.WPF.Controls
                             DispatcherHelper.WaitForPriority(DispatcherPriority.ContextIdle);
 
                             // Try moving again now
-                            var moved2 = uiElement.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
+                            uiElement.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
                         }
                     }
                 }

@@ -107,24 +107,24 @@ namespace M10Framework.SpecificClasses.SpecificProperties
             {
                 if (element.Name == XmlStrings.Array)
                 {
-                    foreach (var element2 in element.Elements())
+                    foreach (var arrayItem in element.Elements())
                     {
                         // A NullProperty child is an empty value, loaded as at the top level.
-                        if (element2.Name == XmlStrings.NullProperty)
+                        if (arrayItem.Name == XmlStrings.NullProperty)
                         {
                             var nullValue = new SpecificPropertyValue(DataTypes.Unknown);
-                            nullValue.Header = int.Parse(element2.Attribute(XmlStrings.Header).Value);
+                            nullValue.Header = int.Parse(arrayItem.Attribute(XmlStrings.Header).Value);
                             Values.Add(nullValue);
                         }
-                        else if (Enum.TryParse(element2.Name.ToString(), true, out dataType))
+                        else if (Enum.TryParse(arrayItem.Name.ToString(), true, out dataType))
                         {
                             string newData = dataType == DataTypes.Container
-                                ? element2.ToString()
-                                : element2.Value;
+                                ? arrayItem.ToString()
+                                : arrayItem.Value;
 
                             var newPropertyValue = new SpecificPropertyValue(dataType);
                             newPropertyValue.LoadFromXmlData(newData);
-                            newPropertyValue.Header = int.Parse(element2.Attribute(XmlStrings.Header).Value);
+                            newPropertyValue.Header = int.Parse(arrayItem.Attribute(XmlStrings.Header).Value);
                             Values.Add(newPropertyValue);
                         }
                     }
@@ -140,9 +140,9 @@ namespace M10Framework.SpecificClasses.SpecificProperties
 
                     if (element.Name == XmlStrings.NullProperty)
                     {
-                        var newPropertyValue2 = new SpecificPropertyValue(DataTypes.Unknown);
-                        newPropertyValue2.Header = int.Parse(element.Attribute(XmlStrings.Header).Value);
-                        Values.Add(newPropertyValue2);
+                        var nullValue = new SpecificPropertyValue(DataTypes.Unknown);
+                        nullValue.Header = int.Parse(element.Attribute(XmlStrings.Header).Value);
+                        Values.Add(nullValue);
                     }
                 }
             }

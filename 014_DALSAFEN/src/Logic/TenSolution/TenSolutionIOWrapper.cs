@@ -99,7 +99,7 @@ namespace DALSAFEN.Logic.TenSolution
             doc.Add(xSolution);
 
             //versioning
-            xSolution.Add(new XAttribute(XName.Get("Version"), 2));
+            xSolution.Add(new XAttribute(XName.Get("Version"), TenSolutionDefaultValues.SolutionVersion));
 
             //projects
             //the folder we are currently saving the solution at

@@ -178,9 +178,9 @@ namespace DALSAFEN.Logic.TenSolution
             // sort projects by name
             var sorted = SolutionProjects.ToList().OrderBy(p => { return p.ProjectName; });
             SolutionProjects.Clear();
-            foreach (var sample in sorted)
+            foreach (var project in sorted)
             {
-                SolutionProjects.Add(sample);
+                SolutionProjects.Add(project);
             }
         }
 

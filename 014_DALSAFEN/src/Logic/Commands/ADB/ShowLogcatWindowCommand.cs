@@ -27,11 +27,11 @@ namespace DALSAFEN.Logic.Commands.ADB
         public override void Execute(object parameter)
         {
             LogUsage();
-            var lvm = new LogcatWindow();
+            var logcatWindow = new LogcatWindow();
             // When the window closes, focus returns to the main window instead of another
             // application.
-            lvm.Closed += (s, e) => { MainViewModel.Parent.BringMainWindowToFront(); };
-            lvm.Show();
+            logcatWindow.Closed += (s, e) => { MainViewModel.Parent.BringMainWindowToFront(); };
+            logcatWindow.Show();
         }
 
         #endregion

@@ -42,14 +42,14 @@ namespace DALSAFEN.Logic.Commands.CompareBackup
                                 MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
-            var ndvm = new CompareWindow();
-            ndvm.Closed += (s, e) =>
+            var compareWindow = new CompareWindow();
+            compareWindow.Closed += (s, e) =>
                            {
                                // Closing the compare window brings the main window back to the
                                // front.
                                MainViewModel.Parent.BringMainWindowToFront();
                            };
-            ndvm.Show();
+            compareWindow.Show();
         }
 
         #endregion

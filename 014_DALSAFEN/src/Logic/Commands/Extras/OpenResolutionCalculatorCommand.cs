@@ -22,7 +22,7 @@ namespace DALSAFEN.Logic.Commands.Extras
             LogUsage();
 
             // The main window owns it, so the calculator stays above it.
-            SenseHelperWindow sh = new SenseHelperWindow { Owner = (Window)MainViewModel.Parent };
+            SenseHelperWindow sh = new SenseHelperWindow { Owner = MainViewModel.Parent };
             // Once the calculator closes, the main window is brought to the front again.
             sh.Closed += (s, e) => { MainViewModel.Parent.BringMainWindowToFront(); };
             sh.Show();

@@ -92,8 +92,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject
             Logger.LogDebug( "Silently creating project, name: " + name );
             string folderPath = Path.Combine( MainViewModel.Instance.Workspace.Solution.SolutionDataFolder, name );
 
-            TenProjectViewModel proj = CreateProjectViewModel( preset, name, folderPath );
-            return proj;
+            return CreateProjectViewModel( preset, name, folderPath );
         }
 
         private static string GetProjectTypeExtension( TenProjectType type )

@@ -35,7 +35,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject
             var projectVersion = projectSettings.GetSettingInt("version", 0);
 
             //warn when an older project file gets converted
-            if (projectVersion > 0 && projectVersion != 3)
+            if (projectVersion > 0 && projectVersion != TenProjectDefaultValues.DefaultVersionValue)
             {
                 Logger.LogWarning("Converting old project, please ensure all project settings were transfered correctly.\r\nThis happens only one time per project. Filename: " + Path.GetFileName(path));
             }
@@ -173,7 +173,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject
         public static void CreateNewProjectFile(string path, XmlSettingsObject settings)
         {
             //add version info to the settings:
-            settings.AddSetting("version", 3);
+            settings.AddSetting("version", TenProjectDefaultValues.DefaultVersionValue);
             // Null lists become empty lists in TenProjectValues, so a new file gets empty
             // "OpenDocuments" and "MarkedLines" elements.
             var projectValues = new TenProjectValues(settings, null, null);

@@ -592,7 +592,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject
             //Save base settings
             settings.AddSetting("binaryname", BinaryName);
             // Format marker written on every save.
-            settings.AddSetting("version", 3);
+            settings.AddSetting("version", TenProjectDefaultValues.DefaultVersionValue);
             settings.AddSetting("hassuccessfulimport", HasSuccessfulImport);
 
             // The two nulls are presumably for the open-document and marked-line lists, which are
@@ -1065,8 +1065,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject
                 // BuildBinary on a worker; the push waits for the build result and is aborted when
                 // it returns false.
                 string file = Path.Combine(BinaryPath, BinaryName);
-                bool result = BuildBinary(file);
-                return result;
+                return BuildBinary(file);
             }
 
             // Reached when the user declined a rebuild; the existing, outdated binary is pushed.

@@ -29,7 +29,7 @@ namespace DALSAFEN.Logic.Commands.Home.Search
                 {
                     // The manager comes from the main window's resource named "FRep"; any other
                     // resource type counts as not found.
-                    object findRepl = ((FrameworkElement)MainViewModel.Parent).TryFindResource("FRep");
+                    object findRepl = MainViewModel.Parent.TryFindResource("FRep");
                     if (findRepl is FindReplaceMgr)
                     {
                         _Manager = findRepl as FindReplaceMgr;

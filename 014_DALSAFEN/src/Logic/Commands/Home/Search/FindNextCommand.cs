@@ -25,7 +25,7 @@ namespace DALSAFEN.Logic.Commands.Home.Search
         {
             get
             {
-                object findRepl = ((FrameworkElement)MainViewModel.Parent).TryFindResource("FRep");
+                object findRepl = MainViewModel.Parent.TryFindResource("FRep");
                 if (findRepl is FindReplaceMgr)
                 {
                     _Manager = findRepl as FindReplaceMgr;

@@ -23,7 +23,7 @@ namespace DALSAFEN.Logic.Commands.View.Log
 
             // Owning it to the main window keeps the log window above it and closes it with the
             // main window.
-            DebugLogWindow debugLog = new DebugLogWindow(MainViewModel) {Owner = (Window)MainViewModel.Parent};
+            DebugLogWindow debugLog = new DebugLogWindow(MainViewModel) {Owner = MainViewModel.Parent};
             // Initialize runs before Show so the window has its content when it first appears.
             debugLog.Initialize();
             debugLog.Show();

@@ -1014,7 +1014,7 @@ namespace DevComponents.WPF.Controls
             }
             else
             {
-                if (triggerMode == DevComponents.WPF.Controls.BeginEditTriggerMode.None || triggerMode == DevComponents.WPF.Controls.BeginEditTriggerMode.ClickOrKeyDown)
+                if (triggerMode == DevComponents.WPF.Controls.BeginEditTriggerMode.Click || triggerMode == DevComponents.WPF.Controls.BeginEditTriggerMode.ClickOrKeyDown)
                     b = true;
                 else if (isSelected)
                 {
@@ -1072,7 +1072,7 @@ namespace DevComponents.WPF.Controls
         {
             // While the cell has a validation error, each user change is committed at once so
             // validation runs again and can clear the error.
-            bool isInvalid = Validation.GetHasError((DependencyObject)this);
+            bool isInvalid = Validation.GetHasError(this);
             if (isInvalid) Editor.CommitPendingChanges();
         }
 

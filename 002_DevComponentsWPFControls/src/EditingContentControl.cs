@@ -709,7 +709,7 @@ namespace DevComponents.WPF.Controls
                             DispatcherHelper.WaitForPriority(DispatcherPriority.ContextIdle);
 
                             // Try moving again now
-                            var moved2 = uiElement.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
+                            uiElement.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
                         }
                     }
                 }
@@ -1375,8 +1375,8 @@ namespace DevComponents.WPF.Controls
                     }
                     // The text is refreshed even when the reference is unchanged, because the
                     // dialog may have changed the object in place.
-                    var ux = this.GetBindingExpression(ContentStringProperty);
-                    ux.UpdateTarget();
+                    var be = this.GetBindingExpression(ContentStringProperty);
+                    be.UpdateTarget();
                 }
             }
             catch { }
@@ -1489,7 +1489,7 @@ namespace DevComponents.WPF.Controls
             ValidationResult ValidateConversion(string value, CultureInfo cultureInfo)
             {
                 var settings = _Editor.EditorSettings;
-                if (settings.PropertyType == null)
+                if (settings.PropertyType == null || settings.ToStringValueConverter == null)
                 {
                     return ValidationResult.ValidResult; // cannot validate properly, will fail later if possible
                 }

@@ -80,7 +80,7 @@ namespace TaskFramework {
 						action(task);
 					} catch (Exception ex) {
 						Logger.LogFatalError("Task '" + name + "' failed: " + ex.Message);
-						task.FinishTask("Task failed", TaskResult.Failed);
+						task.FinishTask(result: TaskResult.Failed);
 					}
 				});
 				//Create the inner task

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net.Security;
 using System.ServiceModel;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
@@ -8,7 +7,7 @@ using Utilities;
 
 namespace UACHelperProcess
 {
-    [ServiceContract(SessionMode = SessionMode.Allowed, ProtectionLevel = ProtectionLevel.None)]
+    [ServiceContract(SessionMode = SessionMode.Allowed)]
     public interface IUACHelperMethods
     {
         [OperationContract]
@@ -90,6 +89,15 @@ namespace UACHelperProcess
         public UACHelperResult RegisterContextMenuEntry(string entryName, string extension, string entryVisibleName, string cmdPath, string iconPath)
         {
             Console.WriteLine("Registering context menu: " + entryName + ", " + extension);
+            // Any local process can call this elevated helper, so the command must start a program
+            // in the helper's own folder, as the IDE's quoted executable path does.
+            string[] commandParts = cmdPath.Split('"');
+            if (commandParts.Length < 3 || !string.Equals(Path.GetDirectoryName(Path.GetFullPath(commandParts[1])),
+                    AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
+            {
+                Console.WriteLine("Command outside the program folder: " + cmdPath);
+                return new UACHelperResult(false, "Command outside the program folder");
+            }
             bool Result = RegistryHelper.RegisterContextMenuEntry(entryName, extension, entryVisibleName, cmdPath, iconPath, false);
             return new UACHelperResult(Result);
         }

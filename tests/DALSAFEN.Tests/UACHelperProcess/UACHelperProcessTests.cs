@@ -148,10 +148,13 @@ namespace DALSAFEN.Tests.UACHelperProcess
                 // Mono keeps each key as a folder (names in lower case) and its values in values.xml.
                 string entryKey = Path.Combine(helper.Registry, "ClassesRoot", ".x10", "shell", "dalsafen");
                 string commandValues = Path.Combine(entryKey, "command", "values.xml");
-                const string command = "\"/opt/DALSAFEN/DALSAFEN.exe\" \"%1\"";
+                string program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DALSAFEN.exe");
+                string command = "\"" + program + "\" \"%1\"";
 
-                UACHelperResult registered = helper.Call(c => c.RegisterContextMenuEntry("dalsafen", ".x10", "Open in DALSAFEN", command, "/opt/DALSAFEN/DALSAFEN.exe"));
+                UACHelperResult refused = helper.Call(c => c.RegisterContextMenuEntry("dalsafen", ".x10", "Open in DALSAFEN", "\"/tmp/other.exe\" \"%1\"", program));
+                UACHelperResult registered = helper.Call(c => c.RegisterContextMenuEntry("dalsafen", ".x10", "Open in DALSAFEN", command, program));
 
+                Assert.False(refused.Success);
                 Assert.True(registered.Success, helper.Output);
                 // Mono writes values to disk a few seconds after they are set.
                 var stopwatch = Stopwatch.StartNew();

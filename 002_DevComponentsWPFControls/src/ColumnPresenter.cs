@@ -25,6 +25,7 @@ namespace DevComponents.WPF.Controls
         #region Private Variables
 
         private ColumnHeader _Header;
+        private AdvTabularControl _ActiveStateOwner;
 
         #endregion
 
@@ -38,6 +39,16 @@ namespace DevComponents.WPF.Controls
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(
                 typeof(ColumnPresenter),
                 new FrameworkPropertyMetadata(typeof(ColumnPresenter)));
+        }
+
+        /// <summary>
+        /// The owner's activation is followed only while the presenter is in the tree, so the owner
+        /// does not keep discarded presenters.
+        /// </summary>
+        public ColumnPresenter()
+        {
+            Loaded += (s, e) => ListenToOwnerIsActive(true);
+            Unloaded += (s, e) => ListenToOwnerIsActive(false);
         }
 
         #endregion
@@ -457,7 +468,10 @@ namespace DevComponents.WPF.Controls
             if (Pin != ColumnPin.NotPinned)
                 HandlePinChanged(ColumnPin.NotPinned, Pin);
 
-            // listen to whether owner is active or not to change selection/highlight state
+            // listen to whether owner is active or not to change selection/highlight state; a
+            // template applied again replaces the earlier subscription
+            ListenToOwnerIsActive(false);
+            _ActiveStateOwner = null;
             if (ParentColumns != null)
             {
                 AdvTabularControl parentControl = ParentColumns.ColumnsOwner as AdvTabularControl;
@@ -472,8 +486,8 @@ namespace DevComponents.WPF.Controls
                     }
                 }
 
-                if (parentControl != null)
-                    parentControl.IsActiveChanged += (a, b) => GoToSelectionState();
+                _ActiveStateOwner = parentControl;
+                ListenToOwnerIsActive(true);
             }
 
 
@@ -688,6 +702,20 @@ namespace DevComponents.WPF.Controls
             else
                 OnUnselected();
 
+            GoToSelectionState();
+        }
+
+        private void ListenToOwnerIsActive(bool listen)
+        {
+            if (_ActiveStateOwner == null)
+                return;
+            _ActiveStateOwner.IsActiveChanged -= HandleOwnerIsActiveChanged;
+            if (listen)
+                _ActiveStateOwner.IsActiveChanged += HandleOwnerIsActiveChanged;
+        }
+
+        private void HandleOwnerIsActiveChanged(object sender, EventArgs e)
+        {
             GoToSelectionState();
         }
 

@@ -65,9 +65,11 @@ namespace DevComponents.WPF.Controls
                     if (_AdjacentPinnedRow != null)
                     {
                         // Clears a locally set false before binding, since a local value would
-                        // otherwise take precedence over the binding.
+                        // otherwise take precedence over the binding. A locked height disables the
+                        // resize.
                         ClearValue(PinnedRowsSeparator.IsResizeEnabledProperty);
-                        this.Bind(PinnedRowsSeparator.IsResizeEnabledProperty, _AdjacentPinnedRow, AdvGridRow.LockHeightProperty, System.Windows.Data.BindingMode.OneWay);
+                        this.Bind(PinnedRowsSeparator.IsResizeEnabledProperty, _AdjacentPinnedRow, AdvGridRow.LockHeightProperty, System.Windows.Data.BindingMode.OneWay,
+                            InvertedBoolConverter.Default);
                     }
                     else
                     {
@@ -120,6 +122,14 @@ namespace DevComponents.WPF.Controls
             // The row never shrinks below its MinHeight however far the drag goes.
             var height = Math.Max(AdjacentPinnedRow.MinHeight, AdjacentPinnedRow.ActualHeight + heightChange);
             AdjacentPinnedRow.UserSetHeight(height);
+        }
+
+        private class InvertedBoolConverter : ValueConverterBase<PinnedRowsSeparator.InvertedBoolConverter>
+        {
+            public override object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+            {
+                return !(bool)value;
+            }
         }
     }
 }

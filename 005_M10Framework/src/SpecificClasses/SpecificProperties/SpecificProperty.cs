@@ -146,6 +146,12 @@ namespace M10Framework.SpecificClasses.SpecificProperties
                     }
                 }
             }
+
+            // Set name in values
+            foreach (SpecificPropertyValue value in Values)
+            {
+                value.Name = Name;
+            }
         }
 
         public override XElement GetXmlData()

@@ -1042,22 +1042,26 @@ namespace SmaliDebugBridge
                 replyHandler = DefaultReplyHandler;
 
             var packetID = packet.ID;
-
-            // Replies are matched only by packet ID, so only one request per ID can be outstanding
-            // at a time. A duplicate ID returns at once without sending, and the caller sees its
-            // default result.
-            if (ReplyPacketHandlers.ContainsKey(packetID))
-            {
-                LogMessage($"There is already a registered reply handler for packet ID: {packetID}");
-                return;
-            }
-
             var resetEvent = new ManualResetEvent(false);
 
-            // Both entries are added before sending. A fast reply must find its handler and wait
-            // handle, or it is treated as unknown and the caller waits forever.
-            ReplyPacketWaitHandles.Add(packetID, resetEvent);
-            ReplyPacketHandlers.Add(packetID, replyHandler);
+            // The tables are shared with the receiving threads and event subscribers, so they are
+            // only touched under a lock on ReplyPacketHandlers.
+            lock (ReplyPacketHandlers)
+            {
+                // Replies are matched only by packet ID, so only one request per ID can be
+                // outstanding at a time. A duplicate ID returns at once without sending, and the
+                // caller sees its default result.
+                if (ReplyPacketHandlers.ContainsKey(packetID))
+                {
+                    LogMessage($"There is already a registered reply handler for packet ID: {packetID}");
+                    return;
+                }
+
+                // Both entries are added before sending. A fast reply must find its handler and
+                // wait handle, or it is treated as unknown and the caller waits forever.
+                ReplyPacketWaitHandles.Add(packetID, resetEvent);
+                ReplyPacketHandlers.Add(packetID, replyHandler);
+            }
 
             var ok = DebugConnection.SendPacket(packet);
             // If the send fails, the handler and wait handle stay registered, and a later packet
@@ -1068,7 +1072,7 @@ namespace SmaliDebugBridge
                 return;
             }
 
-            // The wait has no timeout. A reply that never arrives blocks the caller indefinitely.
+            // The wait has no timeout. A reply that never arrives blocks the caller until Disconnect.
             resetEvent.WaitOne();
         }
 
@@ -1177,23 +1181,31 @@ namespace SmaliDebugBridge
                     var rp = packet as ReplyPacket;
                     var id = packet.ID;
 
-                    if (!ReplyPacketHandlers.ContainsKey(id))
+                    lock (ReplyPacketHandlers)
                     {
-                        LogMessage($"Can't find reply handler for ID: {id}");
-                        return;
+                        if (!ReplyPacketHandlers.ContainsKey(id))
+                        {
+                            LogMessage($"Can't find reply handler for ID: {id}");
+                            return;
+                        }
+
+                        // The handler runs before the entries are removed and the waiter is
+                        // released. The blocked caller therefore always reads a result the handler
+                        // has already written; a handler that throws still releases it.
+                        var replyHandler = ReplyPacketHandlers[id];
+                        try
+                        {
+                            replyHandler(rp);
+                        }
+                        finally
+                        {
+                            var resetEvent = ReplyPacketWaitHandles[id];
+                            ReplyPacketHandlers.Remove(id);
+                            ReplyPacketWaitHandles.Remove(id);
+
+                            resetEvent.Set();
+                        }
                     }
-
-                    // The handler runs before the entries are removed and the waiter is released.
-                    // The blocked caller therefore always reads a result the handler has already
-                    // written.
-                    var replyHandler = ReplyPacketHandlers[id];
-                    replyHandler(rp);
-
-                    var resetEvent = ReplyPacketWaitHandles[id];
-                    ReplyPacketHandlers.Remove(id);
-                    ReplyPacketWaitHandles.Remove(id);
-
-                    resetEvent.Set();
                     return;
                 default:
                     // Any packet type other than command or reply throws on the connection's
@@ -1270,15 +1282,20 @@ namespace SmaliDebugBridge
         }
 
         /// <summary>
-        /// Clears the pending tables without signalling their wait handles. Any caller still
-        /// blocked in SendCommandPacket stays blocked.
+        /// Clears the pending tables and signals their wait handles, so a caller still blocked in
+        /// SendCommandPacket returns its default result.
         /// </summary>
         public static void Disconnect()
         {
             DebugConnection.Disconnect();
 
-            ReplyPacketHandlers.Clear();
-            ReplyPacketWaitHandles.Clear();
+            lock (ReplyPacketHandlers)
+            {
+                foreach (var resetEvent in ReplyPacketWaitHandles.Values)
+                    resetEvent.Set();
+                ReplyPacketHandlers.Clear();
+                ReplyPacketWaitHandles.Clear();
+            }
             IsAttached = false;
 
             LogMessage("Debugger disconnected");

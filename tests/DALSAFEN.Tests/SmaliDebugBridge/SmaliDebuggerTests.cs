@@ -100,6 +100,12 @@ namespace DALSAFEN.Tests.SmaliDebugBridge
         });
 
         [Fact]
+        public void AReplyItsHandlerCannotReadStillReleasesTheCaller() => Bounded(() =>
+        {
+            Assert.Empty(SmaliDebugger.GetValues(ActivityObject, new List<int> { 0x22 }));
+        });
+
+        [Fact]
         public void StepOverStopsAtTheNextPlaceInTheSameMethod() => Bounded(() =>
         {
             SmaliDebugger.SetBreakpoint(new CodeLocation(TypeTag.Class, MainClass, OnCreate, 2));
@@ -203,6 +209,7 @@ namespace DALSAFEN.Tests.SmaliDebugBridge
             model.Objects[ActivityObject] = new VmObject { ClassID = MainClass };
             model.Objects[ActivityObject].Fields[0x20] = new VmValue('s', TitleString, 8);
             model.Objects[ActivityObject].Fields[0x21] = new VmValue('Z', 1, 1);
+            model.Objects[ActivityObject].Fields[0x22] = new VmValue('?', 0, 0);
             model.Objects[TitleString] = new VmObject { ClassID = 0x300, Text = "Hello" };
             return model;
         }

@@ -25,5 +25,21 @@ namespace DALSAFEN.Tests.DALSAFEN
 
             Assert.Equal(new[] { "String: title" }, manager.GetNonPublicResources().Select(r => r.ToString()));
         }
+
+        [Fact]
+        public void ABrokenPublicXmlIsNotRewritten()
+        {
+            var project = new ApkProjectViewModel(null, Path.Combine(TestFolders.Create(), "App", "App.apkproject"));
+            string values = Path.Combine(project.DataPath, "res", "values");
+            Directory.CreateDirectory(values);
+            const string broken = "<resources><public type=\"string\" name=\"app_name\" id=\"0x7f020000\" />";
+            File.WriteAllText(Path.Combine(values, "public.xml"), broken);
+
+            var manager = new ResourceManager(project, null);
+            manager.Initialize();
+
+            Assert.False(manager.GeneratePublicXmlAndSave());
+            Assert.Equal(broken, File.ReadAllText(Path.Combine(values, "public.xml")));
+        }
     }
 }

@@ -809,6 +809,10 @@ namespace DALSAFEN.Logic.TenSolution.TenProject
                 //Reassign vars
                 ProjectName = newName;
                 ProjectPath = newProjectFilePath;
+                DataPath = Path.Combine(newProjectFolderPath, "Data");
+                BackupPath = Path.Combine(newProjectFolderPath, "Backup");
+                BinaryPath = Path.Combine(newProjectFolderPath, "Binary");
+                MiscPath = Path.Combine(newProjectFolderPath, "Misc");
 
                 //Save new settings this will also update .vtsv3proj
                 SaveSettings();

@@ -150,10 +150,14 @@ namespace DALSAFEN.Windows.Documents.M10
                 // the editor may be accessed.
                 SyntaxTimeoutToken = Utilities.TimeoutHelper.RegisterTimeOut(600, () => this.Dispatcher.Invoke(new Action(() =>
                 {
+                    // The document may have been closed before the timeout fired.
+                    if (M10FileViewModel == null)
+                        return;
+
                     UpdateSyntaxErrors();
 
                     // The view model only receives text that passed the syntax check; while errors
-                    // remain it keeps the last such text.
+                    // remain it keeps the last such text until a save hands it the editor's text.
                     if (XmlErrors.Count == 0)
                     {
                         M10FileViewModel.FileContent = textEditor.Text;
@@ -360,6 +364,8 @@ namespace DALSAFEN.Windows.Documents.M10
             // The watcher is paused around the write so the document's own save is not picked up
             // as an outside change.
             PauseWatcher();
+            // The editor's text is saved, whether or not the delayed syntax check has passed it on.
+            Dispatcher.Invoke(new Action(() => M10FileViewModel.FileContent = textEditor.Text));
             M10FileViewModel.SaveFileTo(M10FileViewModel.Path);
             IsChanged = false;
             RestartWatcher();

@@ -398,6 +398,11 @@ namespace DALSAFEN.Windows.Documents.Smali {
                 // and IsNullOrEmpty treats that as no pending timeout.
                 this.SelectionShadingTimeout = TimeoutHelper.RegisterTimeOut(AppSettings.EditorSettings.Instance.SmaliSyntaxCheckDelay, () => {
                     this.Dispatcher.Invoke(() => {
+                        // The document may have been closed before the timeout fired.
+                        if (this.SelectionShading == null) {
+                            return;
+                        }
+
                         this.SelectionShading.SelectedText = this.textEditor.SelectedText;
                         this.SelectionShading.SelectionStart = this.textEditor.SelectionStart;
 
@@ -864,15 +869,15 @@ namespace DALSAFEN.Windows.Documents.Smali {
                     return;
                 }
 
-                // Cleared again because another edit may have changed the list since the first
-                // clear.
-                this.SmaliErrors.Clear();
-
-                foreach (SmaliError smaliError in syntaxErrors) {
-                    this.SmaliErrors.Add(smaliError);
-                }
-
+                // Refilled on the UI thread, which reads the list while drawing and hovering. Cleared
+                // again because another edit may have changed the list since the first clear.
                 this.Dispatcher.Invoke(() => {
+                    this.SmaliErrors.Clear();
+
+                    foreach (SmaliError smaliError in syntaxErrors) {
+                        this.SmaliErrors.Add(smaliError);
+                    }
+
                     this.textEditor.TextArea.TextView.Redraw();
                 });
             });

@@ -130,10 +130,21 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
                 AsyncTask task = TaskManager.StartTask("Decompiling binary");
                 task.Message = "Unzipping binary";
 
-                //Unzip the file to the Data directory
-                var zip = new ZipFile(binaryPath);
-                //Extract files and overwrite existing ones
-                ExtractAllWithin(zip, DataPath);
+                ZipFile zip;
+                try
+                {
+                    //Unzip the file to the Data directory
+                    zip = new ZipFile(binaryPath);
+                    //Extract files and overwrite existing ones
+                    ExtractAllWithin(zip, DataPath);
+                }
+                catch (Exception ex)
+                {
+                    task.FinishTask("Unzipping binary failed", TaskResult.Failed);
+                    Logger.LogError(ProjectName + ": Unzipping binary failed! Exception: " + ex.Message, "");
+                    Logger.DeletePerformanceToken(performanceToken);
+                    return false;
+                }
 
                 var dexPath = Path.Combine(DataPath, "classes.dex");
                 var smaliDataPath = Path.Combine(DataPath, "smali");
@@ -367,6 +378,15 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.FrameworkProject
             // An empty directory path puts the temp folder's contents at the archive root.
             zip.AddDirectory(tmpPath, "");
             zip.Save(binaryPath);
+
+            try
+            {
+                Directory.Delete(tmpPath, true);
+            }
+            catch (Exception ex)
+            {
+                Logger.LogWarning(ProjectName + ": Can't delete temporary files, exception: " + ex.Message, "");
+            }
 
             // Signing must happen before zipalign; changing the archive after alignment would undo
             // it.

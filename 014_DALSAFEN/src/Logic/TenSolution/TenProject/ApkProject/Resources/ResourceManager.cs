@@ -89,7 +89,8 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject.Resources
             this.PublicIDs.Clear();
 
             // Any parse error in one file stops the loaders after it, leaving later dictionaries
-            // empty; it is logged as a warning, not thrown.
+            // empty; it is logged as a warning, not thrown, and public.xml is then not rewritten
+            // from what was loaded.
             try
             {
                 //Find paths..
@@ -128,6 +129,7 @@ namespace DALSAFEN.Logic.TenSolution.TenProject.ApkProject.Resources
             }
             catch (Exception ex)
             {
+                this.CanGeneratePublicXml = false;
                 Logger.LogWarning($"Error while analysing resources. Exception: {ex.Message}");
             }
         }
